@@ -1,0 +1,20 @@
+using System.Text;
+
+namespace CALVATO.lib.worker
+{
+    /// <summary>
+    /// Holds the state for one incoming network read, with a fixed 1024-byte buffer.
+    /// </summary>
+    internal class ReceiveObj
+    {
+        public byte[] buffer = new byte[1024];
+
+        public StringBuilder result = new StringBuilder();
+
+        public int received;
+
+        public int totalSize;
+
+        public byte type;
+    }
+}
