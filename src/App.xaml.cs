@@ -28,6 +28,7 @@ namespace CALVATO
         public string[] closeTime;
         public string txtSDvolume;
         public bool isEvroBex;
+        public bool isSyletiaLab;
     }
     public class FlieItemNotify : INotifyPropertyChanged
     {
@@ -146,6 +147,8 @@ namespace CALVATO
         public void Start(WaitingDlg dlg)
         {
             m_dlgWaiting = dlg;
+            m_threadWorking = new System.Threading.Thread(Working);
+            m_threadWorking.Start();
         }
 
         /// <summary>

@@ -21,7 +21,6 @@ using ToastNotifications.Core;
 using ToastNotifications.Messages;
 using CALVATO.module;
 using CALVATO.Properties;
-using MMD.Windows;
 
 namespace CALVATO
 {
@@ -753,7 +752,7 @@ namespace CALVATO
             else
             {
                 singleAngle.Angle = 90;
-                singlePanel.Height = singlePanel.ActualHeight;
+                singlePanel.Height = double.NaN;
             }
         }
         #endregion

@@ -808,6 +808,17 @@ namespace CALVATO
             isOpenTime = savedMusicList.isOpenTime;
             OpenTime.Value = savedMusicList.startTime;
             CloseTime.Value = savedMusicList.stopTime;
+            createTimer();
+
+            if (isOpenTime)
+            {
+                timePanel.Visibility = Visibility.Visible;
+                dispatcherTimer.Start();
+            }
+        }
+
+        private void createTimer()
+        {
             if (dispatcherTimer == null)
             {
                 dispatcherTimer = new DispatcherTimer();
@@ -815,12 +826,6 @@ namespace CALVATO
                 // The check runs once a minute and compares to the minute, so each on and off time
                 // fires on one tick only.
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 60);
-            }
-
-            if (isOpenTime)
-            {
-                timePanel.Visibility = Visibility.Visible;
-                dispatcherTimer.Start();
             }
         }
         /// <summary>
@@ -840,6 +845,7 @@ namespace CALVATO
             {
                 isOpenTime = true;
                 timePanel.Visibility = Visibility.Visible;
+                createTimer();
                 dispatcherTimer.Start();
             }
             // The arguments mirror initTime's call, which passes true with the saved state.

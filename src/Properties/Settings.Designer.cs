@@ -12,5 +12,16 @@ namespace CALVATO.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UpdateUrl
+        {
+            get
+            {
+                return ((string)(this["UpdateUrl"]));
+            }
+        }
     }
 }

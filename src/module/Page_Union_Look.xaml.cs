@@ -1138,7 +1138,7 @@ namespace CALVATO.module
                     return false;
                 }
             }
-            SsdpDevice device = ChooseDeviceBox.Prompt(unionData.devices);
+            SsdpDevice device = ChooseDeviceBox.Prompt(unionData.devices, null);
             if (device == null)
             {
                 return false;

@@ -50,8 +50,8 @@ namespace CALVATO.module
 
         private void btn_detail_Click(object sender, RoutedEventArgs e)
         {
-            // Tag is the item's id. Subtracting 1 turns it into a list index, which only lines up
-            // when ids run 1, 2, 3… in list order.
+            // Tag is the item's 1-based position in the list (IndexAddConvert), so subtracting 1
+            // gives the list index.
             currentIndex = Convert.ToInt32(((Button)sender).Tag) - 1;
             Page_Union_Look.isNew = true;
             PageFactory.getInstance().toUnionLook();
@@ -124,8 +124,8 @@ namespace CALVATO.module
 
         private void btn_logout_Click(object sender, RoutedEventArgs e)
         {
-            PageFactory.getInstance().getLoginPage().logout();
             PageFactory.getInstance().toLogin();
+            PageFactory.getInstance().getLoginPage().logout();
         }
     }
 }

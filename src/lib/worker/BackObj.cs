@@ -30,6 +30,12 @@ namespace CALVATO.lib.worker {
             this.others = others;
         }
 
+        // 操作结果，无附带数据
+        public BackObj(int command , bool result) {
+            this.command = command;
+            this.result = result;
+        }
+
         // 批量进度条
         public BackObj(int command , int progress) { 
             this.command = command;

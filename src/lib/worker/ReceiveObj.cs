@@ -11,6 +11,11 @@ namespace CALVATO.lib.worker
 
         public StringBuilder result = new StringBuilder();
 
+        /// <summary>
+        /// Keeps a multi-byte character that is split across two reads whole.
+        /// </summary>
+        public Decoder decoder = Encoding.UTF8.GetDecoder();
+
         public int received;
 
         public int totalSize;

@@ -86,10 +86,13 @@ namespace CALVATO.lib.worker
                             int count = 0;
 
                             StringBuilder sb = new StringBuilder();
+                            Decoder decoder = Encoding.UTF8.GetDecoder();
                             while (count < index)
                             {
                                 length = socketManage.getSocket().Receive(recivebyte, recivebyte.Length, SocketFlags.None);
-                                sb.Append(Encoding.UTF8.GetString(recivebyte, 0, length));
+                                char[] chars = new char[decoder.GetCharCount(recivebyte, 0, length)];
+                                decoder.GetChars(recivebyte, 0, length, chars, 0);
+                                sb.Append(chars);
                                 count += length;
                             }
 
@@ -1135,10 +1138,11 @@ namespace CALVATO.lib.worker
                 if (length > 0)
                 {
 
-                    String result = Encoding.UTF8.GetString(receiveObj.buffer, 0, length);
+                    char[] result = new char[receiveObj.decoder.GetCharCount(receiveObj.buffer, 0, length)];
+                    receiveObj.decoder.GetChars(receiveObj.buffer, 0, length, result, 0);
                     receiveObj.result.Append(result);
 
-                    progress_Change(new BackObj(Commands.rList, receiveObj.received / receiveObj.totalSize));
+                    progress_Change(new BackObj(Commands.rList, (int)(receiveObj.received * 100L / receiveObj.totalSize)));
 
 
                 }
