@@ -125,6 +125,11 @@ namespace CALVATO.module
 
         }
 
+        public Page_Union_Play_List getUnionPlayList()
+        {
+            return page_Union_Play_List;
+        }
+
         /// <summary>
         /// The next toPlayLists or getPlayLists builds a new page, dropping cached state.
         /// </summary>

@@ -229,8 +229,8 @@ namespace CALVATO.module {
                 return;
             // Stored so the info page can read the name and index through the getters above.
             selectedListIndex = index;
-            Page_Play_Lists_Info.isEdit = true;
-            PageFactory.getInstance().toPlayListsInfo();
+            Page_Union_Play_List_Info.isEdit = true;
+            PageFactory.getInstance().toUnionPlayListInfo();
         }
 
         private void btn_back_Click(object sender, RoutedEventArgs e) {

@@ -74,7 +74,7 @@ namespace CALVATO.module {
             if(isEdit) {
                 this.listNameEdit.Visibility = Visibility.Hidden;
                 this.listNameView.Visibility = Visibility.Visible;
-                this.listNameView.Content = PageFactory.getInstance().getPlayLists().getSelectedListName();
+                this.listNameView.Content = PageFactory.getInstance().getUnionPlayList().getSelectedListName();
                 this.pageTitle.Content = this.FindResource("dl_edit_list").ToString();
             }
             else {
@@ -166,7 +166,7 @@ namespace CALVATO.module {
             SocketWorker worker = new SocketWorker();
             worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
             // positionX carries the selected list's index to readIndexList.
-            selectedDevice.positionX = PageFactory.getInstance().getPlayLists().getSelectedListIndex();
+            selectedDevice.positionX = PageFactory.getInstance().getUnionPlayList().getSelectedListIndex();
             worker.readIndexList(selectedDevice);
         }
 

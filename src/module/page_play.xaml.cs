@@ -255,6 +255,12 @@ namespace CALVATO.module
                         worker.sendFile(uploadObject, this.selectedDevice);
                     }
                 }
+                if (backObj.command == Commands.delete || backObj.command == Commands.clear
+                    || backObj.command == Commands.sendPlayList || backObj.command == Commands.sendVideo)
+                {
+                    // Tells the group page that this unit's play list changed.
+                    playListChangedCallback?.Invoke(this.selectedDevice.name);
+                }
             }
             else
             {
