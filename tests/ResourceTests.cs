@@ -28,7 +28,10 @@ namespace Client.Tests
                 .Select(File.ReadAllText));
             string[] keys = Regex.Matches(code, @"FindResource\(""([^""]+)""\)|(?:complete_Transcode|complete_Transcode\.Invoke)\(""([^""]+)""")
                 .Cast<Match>().Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).Distinct().ToArray();
+            string views = string.Concat(Directory.GetFiles(src(), "*.xaml", SearchOption.AllDirectories).Select(File.ReadAllText));
+            keys = keys.Concat(Regex.Matches(views, @"\{DynamicResource ([^}]+)\}").Cast<Match>().Select(m => m.Groups[1].Value)).Distinct().ToArray();
             Assert.Contains("dl_conn_fail_tip", keys);
+            Assert.Contains("onekey_reset", keys);
             Assert.Contains("dl_pad_failed", keys);
 
             string app = File.ReadAllText(Path.Combine(src(), "App.xaml"));
