@@ -50,7 +50,9 @@ namespace ToastNotifications
             int max = cfg.LifetimeSupervisor == null ? int.MaxValue : cfg.LifetimeSupervisor.MaximumNotificationCount.Count;
             while (shown.Count > 0 && shown.Count >= max)
             {
-                shown[0].Close();
+                Window oldest = shown[0];
+                shown.RemoveAt(0);
+                oldest.Close();
             }
 
             Window toast = new Window
@@ -80,7 +82,7 @@ namespace ToastNotifications
             if (cfg.LifetimeSupervisor != null)
             {
                 DispatcherTimer timer = new DispatcherTimer { Interval = cfg.LifetimeSupervisor.NotificationLifetime };
-                timer.Tick += (s, e) => { timer.Stop(); toast.Close(); };
+                timer.Tick += (s, e) => { timer.Stop(); if (shown.Contains(toast)) toast.Close(); };
                 timer.Start();
             }
         }
