@@ -235,15 +235,7 @@ namespace CALVATO
         //获取当前连接的设备wifi名称
         private string getConnectedWifiSSID() {
             try {
-                System.Diagnostics.Process process = new System.Diagnostics.Process();
-                process.StartInfo.FileName = "netsh.exe";
-                process.StartInfo.Arguments = @"wlan show interfaces";
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.RedirectStandardOutput = true;
-
-                process.Start();
-                var output = process.StandardOutput.ReadToEnd();
+                var output = Wifi.netsh(@"wlan show interfaces");
                 //提取: SSID                   : CALVATO-D512X512
                 int at = output.IndexOf("SSID");
                 if (at < 0) {
@@ -256,7 +248,6 @@ namespace CALVATO
                 // the end of the line, and an ArgumentOutOfRangeException lands in the catch
                 // below, which returns "".
                 des = des.Substring(2, des.IndexOf("\n")).Trim();
-                process.WaitForExit();
                 return des;
             }
             catch (Exception ex) {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 namespace CALVATO.lib
 {
     /// <summary>
-    /// The Wi-Fi networks this PC can see, read from netsh like Page_ConnectDevice does.
+    /// The Wi-Fi networks this PC can see, read from netsh.
     /// </summary>
     class Wifi
     {
@@ -18,16 +18,7 @@ namespace CALVATO.lib
             List<string> ssids = new List<string>();
             try
             {
-                Process process = new Process();
-                process.StartInfo.FileName = "netsh.exe";
-                process.StartInfo.Arguments = @"wlan show networks";
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.RedirectStandardOutput = true;
-
-                process.Start();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+                string output = netsh(@"wlan show networks");
                 //SSID 1 : CALVATO-D512X512
                 foreach (Match m in Regex.Matches(output, @"^\s*SSID \d+\s*:(.*)$", RegexOptions.Multiline))
                 {
@@ -42,6 +33,24 @@ namespace CALVATO.lib
             {
             }
             return ssids;
+        }
+
+        /// <summary>
+        /// Runs netsh with the arguments and returns what it printed; throws when it cannot run.
+        /// </summary>
+        public static string netsh(string arguments)
+        {
+            Process process = new Process();
+            process.StartInfo.FileName = "netsh.exe";
+            process.StartInfo.Arguments = arguments;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+
+            process.Start();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
         }
     }
 }
