@@ -51,6 +51,16 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void UnionList_AnEmptyListWrittenClearsTheSavedGroups()
+        {
+            List<SsdpDevice> devices = new List<SsdpDevice> { new SsdpDevice("D1", "127.0.0.2") };
+            new UnionList().write(new List<UnionData> { new UnionData("Hall", 1, 1, 0, devices, devices[0]) });
+            new UnionList().write(new List<UnionData>());
+
+            Assert.Empty(new UnionList().read());
+        }
+
+        [Fact]
         public void UnionList_AMalformedDeviceLineFailsTheWholeRead()
         {
             File.WriteAllText(unionFile, "Hall,1,2,0\nD1,127.0.0.2#D2\n");

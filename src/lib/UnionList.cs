@@ -32,9 +32,6 @@ namespace CALVATO.lib
 
         public void write(List<UnionData> unionDatas)
         {
-            // An empty list leaves the existing file untouched, so saved groups cannot be cleared
-            // this way.
-            if (unionDatas.Count == 0) { return; }
             if (!File.Exists(stFilePath))
             {
                 File.Create(stFilePath).Close();

@@ -101,16 +101,16 @@ namespace CALVATO.module
                     //读取遮罩参数
                     readMaskConfig();
                     //读取蓝牙列表
-                    if (Visibility.Visible.Equals(this.showMaskBtn.Visibility))
+                    // Socket callbacks can arrive off the UI thread, so every control read or
+                    // change is marshalled through the Dispatcher.
+                    Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        // Socket callbacks can arrive off the UI thread, so every control change
-                        // is marshalled through the Dispatcher.
-                        Dispatcher.BeginInvoke(new Action(() =>
+                        if (Visibility.Visible.Equals(this.showMaskBtn.Visibility))
                         {
                             btn_ListRefresh.IsEnabled = true;
-                        }));
-                        readBlueToothList();
-                    }
+                            readBlueToothList();
+                        }
+                    }));
                 }
                 else if (backObj.command.Equals(Commands.rMask))
                 {
@@ -935,10 +935,8 @@ namespace CALVATO.module
 
         private void movePicture_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            // X is negated and then shifted by 128 before sending. Slider -128 sends 256 and
-            // slider 127 sends 1. Y is not negated, so its range maps to 0..255.
-            double xValue = -this.movePictureX.Value;
-            getSocketWorker().normalSet(selectedDevice, Commands.moveX, Convert.ToUInt16(xValue + 128));
+            // Shifts the slider range -128..127 to 0..255, as Y is sent. Example: 0 sends 128.
+            getSocketWorker().normalSet(selectedDevice, Commands.moveX, Convert.ToUInt16(this.movePictureX.Value + 128));
         }
 
         private void movePictureY_PreviewMouseUp(object sender, MouseButtonEventArgs e)

@@ -132,6 +132,7 @@ namespace CALVATO.module {
                         } catch { }
                         //删除服务器端列表
                         if(this.selectedDevice.positionX < this.dataList.Count) {
+                            this.unionDataList.Remove(this.dataList[this.selectedDevice.positionX]);
                             this.dataList.RemoveAt(this.selectedDevice.positionX);
                         }
                     }));
@@ -143,11 +144,11 @@ namespace CALVATO.module {
                         //只有进入单列表展示状态，设备上播放列表索引才有效
                         //设置为展示状态
                         if(index < this.dataList.Count && index >= 0 && this.dataList.Count > 0) {
-                            this.dataList[index].isShowing = true;
                             //清空多选列表中的展示状态
                             foreach(var item in this.unionDataList) {
                                 item.isShowing = false;
                             }
+                            this.dataList[index].isShowing = true;
                             //遍历下发列表，将列表展示状态与拼接列表中相同的设为展示状态
                             foreach(var item in this.dataList) {
                                 foreach(var play in this.unionDataList) {

@@ -80,11 +80,7 @@ namespace CALVATO.module
         public void writeData()
         {
             syncPage();
-            // Nothing is written when the list is empty.
-            if (unionDatas.Count > 0)
-            {
-                unionListUtil.write(unionDatas);
-            }
+            unionListUtil.write(unionDatas);
         }
 
         public void updateData(UnionData unionData)
