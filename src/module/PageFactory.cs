@@ -5,7 +5,7 @@ namespace CALVATO.module
     /// <summary>
     /// Holds page instances and swaps them into the main window frame. Most pages are cached and
     /// reused; Play via toPlay(bool), UnionPlayList and UnionPlayListInfo are rebuilt on each
-    /// navigation.
+    /// navigation, but for the file page's return to UnionPlayListInfo.
     /// </summary>
     class PageFactory
     {
@@ -153,16 +153,25 @@ namespace CALVATO.module
             MainWindow.mainWIndow.win_Frame.Content = page_Union_Play_List_Info;
             return page_Union_Play_List_Info;
         }
+        /// <summary>
+        /// Shows the group list page that opened the file page again, as it is, so its Page_Loaded
+        /// takes the files checked there.
+        /// </summary>
+        public void backToUnionPlayListInfo()
+        {
+            MainWindow.mainWIndow.win_Frame.Content = page_Union_Play_List_Info;
+        }
         public void clearPlayListsInfo()
         {
             page_Play_Lists_Info = null;
         }
 
-        public void toVideo(bool isChoose)
+        public void toVideo(bool isChoose, bool fromUnion = false)
         {
-            if (page_Video == null)
+            // A page built for the single-unit pages serves no group page, and the other way round.
+            if (page_Video == null || page_Video.fromUnion != fromUnion)
             {
-                page_Video = new Page_Video();
+                page_Video = new Page_Video(fromUnion);
             }
             // Set before showing so the reused page opens in the right mode.
             page_Video.isChooseVideo = isChoose;

@@ -235,12 +235,14 @@ namespace CALVATO.module {
         }
 
         private void btn_back_Click(object sender, RoutedEventArgs e) {
+            // The cached file page is dropped so the next group's visit builds it for its master.
+            PageFactory.getInstance().clearVideo();
             PageFactory.getInstance().toUnionLook();
         }
 
         private void btn_navto_video_Click(object sender, RoutedEventArgs e) {
             //移动到视频页面，存在选中的文件
-            PageFactory.getInstance().toVideo(false);
+            PageFactory.getInstance().toVideo(false, true);
         }
 
         #endregion

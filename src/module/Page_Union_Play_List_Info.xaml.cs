@@ -303,7 +303,7 @@ namespace CALVATO.module {
         }
 
         private void btn_ListAdd_Click(object sender, RoutedEventArgs e) {
-            PageFactory.getInstance().toVideo(true);
+            PageFactory.getInstance().toVideo(true, true);
         }
 
         #endregion

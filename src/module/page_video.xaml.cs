@@ -21,6 +21,10 @@ namespace CALVATO.module
         /// When true, the page is in selection mode, with OK and select-all visible.
         /// </summary>
         public bool isChooseVideo = false;
+        /// <summary>
+        /// True when the group play-list pages opened this page.
+        /// </summary>
+        public readonly bool fromUnion;
         private SsdpDevice selectedDevice = null;
 
         /// <summary>
@@ -35,13 +39,14 @@ namespace CALVATO.module
         /// </summary>
         private List<string> needSendFiles;
 
-        public Page_Video()
+        public Page_Video(bool fromUnion)
         {
             InitializeComponent();
             this.FilelistBox.ItemsSource = videoList;
-            // Page_Play.instance must exist before this page is built. The refresh starts right
-            // away.
-            selectedDevice = Page_Play.instance.selectedDevice;
+            this.fromUnion = fromUnion;
+            // The group pages work on the group's master unit; otherwise Page_Play.instance must
+            // exist before this page is built. The refresh starts right away.
+            selectedDevice = fromUnion ? Page_Union.page_union.getCurrentUnionData().mastDevice : Page_Play.instance.selectedDevice;
             btn_ListRefresh_Click(null, null);
         }
 
@@ -132,7 +137,19 @@ namespace CALVATO.module
 
         private void btn_Confirm_Click(object sender, RoutedEventArgs e)
         {
-            PageFactory.getInstance().toPlayListsInfo();
+            toListInfo();
+        }
+
+        private void toListInfo()
+        {
+            if (fromUnion)
+            {
+                PageFactory.getInstance().backToUnionPlayListInfo();
+            }
+            else
+            {
+                PageFactory.getInstance().toPlayListsInfo();
+            }
         }
 
         private void btn_ListClear_Click(object sender, RoutedEventArgs e)
@@ -370,7 +387,11 @@ namespace CALVATO.module
             {
                 // Clears selections before leaving selection mode.
                 checkAll_UnChecked(null, null);
-                PageFactory.getInstance().toPlayListsInfo();
+                toListInfo();
+            }
+            else if (fromUnion)
+            {
+                PageFactory.getInstance().toUnionPlayList();
             }
             else
             {
