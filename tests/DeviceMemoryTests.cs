@@ -38,6 +38,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void Password_AWriteBeforeAnyLookupKeepsTheSavedOnes()
+        {
+            new Password().write("CALVATO_65S_0001,11111111");
+            Password password = new Password();
+            password.write("CALVATO_65S_0002,22222222");
+            Assert.Equal("11111111", password.getPassword("CALVATO_65S_0001"));
+
+            Password other = new Password();
+            other.delete("CALVATO_65S_0002,22222222");
+            Assert.Equal("11111111", new Password().getPassword("CALVATO_65S_0001"));
+        }
+
+        [Fact]
         public void SsdpDbs_GivesBackTheDevicesWritten()
         {
             new SSDPDbs().write(new List<SsdpDevice> {

@@ -47,6 +47,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void Write_LeavesWhatFollowsTheFileInTheStream()
+        {
+            peer.Send(new byte[] { 1, 2, 3, 4, 5, 6 });
+            System.Threading.Thread.Sleep(200);
+
+            Assert.Equal(1, new SaveSyncVideo(name).write(local, 4));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(SaveSyncVideo.getPath(name)));
+            byte[] rest = new byte[2];
+            Assert.Equal(2, local.Receive(rest));
+            Assert.Equal(new byte[] { 5, 6 }, rest);
+        }
+
+        [Fact]
         public void Write_DropsThePartialFileWhenThePeerCloses()
         {
             peer.Send(new byte[10]);

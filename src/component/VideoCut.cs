@@ -136,6 +136,10 @@ namespace CALVATO.component
                     {
                         temp = progress.StandardOutput.ReadLine();
                     }
+                    // The player keeps writing to both pipes; they are drained from here on so it
+                    // never blocks on a full one.
+                    progress.StandardOutput.BaseStream.CopyToAsync(System.IO.Stream.Null);
+                    progress.StandardError.BaseStream.CopyToAsync(System.IO.Stream.Null);
                     // Letters go too, so "ANS_VIDEO_RESOLUTION='1280 x 720'" becomes "1280  720";
                     // the double space leaves an empty entry at index 1, hence width at 0 and
                     // height at 2.

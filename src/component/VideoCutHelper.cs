@@ -49,6 +49,7 @@ namespace CALVATO.component
                 {
                     // The player draws into the window directly, so the paused frame is copied
                     // from the screen and reused until isNewCut is set again.
+                    originBmp?.Dispose();
                     originBmp = new Bitmap(this.Width, this.Height);
                     Graphics g = Graphics.FromImage(originBmp);
                     g.CopyFromScreen(this.PointToScreen(Point.Empty), Point.Empty, originBmp.Size);
@@ -82,7 +83,7 @@ namespace CALVATO.component
                 g.DrawRectangle(pen, CatchRect);
                 g.Dispose();
                 pen.Dispose();
-                this.CreateGraphics();
+                this.CreateGraphics().Dispose();
                 Graphics copygra = this.CreateGraphics();
                 copygra.DrawImage(boardBmp, new Point(0, 0));
                 copygra.Dispose();

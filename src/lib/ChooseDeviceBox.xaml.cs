@@ -25,6 +25,8 @@ namespace CALVATO.lib
         private ChooseDeviceBox(List<SsdpDevice> devices, SsdpDevice selected)
         {
             InitializeComponent();
+            Result = false;
+            hasDevice = false;
             // Pre-set to the caller's choice, so OK with nothing selected returns that same
             // device.
             masterDevice = selected;

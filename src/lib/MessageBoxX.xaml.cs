@@ -14,8 +14,8 @@ namespace CALVATO.lib
         /// </summary>
         bool Result = false;
         /// <summary>
-        /// Static, so Prompt reads whatever the last OK or Cancel stored across all instances;
-        /// Cancel sets it to "".
+        /// Static; Prompt clears it before showing its window, OK stores the typed text and Cancel
+        /// sets it to "".
         /// </summary>
         private static string value;
 
@@ -102,7 +102,7 @@ namespace CALVATO.lib
         }
 
         /// <summary>
-        /// Returns the typed text on OK and "" on Cancel.
+        /// Returns the typed text on OK and "" on Cancel or the close button.
         /// </summary>
         public static string Prompt(string msg, Window owner = null)
         {
@@ -117,6 +117,7 @@ namespace CALVATO.lib
                 MessageBoxX msgWindow;
                 msgWindow = new MessageBoxX(msg, true, true);
                 msgWindow.Owner = owner;
+                value = "";
                 msgWindow.ShowDialog();
             });
 

@@ -33,6 +33,10 @@ namespace CALVATO.lib
                 return;
             }
 
+            if (passwordList.Count <= 0)
+            {
+                read();
+            }
             passwordList.Add(password);
             UTF8Encoding encode = new UTF8Encoding(false);
             StreamWriter stwrite = new StreamWriter(stFilePath, true, encode);
@@ -69,14 +73,18 @@ namespace CALVATO.lib
         }
 
         /// <summary>
-        /// Removes only the first matching in-memory entry, then rewrites the file from memory. If
-        /// the list was never loaded, this drops every line on disk except the ones kept in memory.
+        /// Removes only the first matching entry, then rewrites the file from the list, which is
+        /// loaded first if it was not yet.
         /// </summary>
         public void delete(string password)
         {
             if (string.IsNullOrEmpty(password))
             {
                 return;
+            }
+            if (passwordList.Count <= 0)
+            {
+                read();
             }
             passwordList.Remove(password);
             if (!File.Exists(stFilePath))

@@ -72,9 +72,10 @@ namespace CALVATO.lib
             {
                 return devices;
             }
+            StreamReader objReader = null;
             try
             {
-                StreamReader objReader = new StreamReader(stFilePath, Encoding.UTF8);
+                objReader = new StreamReader(stFilePath, Encoding.UTF8);
                 string sLine = "";
                 int num = 0;//读取历史记录最多读取1000行 数据量大会卡
                 while ((sLine = objReader.ReadLine()) != null && num < 1000)
@@ -84,8 +85,9 @@ namespace CALVATO.lib
                     {
                         if (str.Length > 2)
                         {
-                            SsdpDevice device = new SsdpDevice(str[0], str[1]);
-                            device.isSupportTcpSearch = bool.Parse(str[2]);
+                            // The ip and the flag are the last two fields, so a name may hold commas.
+                            SsdpDevice device = new SsdpDevice(string.Join(",", str, 0, str.Length - 2), str[str.Length - 2]);
+                            device.isSupportTcpSearch = bool.Parse(str[str.Length - 1]);
                             devices.Add(device);
                         }
                         else
@@ -99,7 +101,7 @@ namespace CALVATO.lib
             }
             catch
             {
-                
+                objReader?.Close();
             }
             return devices;
         }

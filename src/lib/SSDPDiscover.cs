@@ -109,12 +109,11 @@ namespace CALVATO.lib
         {
             new Thread(() =>
             {
+                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 try
                 {
-                    var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     // Replies come back to this fixed port. If another process holds it, Bind
-                    // throws, the empty catch ends the SSDP pass silently, and isSsdpRun stays
-                    // false.
+                    // throws, and the catch closes the socket and ends the SSDP pass silently.
                     socket.Bind(new IPEndPoint(IPAddress.Any, unicastPort));
                     socket.SetSocketOption(SocketOptionLevel.IP,
                           SocketOptionName.AddMembership,
@@ -145,11 +144,12 @@ namespace CALVATO.lib
                         parseStr(str);
                     }
 
-                    checkDeviceSearchEnd();
+                    checkDeviceSearchEnd(false);
                 }
                 catch (Exception ex)
                 {
-
+                    socket.Close();
+                    isSsdpRun = false;
                 }
             }).Start();
         }
@@ -167,10 +167,10 @@ namespace CALVATO.lib
                 {
                     if (socket.Available > 0)
                     {
-                        var response = new byte[256];
+                        var response = new byte[65536];
                         EndPoint device = new IPEndPoint(IPAddress.Any, multicastPort);
-                        socket.ReceiveFrom(response, ref device);
-                        string str = Encoding.UTF8.GetString(response);
+                        int length = socket.ReceiveFrom(response, ref device);
+                        string str = Encoding.UTF8.GetString(response, 0, length);
                         if (!string.IsNullOrEmpty(str))
                         {
                             sourceDatas.Add(str.Trim());
@@ -268,14 +268,17 @@ namespace CALVATO.lib
                     // A device already found by address gets its TCP flag set instead of a second
                     // entry. The match needs the stored ip string to equal the probed address
                     // exactly.
-                    if (alreadyPushDevice(ip))
+                    lock (resultDeviceList)
                     {
-                        updateSupportTcpSearch(ip);
-                    }
-                    else
-                    {
-                        var device = new SsdpDevice(message, ip) { isSupportTcpSearch = true };
-                        resultDeviceList.Add(device);
+                        if (alreadyPushDevice(ip))
+                        {
+                            updateSupportTcpSearch(ip);
+                        }
+                        else
+                        {
+                            var device = new SsdpDevice(message, ip) { isSupportTcpSearch = true };
+                            resultDeviceList.Add(device);
+                        }
                     }
 
                     tcpSocket.Close();
@@ -314,10 +317,10 @@ namespace CALVATO.lib
         }
 
 
-        private void checkDeviceSearchEnd()
+        private void checkDeviceSearchEnd(bool isTcpProbe = true)
         {
             // Runs on many thread-pool threads and on the SSDP thread, so the counter, wait time
-            // and timer are changed only under this lock.
+            // and timer are changed only under this lock. Only a TCP probe counts.
             lock (lockme)
             {
                 //重置设备搜索最长等待时间
@@ -326,7 +329,10 @@ namespace CALVATO.lib
                 checkDeviceSearchEndTimer.Start();
 
                 //tcp扫描显示设备搜索进度
-                tcpConnectTryCount++;
+                if (isTcpProbe)
+                {
+                    tcpConnectTryCount++;
+                }
                 // Each local IPv4 address gets 255 probes (every last octet from 0 to 255 except
                 // its own), so the TCP scan is complete at 255 times the address count. For
                 // example, two addresses need 510 results, and after 255 of them the progress is
@@ -460,9 +466,12 @@ namespace CALVATO.lib
                     // The ST line must match exactly, with no space after the colon.
                     if ("ST:ssdp:evrobex_client".Equals(searchTarget))
                     {
-                        if (!alreadyPushDevice(location))
+                        lock (resultDeviceList)
                         {
-                            resultDeviceList.Add(new SsdpDevice(server, location));
+                            if (!alreadyPushDevice(location))
+                            {
+                                resultDeviceList.Add(new SsdpDevice(server, location));
+                            }
                         }
                     }
                 }

@@ -92,7 +92,9 @@ namespace CALVATO.lib
                 if (fileStream == null) { fileStream = new FileStream(this.filePath, FileMode.OpenOrCreate, FileAccess.Write); }
                 while (dataCount < total)
                 {
-                    recv = socket.Receive(datas, datas.Length, SocketFlags.None);
+                    // No more than remains is taken, so what the peer sends after the file stays
+                    // in the stream.
+                    recv = socket.Receive(datas, Math.Min(datas.Length, total - dataCount), SocketFlags.None);
                     if (recv == 0)
                     {
                         fileStream.Close();
@@ -104,8 +106,7 @@ namespace CALVATO.lib
 
                     fileStream.Write(datas, 0, recv);
 
-                    // Progress is clamped to 100, because the last Receive may return more bytes
-                    // than remain, e.g. 40000 of a 32768-byte total.
+                    // Progress is clamped to 100.
                     int percent = (int)((double)dataCount / total * 100.0);
                     this.download_Progress(fileName, percent > 100 ? 100 : percent);
                 }

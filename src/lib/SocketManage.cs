@@ -125,6 +125,7 @@ namespace CALVATO.lib
             else
             {
                 currentWifi = wifiName;
+                currentPsd = "";
                 password = passwordSaved.getPassword(wifiName);
             }
             bool toWrite = false;
@@ -162,6 +163,7 @@ namespace CALVATO.lib
             {
                 MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
                 socket.Close();
+                currentPsd = "";
                 if (!toWrite)
                 {
                     passwordSaved.delete(wifiName + "," + password);
@@ -179,8 +181,8 @@ namespace CALVATO.lib
 
         /// <summary>
         /// For a password that has not been saved yet, it is checked by a full connect on 8000
-        /// before saving. That connect runs checkPassword, which prompts the user again, since the
-        /// typed value here is not passed along.
+        /// before saving. That connect runs checkPassword with the typed value, which is cached as
+        /// the current Wi-Fi's password for it.
         /// </summary>
         public string getPassword(String wifiName, String ip = "")
         {
@@ -198,6 +200,8 @@ namespace CALVATO.lib
                     MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
                     return "";
                 }
+                currentWifi = wifiName;
+                currentPsd = password;
                 if (syncConnect(wifiName, ip, 8000, true))
                 {
                     socket.Close();

@@ -108,10 +108,15 @@ namespace CALVATO.lib
                     transObj.bitRate + " -c:a libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
                 p.StartInfo.Arguments = command;
                 p.Start();
-                // The exit code is not read, so only an exception thrown in this block reaches the
-                // false branch.
+                // A non-zero exit code, like an exception thrown in this block, reports failure.
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0)
+                {
+                    complete_Transcode(targetFile, false);
+                    return;
+                }
                 progress_Transcode(100);
                 complete_Transcode(targetFile, true);
             }
@@ -136,6 +141,11 @@ namespace CALVATO.lib
             try
             {
                 string command = getTransCodeComand(filePath, targetFile, resolution, bitRate);
+                // Null when the resolution probe failed, which has raised its own failure event.
+                if (command == null)
+                {
+                    return false;
+                }
                 // Empty when checkFileType does not recognise the file.
                 if (string.IsNullOrEmpty(command))
                 {
@@ -145,7 +155,13 @@ namespace CALVATO.lib
                 process.StartInfo.Arguments = command;
                 process.Start();
                 process.WaitForExit();
+                int exitCode = process.ExitCode;
                 process.Close();
+                if (exitCode != 0)
+                {
+                    complete_Transcode("dl_transcode_failed", false);
+                    return false;
+                }
             }
             catch
             {
@@ -175,7 +191,13 @@ namespace CALVATO.lib
                 p.StartInfo.UseShellExecute = false; //不使用操作系统的shell运行
                 p.Start();
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0)
+                {
+                    complete_Transcode(resultPath, false);
+                    return;
+                }
             }
             catch
             {
@@ -209,7 +231,8 @@ namespace CALVATO.lib
         
         /// <summary>
         /// Builds the layout for a 1300x512 target. It returns empty when the source is 2:1 or
-        /// wider, and the caller then falls back to a plain scale.
+        /// wider, and the caller then falls back to a plain scale; null when the resolution probe
+        /// failed, after raising the failure event.
         /// </summary>
         private string zhuXinPinCodeComand(string sorceFile, string targetFile,string bitRate, string type)
         {
@@ -219,7 +242,7 @@ namespace CALVATO.lib
             if (videoObj == null)
             {
                 complete_Transcode("dl_get_resolution_failed",false);
-                return "";
+                return null;
             }
 
             // A square source is placed twice side by side. The copies span x 69–581 and 719–1231,
@@ -272,8 +295,9 @@ namespace CALVATO.lib
         }
         
         /// <summary>
-        /// Returns empty for an unrecognised type. Only the exact string "1300x512" tries the
-        /// special layout; any other size is passed to -s unchanged.
+        /// Returns empty for an unrecognised type, and null when the special layout's resolution
+        /// probe failed. Only the exact string "1300x512" tries the special layout; any other size
+        /// is passed to -s unchanged.
         /// </summary>
         private string getTransCodeComand(string sorceFile, string targetFile,string resolutionStr, string bitRate)
         {
@@ -289,7 +313,7 @@ namespace CALVATO.lib
             if (resolutionStr.Equals("1300x512"))
             {
                 command = zhuXinPinCodeComand(sorceFile, targetFile, bitRate, type);
-                if (!string.IsNullOrEmpty(command))
+                if (command != "")
                 {
                     return command;
                 }
@@ -350,7 +374,6 @@ namespace CALVATO.lib
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.Arguments = " -i \"" + videoPath + "\"";
                 p.Start();
-                p.WaitForExit();
 
                 string line = p.StandardError.ReadLine();
                 //正则表达式，用来匹配分辨率 widthxheight
@@ -362,6 +385,9 @@ namespace CALVATO.lib
                     line = p.StandardError.ReadLine();
                     match = reg.Match(line == null ? "" : line);
                 }
+                // The rest of stderr is read before waiting, so ffmpeg never blocks on a full pipe.
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
                 string[] wxh = new string[] { };
                 // A failed match still has one group holding an empty string. That splits to a
                 // single element and so yields null below.

@@ -79,9 +79,10 @@ namespace CALVATO.lib
                 return null;
             }
 
+            StreamReader reader = null;
             try
             {
-                StreamReader reader = new StreamReader(stFilePath, Encoding.UTF8);
+                reader = new StreamReader(stFilePath, Encoding.UTF8);
                 int lineNum = 0;
                 int deviceNum = 0;
                 string line;
@@ -131,6 +132,7 @@ namespace CALVATO.lib
             }
             catch
             {
+                reader?.Close();
                 return null;
             }
             return unionDatas;

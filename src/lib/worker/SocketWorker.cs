@@ -90,6 +90,10 @@ namespace CALVATO.lib.worker
                             while (count < index)
                             {
                                 length = socketManage.getSocket().Receive(recivebyte, recivebyte.Length, SocketFlags.None);
+                                if (length == 0)
+                                {
+                                    break;
+                                }
                                 char[] chars = new char[decoder.GetCharCount(recivebyte, 0, length)];
                                 decoder.GetChars(recivebyte, 0, length, chars, 0);
                                 sb.Append(chars);
@@ -111,7 +115,8 @@ namespace CALVATO.lib.worker
                         }
 
                     }
-                    
+                    socket_Complete(new BackObj(device.command, true, null));
+                    socketManage.getSocket().Close();
                 }
                 catch (Exception)
                 {
@@ -199,7 +204,7 @@ namespace CALVATO.lib.worker
             if (!socketManage.syncConnectCommand(device.name, device.ip))
             {
                 socketManage.getSocket().Close();
-                socket_Complete(new BackObj(Commands.connBluetooth, false));
+                socket_Complete(new BackObj(Commands.modifyConnectPwd, false));
                 return;
             }
 
@@ -1146,6 +1151,12 @@ namespace CALVATO.lib.worker
 
 
                 }
+                else
+                {
+                    socketManage.getSocket().Close();
+                    socket_Complete(new BackObj(Commands.rList, false));
+                    return;
+                }
                 if (receiveObj.totalSize > receiveObj.received)
                 {
 
@@ -1520,7 +1531,6 @@ namespace CALVATO.lib.worker
                 }
 
                 int temp = device.isTop ? 1 : 2;
-                device.isTop = false;
 
                 if (DeviceInfo.getDeviceInfo(device.name).wifi.Split('_')[2].Substring(0, 5).Contains("5002"))
                 {
@@ -1616,7 +1626,7 @@ namespace CALVATO.lib.worker
                             {
                                 double yAbs1 = Math.Abs(yy1);
 
-                                double ata2 = Math.Atan(((yAbs1 + Math.Abs(yy2)) * realRatio) / (rightdistance));
+                                double ata2 = Math.Atan(((yAbs1 + Math.Abs(yy2)) * realRatio) / (leftdistance));
                                 leftangle = 1024 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                             }
                             else
@@ -1627,13 +1637,13 @@ namespace CALVATO.lib.worker
                                 {
                                     double y2 = yAbs2 - yAbs1;
 
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (leftdistance));
                                     leftangle = 1024 - (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = yAbs1 - yAbs2;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (leftdistance));
                                     leftangle = 1024 + (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -1645,13 +1655,13 @@ namespace CALVATO.lib.worker
                                 if (yy1 > yy2)
                                 {
                                     double y2 = yy1 - yy2;
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (leftdistance));
                                     leftangle = 1024 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = yy2 - yy1;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (leftdistance));
                                     leftangle = 1024 - (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -1659,7 +1669,7 @@ namespace CALVATO.lib.worker
                             {
                                 double yAbs1 = Math.Abs(yy1);
 
-                                double ata2 = Math.Atan(((yAbs1 + yy2) * realRatio) / (rightdistance));
+                                double ata2 = Math.Atan(((yAbs1 + yy2) * realRatio) / (leftdistance));
                                 leftangle = 1024 - (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                             }
                         }
@@ -1879,13 +1889,13 @@ namespace CALVATO.lib.worker
                                 {
                                     double y2 = yAbs2 - yAbs1;
 
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (topdistance));
                                     topangle = 512 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = yAbs1 - yAbs2;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (topdistance));
                                     topangle = 512 - (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -1897,13 +1907,13 @@ namespace CALVATO.lib.worker
                                 if (xx1 > xx2)
                                 {
                                     double y2 = xx1 - xx2;
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (topdistance));
                                     topangle = 512 - (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = xx2 - xx1;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (topdistance));
                                     topangle = 512+ (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -1912,7 +1922,7 @@ namespace CALVATO.lib.worker
                                 double yAbs1 = Math.Abs(xx2);
                                 double yAbs2 = Math.Abs(xx1);
 
-                                double ata2 = Math.Atan(((yAbs1 + yAbs2) * realRatio) / (rightdistance));
+                                double ata2 = Math.Atan(((yAbs1 + yAbs2) * realRatio) / (topdistance));
                                 topangle = 512 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                             }
                         }
@@ -1993,7 +2003,7 @@ namespace CALVATO.lib.worker
                                 double yAbs1 = Math.Abs(xx1);
                                 
 
-                                double ata2 = Math.Atan(((yAbs1 + Math.Abs(xx2)) * realRatio) / (topdistance));
+                                double ata2 = Math.Atan(((yAbs1 + Math.Abs(xx2)) * realRatio) / (bottomdistance));
                                 bottomAngle = 1536 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                             }
                             else
@@ -2004,13 +2014,13 @@ namespace CALVATO.lib.worker
                                 {
                                     double y2 = yAbs2 - yAbs1;
 
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (bottomdistance));
                                     bottomAngle = 1536 - (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = yAbs1 - yAbs2;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (bottomdistance));
                                     bottomAngle = 1536 + (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -2022,13 +2032,13 @@ namespace CALVATO.lib.worker
                                 if (xx1 > xx2)
                                 {
                                     double y2 = xx1 - xx2;
-                                    double ata2 = Math.Atan((y2 * realRatio) / (rightdistance));
+                                    double ata2 = Math.Atan((y2 * realRatio) / (bottomdistance));
                                     bottomAngle = 1536 + (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                                 }
                                 else
                                 {
                                     double y1 = xx2 - xx1;
-                                    double ata1 = Math.Atan((y1 * realRatio) / (rightdistance));
+                                    double ata1 = Math.Atan((y1 * realRatio) / (bottomdistance));
                                     bottomAngle = 1536 - (int)((ata1 / Math.PI) * 180 * 5.688889026641846);
                                 }
                             }
@@ -2037,7 +2047,7 @@ namespace CALVATO.lib.worker
                                 double yAbs1 = Math.Abs(xx2);
                                 double yAbs2 = Math.Abs(xx1);
 
-                                double ata2 = Math.Atan(((yAbs1 + yAbs2) * realRatio) / (rightdistance));
+                                double ata2 = Math.Atan(((yAbs1 + yAbs2) * realRatio) / (bottomdistance));
                                 bottomAngle = 1536 - (int)((ata2 / Math.PI) * 180 * 5.688889026641846);
                             }
                         }
@@ -2432,6 +2442,9 @@ namespace CALVATO.lib.worker
             }
             catch (Exception )
             {
+                BackObj backObj = new BackObj();
+                backObj.result = false;
+                socket_Complete(backObj);
             }
 
            
