@@ -266,11 +266,18 @@ namespace CALVATO
             }
         }
         /// <summary>
-        /// Runs on the finalizer thread, whenever the object is collected or the process ends.
+        /// Runs on the finalizer thread, whenever the object is collected or the process ends. A
+        /// failed save is dropped there, since an exception would end the process.
         /// </summary>
         ~systemSettings()
         {
-            settingXML.Save(SETTING_FILE_NAME);
+            try
+            {
+                settingXML.Save(SETTING_FILE_NAME);
+            }
+            catch
+            {
+            }
         }
         /// <summary>
         /// Load the current setting values.
@@ -339,7 +346,7 @@ namespace CALVATO
             r.InnerText = "0";
             xn.AppendChild(r);
             r = settingXML.CreateElement("Language");
-            r.InnerText = "1";
+            r.InnerText = "en-us";
             xn.AppendChild(r);
             r = settingXML.CreateElement("Password");
             r.InnerText = "";

@@ -220,14 +220,14 @@ namespace CALVATO
             if (musicList.Count != 0)
             {
                 //information longer than N
-                if (n > musicList.Count)
+                if (n > musicList.Count || n < 1)
                 {
                     n = 1;
                     videoIndex.Text = "1";
                 }
                 // The number typed is a playlist position, not a clip number; the clip sent to the
-                // device is that entry's ToIndex. A position past the end falls back to the first
-                // entry.
+                // device is that entry's ToIndex. A position past the end or below 1 falls back to
+                // the first entry.
                 currentMusic = (n - 1) % musicList.Count;
                 setMusic();
                 mediaPlayer.Pause();
@@ -665,7 +665,15 @@ namespace CALVATO
                 {
                     mediaPlayer.Stop();
                 }
+                else if (currentMusic > index - 1)
+                {
+                    currentMusic--;
+                }
                 musicList.RemoveAt(index - 1);
+                if (currentMusic >= musicList.Count)
+                {
+                    currentMusic = 0;
+                }
                 refreshList();
             }
         }
@@ -799,6 +807,7 @@ namespace CALVATO
         }
         #region 时间开机
         private DispatcherTimer dispatcherTimer;
+        private String lastTickTime;
 
         private bool isOpenTime = false;
 
@@ -823,9 +832,9 @@ namespace CALVATO
             {
                 dispatcherTimer = new DispatcherTimer();
                 dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
-                // The check runs once a minute and compares to the minute, so each on and off time
-                // fires on one tick only.
-                dispatcherTimer.Interval = new TimeSpan(0, 0, 60);
+                // The check runs twice a minute, so a late tick skips no minute, and compares to
+                // the minute, acting once per minute, so each on and off time fires only once.
+                dispatcherTimer.Interval = new TimeSpan(0, 0, 30);
             }
         }
         /// <summary>
@@ -859,6 +868,11 @@ namespace CALVATO
             if (isOpenTime)
             {
                 String time = DateTime.Now.ToString("HH:mm");
+                if (time.Equals(lastTickTime))
+                {
+                    return;
+                }
+                lastTickTime = time;
 
                 // The stored times are parsed and shown again as HH:mm so they compare as plain
                 // strings with the current time.

@@ -244,10 +244,10 @@ namespace CALVATO
                 //SSID                   : CALVATO-D512X512
                 string des = output.Substring(at);
                 des = des.Substring(des.IndexOf(":"));
-                // The second argument is a length, measured from the ":" position. It can run past
-                // the end of the line, and an ArgumentOutOfRangeException lands in the catch
-                // below, which returns "".
-                des = des.Substring(2, des.IndexOf("\n")).Trim();
+                // The name runs from two characters after the ":" to the end of the line. Without a
+                // line break an ArgumentOutOfRangeException lands in the catch below, which
+                // returns "".
+                des = des.Substring(2, des.IndexOf("\n") - 2).Trim();
                 return des;
             }
             catch (Exception ex) {

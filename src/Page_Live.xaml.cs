@@ -93,6 +93,7 @@ namespace CALVATO{
             // This must succeed before rtstIP is filled. Start later uses rtstIP both for the
             // helper's arguments and for the device command.
             if (!this.getServicerIp()) {//通知TV机器要连接它维护的TCP服务, 获取TCP服务IP
+                socketRtsp.Close();
                 return;
             }
             btn_test_live.IsEnabled = false;
@@ -180,17 +181,18 @@ namespace CALVATO{
                 MessageBoxX.Message((string)this.FindResource("dl_start_live_success"));
             }
             catch{
-
+                MessageBoxX.Message((string)this.FindResource("dl_start_live_fail"));
             }
         }
 
         private void startReconnThread()
         {
-            if (threadReconn == null) {
+            if (threadReconn == null || !threadReconn.IsAlive) {
                 threadReconn = new Thread(new ThreadStart(this.threadReconnFun));
             }
-            // A Thread object can be started only once. stopLive sets this field to null, so the
-            // next Start creates a new thread.
+            // A Thread object can be started only once. stopLive sets this field to null, and a
+            // thread that ended with its connection is replaced, so the next Start creates a new
+            // thread.
             if (!threadReconn.IsAlive) {
                 threadReconn.Start();
             }
@@ -203,24 +205,27 @@ namespace CALVATO{
             while (true)   // 接受探测连接应答数据
             {
                 try{
-                    // If Receive fails, the buffer keeps its previous bytes, and the loop may act
-                    // on the same 4-byte code again.
-                    this.socketRtsp.Receive(recvbytes, recvbytes.Length, SocketFlags.None);
+                    // A dropped or closed connection ends the thread, so a stale code is never
+                    // acted on again.
+                    if (this.socketRtsp.Receive(recvbytes, recvbytes.Length, SocketFlags.None) == 0)
+                    {
+                        return;
+                    }
                 }
                 catch{
-
+                    return;
                 }
 
                 if (recvbytes[0] == (byte)(0x01) && recvbytes[1] == (byte)(0x23) && recvbytes[2] == (byte)(0x45) && recvbytes[3] == (byte)(0x67))
                 {
-                    // This runs on the reconnect thread, not the UI thread, while startRtspLive
-                    // and its callees touch the page's buttons and resources.
-                    startRtspLive();
+                    // This runs on the reconnect thread, while startRtspLive and its callees touch
+                    // the page's buttons and resources, so it goes through the Dispatcher.
+                    this.Dispatcher.Invoke(startRtspLive);
                 }
                 else if (recvbytes[0] == (byte)(0x00) && recvbytes[1] == (byte)(0x00) && recvbytes[2] == (byte)(0x00) && recvbytes[3] == (byte)(0x01))
                 {
                     //提示用户断开
-                    MessageBoxX.Message((string)this.FindResource("dl_conn_live_fail"));
+                    this.Dispatcher.Invoke(() => MessageBoxX.Message((string)this.FindResource("dl_conn_live_fail")));
                 }
             }
         }

@@ -55,6 +55,7 @@ namespace Client.Tests
             Assert.Equal(8005, settings.port);
             Assert.Equal(8000, settings.port1);
             Assert.Equal("", settings.password);
+            Assert.Equal("en-us", settings.language);
             Assert.Contains("<SystemSettings>", File.ReadAllText(file));
         }
 

@@ -50,6 +50,7 @@ namespace CALVATO.lib
             process.Start();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Close();
             return output;
         }
     }
