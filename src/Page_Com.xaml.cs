@@ -876,8 +876,17 @@ namespace CALVATO
 
                 // The stored times are parsed and shown again as HH:mm so they compare as plain
                 // strings with the current time.
-                String startTime = DateTime.Parse(OpenTime.Value).ToString("HH:mm");
-                String closeTime = DateTime.Parse(CloseTime.Value).ToString("HH:mm");
+                String startTime, closeTime;
+                try
+                {
+                    startTime = DateTime.Parse(OpenTime.Value).ToString("HH:mm");
+                    closeTime = DateTime.Parse(CloseTime.Value).ToString("HH:mm");
+                }
+                catch
+                {
+                    // A time the control holds as text it cannot parse fires nothing.
+                    return;
+                }
                 //当时间到了开机时间
                 if (time.Equals(startTime))
                 {

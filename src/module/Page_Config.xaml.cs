@@ -421,9 +421,8 @@ namespace CALVATO.module
                     remotePanel.Visibility = Visibility.Collapsed;
                 }
 
-                // The safe panel appears only when safe equals exactly 100000. Any other value
-                // hides it.
-                if (result.safe == 100000)
+                // The safe panel appears when the device reports safe as 0 or 1; -1 hides it.
+                if (result.safe > -1)
                 {
                     safeSwitch.Tag = result.safe;
                     setSwitchBtnUI(safeSwitch, result.safe);
@@ -436,14 +435,14 @@ namespace CALVATO.module
 
                 // The hotspot/4G panel is shown for Wi-Fi names that contain "4G", or whose second
                 // '_'-separated part is one of the listed codes, compared without case.
-                String[] wifis = Page_ConnectDevice.deviceInfo.wifi.Split('_');
-                if (Page_ConnectDevice.deviceInfo.wifi.Contains("4G") || (wifis.Length > 1 && (wifis[1].ToLower().Equals("130") || wifis[1].ToLower().Equals("160") || wifis[1].ToLower().Equals("190") || wifis[1].ToLower().Equals("20493m"))))
+                String[] wifis = selectedDevice.name.Split('_');
+                if (selectedDevice.name.Contains("4G") || (wifis.Length > 1 && (wifis[1].ToLower().Equals("130") || wifis[1].ToLower().Equals("160") || wifis[1].ToLower().Equals("190") || wifis[1].ToLower().Equals("20493m"))))
                 {
                     hotspotSwitch.Tag = result.hotspot;
                     setSwitchBtnUI(hotspotSwitch, result.hotspot);
                     g4Switch.Tag = result.g4;
                     setSwitchBtnUI(g4Switch, result.g4);
-                    hotspot_name.Content = Page_ConnectDevice.deviceInfo.wifi;
+                    hotspot_name.Content = selectedDevice.name;
                     this.networkSwitchPanel.Visibility = Visibility.Visible;
                 }
                 else

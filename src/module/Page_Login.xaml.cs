@@ -102,6 +102,7 @@ namespace CALVATO.module
                 var streamReader = new StreamReader(response.GetResponseStream());
 
                 String strResponse = streamReader.ReadToEnd();
+                response.Close();
                 RootObject root = JsonConvert.DeserializeObject<RootObject>(strResponse);
 
                 // Any non-200 code, or a body that does not parse, is treated as a failed login;
@@ -146,6 +147,7 @@ namespace CALVATO.module
                 var response = (HttpWebResponse)httpWebRequest.GetResponse();
                 var streamReader = new StreamReader(response.GetResponseStream());
                 String strResponse = streamReader.ReadToEnd();
+                response.Close();
 
                 RootObject root = JsonConvert.DeserializeObject<RootObject>(strResponse);
 
@@ -269,9 +271,8 @@ namespace CALVATO.module
                                 user.password = unprotectValue(line);
                                 break;
                             case 2:
-                                // A non-numeric line throws here; the empty catch then keeps
-                                // whatever fields were already read. The reader is not closed on
-                                // that path.
+                                // A non-numeric line throws here; the catch then keeps whatever
+                                // fields were already read and closes the reader.
                                 serviceSel.SelectedIndex = Convert.ToInt16(line);
                                 break;
                             case 3:
@@ -284,7 +285,10 @@ namespace CALVATO.module
 					}
                     sr.Close();
                 }
-                catch {}
+                catch
+                {
+                    sr.Close();
+                }
             }
 
         }

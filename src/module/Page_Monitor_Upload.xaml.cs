@@ -97,9 +97,9 @@ namespace CALVATO.module
             }
             else
             {
-                // Shown directly from the callback thread, unlike the success branch which goes
-                // through the Dispatcher.
-                MessageBoxX.Message(this.FindResource("dl_conn_fail_tip").ToString(), null);
+                // Like the success branch, this goes through the Dispatcher, since the callback runs
+                // on the worker's thread.
+                this.Dispatcher.BeginInvoke(new Action(() => { MessageBoxX.Message(this.FindResource("dl_conn_fail_tip").ToString(), null); }));
             }
             // Runs for success and failure alike, so the button always comes back once the worker
             // reports completion.

@@ -175,7 +175,7 @@ namespace CALVATO.module
                     // read again.
                     this.isRuning = !this.isRuning;
                     this.Dispatcher.BeginInvoke(new Action(() => {
-                        this.btn_StartStop.changed(false, false);
+                        this.btn_StartStop.changed(true, this.isRuning);
                     }), new object[0]);
                 }
                 else if (backObj.command == Commands.pause || backObj.command == Commands.unPause)
@@ -194,9 +194,9 @@ namespace CALVATO.module
                 else if (backObj.command == Commands.delete)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() => {
-                        // This removes the item at positionX when the reply arrives. If another
-                        // command changes positionX before then, a different item is removed.
-                        this.videoList.RemoveAt(this.selectedDevice.positionX);
+                        // This removes the row confirmed for deletion when the reply arrives, even
+                        // if another command has changed positionX meanwhile.
+                        this.videoList.RemoveAt(this.deletingRow);
                     }), new object[0]);
                 }
                 else if (backObj.command == Commands.clear)
@@ -212,10 +212,18 @@ namespace CALVATO.module
                     this.Dispatcher.BeginInvoke(new Action(() => {
                         this.uploadProgress.Value = 0.0;
                         this.progressLabel.Content = FindResource("dl_update_list_success") + "";
-                        
+                        // The device now holds the list in this order, so each item's index, sent
+                        // to play it, is its position again.
+                        for (int i = 0; i < this.videoList.Count; i++)
+                        {
+                            this.videoList[i].index = i;
+                        }
+                        this.FilelistBox.Items.Refresh();
                     }), new object[0]);
                     enableOther();
-                    MessageBoxX.Message(this.FindResource("dl_save_success").ToString(),null);
+                    this.Dispatcher.BeginInvoke(new Action(() => {
+                        MessageBoxX.Message(this.FindResource("dl_save_success").ToString(),null);
+                    }), new object[0]);
                 }
                 else if (backObj.command == Commands.sendSoftware)
                 {
@@ -265,7 +273,9 @@ namespace CALVATO.module
             else
             {
                 enableOther();
-                App.ShowError(FindResource("dl_conn_fail_tip")+"");
+                this.Dispatcher.BeginInvoke(new Action(() => {
+                    App.ShowError(FindResource("dl_conn_fail_tip")+"");
+                }), new object[0]);
             }
         }
 
@@ -305,7 +315,7 @@ namespace CALVATO.module
         private void btn_ChangeRun(object sender, RoutedEventArgs e)
         {
             this.btn_StartStop.changed(false, false);
-            SocketWorker worker = new SocketWorker();
+            SocketWorker worker = newSocketWorker();
             if ((bool)e.OriginalSource)
             {
                 worker.start(this.selectedDevice);
@@ -589,6 +599,11 @@ namespace CALVATO.module
             }
         }
 
+        /// <summary>
+        /// The row whose deletion waits for the device's reply; positionX may change meanwhile.
+        /// </summary>
+        private int deletingRow;
+
         private void btn_ItemDelete_Click(object sender, RoutedEventArgs e)
         {
             int index = findItemIndex((int)(sender as Button).Tag);
@@ -600,6 +615,7 @@ namespace CALVATO.module
             {
                 SocketWorker worker = newSocketWorker();
                 this.selectedDevice.positionX = index;
+                this.deletingRow = index;
                 worker.deleteVideo(this.selectedDevice);
             }
         }
@@ -661,8 +677,8 @@ namespace CALVATO.module
                     {
                         return;
                     }
-                    // This uses the item's stored index, not its current position. After
-                    // reordering, the two can differ, so a double click can play a different item.
+                    // This uses the item's stored index, its position on the device: a reorder
+                    // changes it only once the list is saved.
                     int index = playListItem.index;
                     if (index < 0 || index >= videoList.Count)
                     {

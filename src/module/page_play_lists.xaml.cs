@@ -145,7 +145,7 @@ namespace CALVATO.module
                             // The local copy shares the list's name; it is deleted only if the
                             // resolved path stays inside the application folder, so a name like
                             // "..\x" touches nothing outside.
-                            string target = System.IO.Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + this.dataList[selectedDevice.positionX].name);
+                            string target = System.IO.Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + this.dataList[deletingRow].name);
                             if (target.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
                             {
                                 System.IO.File.Delete(target);
@@ -154,10 +154,10 @@ namespace CALVATO.module
                         catch { }
 
                         // The row is removed after the file step, because the name is read from
-                        // the row at that same position.
-                        if (selectedDevice.positionX < this.dataList.Count)
+                        // the row at that same position, the one confirmed for deletion.
+                        if (deletingRow < this.dataList.Count)
                         {
-                            this.dataList.RemoveAt(selectedDevice.positionX);
+                            this.dataList.RemoveAt(deletingRow);
                         }
                     }));
                 }
@@ -215,6 +215,11 @@ namespace CALVATO.module
             sworker.setListUse(selectedDevice);
         }
 
+        /// <summary>
+        /// The row whose deletion waits for the device's reply; positionX may change meanwhile.
+        /// </summary>
+        private int deletingRow;
+
         private void btn_ItemDelete_Click(object sender, RoutedEventArgs e)
         {
             int index = findItemIndex((int)(sender as Button).Tag);
@@ -230,6 +235,7 @@ namespace CALVATO.module
                 SocketWorker sworker = new SocketWorker();
                 sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
                 selectedDevice.positionX = index;
+                deletingRow = index;
                 sworker.deleteIndexList(selectedDevice);
             }
 

@@ -128,7 +128,10 @@ namespace CALVATO.module
                         enableOther();
                     }));
                 }
-                MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString(), null);
+                this.Dispatcher.BeginInvoke(new System.Action(delegate
+                {
+                    MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString(), null);
+                }));
             }
         }
 

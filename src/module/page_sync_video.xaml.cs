@@ -190,8 +190,9 @@ namespace CALVATO.module
                         btn_ListRefresh.IsEnabled = true;
                     }));
                 }
-                // Any failed command, not only a list refresh, shows the connection error.
-                App.ShowError(FindResource("dl_conn_fail_tip").ToString());
+                // Any failed command, not only a list refresh, shows the connection error, through
+                // the Dispatcher since this runs on the worker's thread.
+                this.Dispatcher.BeginInvoke(new Action(() => App.ShowError(FindResource("dl_conn_fail_tip").ToString())));
             }
         }
 
@@ -218,6 +219,7 @@ namespace CALVATO.module
                 if (data != null)
                 {
                     videoList.Clear();
+                    notExistIndex.Clear();
                     List<PlayListItem> list = data as List<PlayListItem>;
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -441,6 +443,11 @@ namespace CALVATO.module
             // Tag holds the item's index, which matches its position because readListComplete
             // numbers items in order.
             int index = (int)(sender as Button).Tag;
+            // The player holds the file it has loaded, so it lets go of it first.
+            if (index == currentPlaying)
+            {
+                mediaPlayer.Close();
+            }
             System.IO.File.Delete(SaveSyncVideo.getPath(videoList[index].name));
             videoList[index].exist = false;
         }
@@ -461,22 +468,37 @@ namespace CALVATO.module
                 // twice.
                 dispatcherTimer.Tick -= dispatcherTimer_Tick;
                 dispatcherTimer.Tick += dispatcherTimer_Tick;
-                // Times are compared at minute precision, so the timer ticks once every 60
-                // seconds.
-                dispatcherTimer.Interval = new TimeSpan(0, 0, 60);
+                // Times are compared at minute precision and acted on once per minute; the timer
+                // ticks every 30 seconds, so a late tick skips no minute.
+                dispatcherTimer.Interval = new TimeSpan(0, 0, 30);
                 dispatcherTimer.Start();
             }
             switchTimeBtn.changed(false, false);
         }
+
+        private String lastTickTime;
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             if (isOpenTime)
             {
                 String now = DateTime.Now.ToString("HH:mm");
-                // DateTime.Parse throws if the time control holds text it cannot parse.
-                String open = DateTime.Parse(OpenTime.Value).ToString("HH:mm");
-                String close = DateTime.Parse(CloseTime.Value).ToString("HH:mm");
+                if (now.Equals(lastTickTime))
+                {
+                    return;
+                }
+                lastTickTime = now;
+                String open, close;
+                try
+                {
+                    open = DateTime.Parse(OpenTime.Value).ToString("HH:mm");
+                    close = DateTime.Parse(CloseTime.Value).ToString("HH:mm");
+                }
+                catch
+                {
+                    // A time the control holds as text it cannot parse fires nothing.
+                    return;
+                }
                 if (now.Equals(open))
                 {
                     newSocketWorker().start(selectedDevice);

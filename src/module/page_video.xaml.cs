@@ -122,16 +122,21 @@ namespace CALVATO.module
                     {
                         this.uploadProgress.Value = 0;
                     }));
-                    // Each finished upload starts the next queued file.
+                    // Each finished upload starts the next queued file; the buttons come back
+                    // only when the queue is empty.
                     checkLessFile();
+                    return;
                 }
 
             }
             else
             {
-                MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString(), null);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString(), null);
+                }));
             }
-            // Runs after every result, success or failure.
+            // Runs after every result, success or failure, but a finished upload.
             enableOther();
         }
 
@@ -308,7 +313,11 @@ namespace CALVATO.module
             }
             else
             {
-                // A failed transcode drops that file with no message and moves on to the next one.
+                // A failed transcode drops that file with a message and moves on to the next one.
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    MessageBoxX.Message(this.FindResource("dl_transcode_failed").ToString(), null);
+                }));
                 checkLessFile();
             }
         }

@@ -133,8 +133,9 @@ namespace CALVATO.view
                         if(image.Tag != null)
                         {
                             image.Visibility = Visibility.Visible;
-                            // The handler is added on every call, so marking the same row red
-                            // twice makes one click run the callback twice.
+                            // Removed before it is added, so marking the same row red twice
+                            // still runs the callback once a click.
+                            image.MouseLeftButtonDown -= Retry;
                             image.MouseLeftButtonDown += Retry;
                         }
                     }
