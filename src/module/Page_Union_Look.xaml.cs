@@ -98,9 +98,11 @@ namespace CALVATO.module
                             {
                                 btn_StartStop.changed(true, true);
                             }
-                            // The background box is set to Normal after the page has loaded, so
-                            // this raises a notWhite command to every unit.
+                            // The background box is set to Normal after the page has loaded;
+                            // pageLoaded is cleared meanwhile, so no command goes to the units.
+                            pageLoaded = false;
                             whiteBg.SelectedIndex = 1;
+                            pageLoaded = true;
                         });
                     }
                 };
@@ -732,14 +734,14 @@ namespace CALVATO.module
                             ProgressBarUtil.SetProgressBar(progressPanel, progressbarKey, 30);
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
+                                // The panel is cleared once, before the loop, so every unit's bar
+                                // stays drawn.
+                                ProgressBarUtil.ClearAllProgress(progressPanel);
                                 for (int i = 1; i <= unionData.row; i++)
                                 {
                                     for (int j = 1; j <= unionData.column; j++)
                                     {
                                         SsdpDevice device = unionData.devices[((i - 1) * unionData.column) + (j - 1)];
-                                        // The panel is cleared inside the loop, so only the last
-                                        // unit's bar stays drawn.
-                                        ProgressBarUtil.ClearAllProgress(progressPanel);
                                         OpenReversibleMask(device.name);
                                         String deviceBarKey = device.name + normalBarName;
                                         String operateName = this.FindResource("onekey_reset").ToString() + "_" + device.name;
@@ -1481,6 +1483,11 @@ namespace CALVATO.module
         /// </summary>
         private void one_key_reset_Click(object sender, RoutedEventArgs e)
         {
+            // A group without a master has no unit to stop, so nothing is reset.
+            if (unionData.mastDevice == null)
+            {
+                return;
+            }
             // The flag must be set before the stop reply comes back, since the callback only
             // handles stop, start and configMasks for a reset while it is true.
             isOneKeyReset = true;
@@ -1491,7 +1498,6 @@ namespace CALVATO.module
             screenCorrectPop.IsOpen = false;
             ProgressBarUtil.ClearAllProgress(progressPanel);
 
-            // unionData.mastDevice must not be null here, otherwise reading its name throws.
             SsdpDevice device = unionData.mastDevice;
             String progressbarKey = device.name + normalBarName;
             String operateName = this.FindResource("onekey_reset").ToString() + "_" + device.name;

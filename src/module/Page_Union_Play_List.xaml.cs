@@ -124,16 +124,16 @@ namespace CALVATO.module {
                             // up by position. Any exception is swallowed, so the device-side
                             // removal still runs.
                             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-                            string localPath = System.IO.Path.GetFullPath(baseDir + dataList[this.selectedDevice.positionX].name);
+                            string localPath = System.IO.Path.GetFullPath(baseDir + dataList[this.deletingRow].name);
                             // Only files that resolve inside the application folder are deleted. A
                             // name such as "..\x" is skipped.
                             if(isInsideFolder(baseDir, localPath))
                                 System.IO.File.Delete(localPath);
                         } catch { }
                         //删除服务器端列表
-                        if(this.selectedDevice.positionX < this.dataList.Count) {
-                            this.unionDataList.Remove(this.dataList[this.selectedDevice.positionX]);
-                            this.dataList.RemoveAt(this.selectedDevice.positionX);
+                        if(this.deletingRow < this.dataList.Count) {
+                            this.unionDataList.Remove(this.dataList[this.deletingRow]);
+                            this.dataList.RemoveAt(this.deletingRow);
                         }
                     }));
                 }
@@ -171,7 +171,9 @@ namespace CALVATO.module {
                     }));
                 }
                 else
-                    MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString());
+                    Dispatcher.BeginInvoke(new Action(delegate () {
+                        MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString());
+                    }));
             }
         }
 
@@ -194,6 +196,11 @@ namespace CALVATO.module {
             worker.setListUse(this.selectedDevice);
         }
 
+        /// <summary>
+        /// The row whose deletion waits for the device's reply; positionX may change meanwhile.
+        /// </summary>
+        private int deletingRow;
+
         private void btn_ItemDelete_Click(object sender, RoutedEventArgs e) {
             //不可删除空列表Default0
             int index = findItemIndex((int)(sender as Button).Tag);
@@ -204,6 +211,7 @@ namespace CALVATO.module {
                 var worker = new SocketWorker();
                 worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(this.socketWorkerCallBack);
                 this.selectedDevice.positionX = index;
+                this.deletingRow = index;
                 worker.deleteIndexList(this.selectedDevice);
             }
 

@@ -44,19 +44,20 @@ namespace CALVATO.module {
         }
 
         /// <summary>
-        /// Swaps the field to the caller's collection. The duplicate-name check and the save that
-        /// follow use this collection.
+        /// Takes the caller's collection of group lists, against which a new list's name is
+        /// checked; the files shown, edited and saved stay in deviceDataList.
         /// </summary>
         public void SetDeviceUnionPlayList(ObservableCollection<PlayListItem> dataList) {
-            deviceDataList = dataList;
+            deviceUnionPlayList = dataList;
         }
+        private ObservableCollection<PlayListItem> deviceUnionPlayList = new ObservableCollection<PlayListItem>();
 
         string unionPlayListBasePath= AppDomain.CurrentDomain.BaseDirectory + "/UnionPlayList/";
         private void ReadLocalUnionPlayList() {
             if(System.IO.Directory.Exists(unionPlayListBasePath)) {
                 var filePaths = System.IO.Directory.EnumerateFiles(unionPlayListBasePath);
                 foreach(var item in filePaths) {
-                    var fileName = item.Substring(unionPlayListBasePath.Length + 1);
+                    var fileName = item.Substring(unionPlayListBasePath.Length);
                     var di = new PlayListItem() { name = fileName };
                     localUnionDataList.Add(di);
                 }
@@ -194,7 +195,7 @@ namespace CALVATO.module {
                 //替换特殊字符
                 serverFileName = serverFileName.Replace(" ", "_") + ".txt";
                 //查重
-                foreach(var item in deviceDataList) {
+                foreach(var item in deviceUnionPlayList) {
                     // Compared after prefixing, replacing spaces and adding the extension, so the
                     // match is against the final file name.
                     if(item.name.Equals(serverFileName)) {
@@ -204,7 +205,7 @@ namespace CALVATO.module {
                 }
             }
             //写入本地文件
-            string pathInServer = new UploadManage().writeToListFile(isEdit ? deviceDataList : new ObservableCollection<PlayListItem>(), serverFileName, unionPlayListBasePath);
+            string pathInServer = new UploadManage().writeToListFile(deviceDataList, serverFileName, unionPlayListBasePath);
             //上传列表文件
             ProgressBarUtil.ClearAllProgress(progressPanel);
             ProgressBarUtil.DrawClearBtn(progressPanel);

@@ -173,10 +173,9 @@ namespace CALVATO.module
             String name = unionName.Text.Replace(',', '_').Trim();
             int isTop = firstIsTop == true ? 1 : 0;
             collectUnion();
-            // Because collectUnion stores one entry per cell, this count is the number of grid
-            // cells, not the number of assigned devices; a 1x1 grid is rejected while a larger
-            // grid with no devices placed passes.
-            if (string.IsNullOrEmpty(name) || row < 1 || column < 1 || unionDevice.Count <= 1)
+            // collectUnion stores one entry per cell, empty cells as placeholders with no name, so
+            // only the named entries count as placed devices; a group needs at least two.
+            if (string.IsNullOrEmpty(name) || row < 1 || column < 1 || unionDevice.FindAll(d => !string.IsNullOrEmpty(d.name)).Count <= 1)
             {
                 MessageBoxX.Message(this.FindResource("dl_data_notfull").ToString(), null);
                 return;
@@ -356,8 +355,12 @@ namespace CALVATO.module
             {
                 return;
             }
-            // No collectUnion here, so resizing redraws from the last collected list and reflows
-            // devices in row-major order into the new shape.
+            // The cells are collected first, so placements made since the last collect survive
+            // and reflow in row-major order into the new shape.
+            if (canDrawUnion && unionWrap != null)
+            {
+                collectUnion();
+            }
             drawUnion();
 
         }
@@ -371,6 +374,10 @@ namespace CALVATO.module
             catch
             {
                 return;
+            }
+            if (canDrawUnion && unionWrap != null)
+            {
+                collectUnion();
             }
             drawUnion();
         }
