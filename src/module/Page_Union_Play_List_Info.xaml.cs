@@ -21,6 +21,8 @@ namespace CALVATO.module {
         public static bool isEdit = false;
         //展示中的列表
         private ObservableCollection<PlayListItem> deviceDataList = new ObservableCollection<PlayListItem>();
+        //the group lists a new list's name is checked against
+        private ObservableCollection<PlayListItem> deviceUnionPlayList = new ObservableCollection<PlayListItem>();
         //本地待选列表
         private ObservableCollection<PlayListItem> localUnionDataList = new ObservableCollection<PlayListItem>();
         SsdpDevice selectedDevice;
@@ -50,7 +52,6 @@ namespace CALVATO.module {
         public void SetDeviceUnionPlayList(ObservableCollection<PlayListItem> dataList) {
             deviceUnionPlayList = dataList;
         }
-        private ObservableCollection<PlayListItem> deviceUnionPlayList = new ObservableCollection<PlayListItem>();
 
         string unionPlayListBasePath= AppDomain.CurrentDomain.BaseDirectory + "/UnionPlayList/";
         private void ReadLocalUnionPlayList() {
