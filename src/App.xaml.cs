@@ -15,13 +15,13 @@ namespace CALVATO
         /// <summary>
         /// If a WPF list binds to this collection, change it only on the UI thread.
         /// </summary>
-        public ObservableCollection<FlieItemNotify> data_FileList = new ObservableCollection<FlieItemNotify>();
+        public ObservableCollection<FileItemNotify> data_FileList = new ObservableCollection<FileItemNotify>();
         /// <summary>
         /// BaseDirectory already ends with a path separator, so plain concatenation puts
         /// playlist.txt in the application folder.
         /// </summary>
         public string stFilePath = AppDomain.CurrentDomain.BaseDirectory + "playlist.txt";
-        public FlieItemNotify addItem;
+        public FileItemNotify addItem;
         public bool MainWindow_IsConnected = false;
         public bool MainWindow_IsSwitchOn = false;
         public string[] openTime;
@@ -30,7 +30,7 @@ namespace CALVATO
         public bool isEvroBex;
         public bool isSyletiaLab;
     }
-    public class FlieItemNotify : INotifyPropertyChanged
+    public class FileItemNotify : INotifyPropertyChanged
     {
         private string _fileName;
         private string _fileSize;
@@ -139,7 +139,7 @@ namespace CALVATO
         }
     }
 
-    class LongTimeTaskAbc : ILongTimeTask
+    class LongTimeTask : ILongTimeTask
     {
         private System.Threading.Thread m_threadWorking = null;
         private WaitingDlg m_dlgWaiting = null;

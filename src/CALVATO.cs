@@ -113,7 +113,7 @@ namespace CALVATO
             {
                 comPage = new Page_Com();
             }
-            MainWindow.mainWIndow.setPage(comPage);
+            MainWindow.mainWindow.setPage(comPage);
         }
         private void openTestLightPage(object sender, RoutedEventArgs e)
         {
@@ -206,7 +206,7 @@ namespace CALVATO
                 _language = value;
                 try
                 {
-                    settingXML.GetElementsByTagName("SystemSettings")[0]["Language"].InnerText = language.ToString();
+                    settingXML.GetElementsByTagName("SystemSettings")[0]["Language"].InnerText = language;
                     settingXML.Save(SETTING_FILE_NAME);
                 }
                 catch
@@ -241,7 +241,7 @@ namespace CALVATO
                 _password = value;
                 try
                 {
-                    settingXML.GetElementsByTagName("SystemSettings")[0]["Password"].InnerText = password.ToString();
+                    settingXML.GetElementsByTagName("SystemSettings")[0]["Password"].InnerText = password;
                     settingXML.Save(SETTING_FILE_NAME);
                 }
                 catch
@@ -257,7 +257,7 @@ namespace CALVATO
                 _password2 = value;
                 try
                 {
-                    settingXML.GetElementsByTagName("SystemSettings")[0]["Password2"].InnerText = password2.ToString();
+                    settingXML.GetElementsByTagName("SystemSettings")[0]["Password2"].InnerText = password2;
                     settingXML.Save(SETTING_FILE_NAME);
                 }
                 catch
@@ -295,7 +295,7 @@ namespace CALVATO
                 _port1 = int.Parse(xnl[0]["ServerPort1"].InnerText);
                 _port2 = int.Parse(xnl[0]["ServerPort2"].InnerText);
                 _deviceType = int.Parse(xnl[0]["deviceType"].InnerText);
-                _language = xnl[0]["Language"].InnerText.ToString();
+                _language = xnl[0]["Language"].InnerText;
             }
             catch
             {
@@ -307,8 +307,8 @@ namespace CALVATO
             }
             // These reads are outside the try, so a missing Password or Password2 node throws to
             // the constructor, which then rebuilds the whole file.
-            _password = xnl[0]["Password"].InnerText.ToString();
-            _password2 = xnl[0]["Password2"].InnerText.ToString();
+            _password = xnl[0]["Password"].InnerText;
+            _password2 = xnl[0]["Password2"].InnerText;
         }
         public void LoadSettingFile()
         {
@@ -444,7 +444,7 @@ namespace CALVATO
         /// </summary>
         private static void InitLoading()
         {
-            loadingDlg = new WaitingDlg(new LongTimeTaskAbc());
+            loadingDlg = new WaitingDlg(new LongTimeTask());
             // Owning it by the main window keeps it above that window and out of the taskbar.
             loadingDlg.Owner = App.Current.MainWindow;
             loadingDlg.ShowInTaskbar = false;
@@ -453,7 +453,7 @@ namespace CALVATO
     public partial class MainWindow : Window
     {
         public static Application_Value application_Value;//软件自身属性
-        public static MainWindow mainWIndow;
+        public static MainWindow mainWindow;
         public CALVATO.component.Update update;
         Page_ConnectDevice page_ConnectDevice; //主页面
         Page_Tool page_Tool;//工具页
@@ -481,7 +481,7 @@ namespace CALVATO
         public MainWindow()
         {
             InitializeComponent();
-            mainWIndow = this;
+            mainWindow = this;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             InitializeValue();
             title = "SyleTia.Lab " + version;
@@ -520,12 +520,12 @@ namespace CALVATO
         private void checkVersion(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // The update check and the union menu are shown only when this flag is set.
-            if (true != application_Value.isSyletiaLab)
+            if (!application_Value.isSyletiaLab)
             {
                 return;
             }
             update = new CALVATO.component.Update();
-            if(update.checkVersion(versionSerialNumber,version)== true)
+            if(update.checkVersion(versionSerialNumber,version))
             {
                 update.Owner = this;
                 update.Show();
@@ -741,7 +741,7 @@ namespace CALVATO
             {
                 // DragMove throws if the left button is no longer pressed when it runs; that case
                 // is ignored.
-                mainWIndow.DragMove();
+                mainWindow.DragMove();
             }
             catch
             {

@@ -339,7 +339,7 @@ namespace CALVATO
         #region 密码验证
         private void passwordChanged(object sender, RoutedEventArgs e)
         {
-            pswErrorLable.Visibility = Visibility.Hidden;
+            pswErrorLabel.Visibility = Visibility.Hidden;
         }
 
         private void confirmPassword(object sender, RoutedEventArgs e)
@@ -373,7 +373,7 @@ namespace CALVATO
             }
             else
             {
-                pswErrorLable.Visibility = Visibility.Visible;
+                pswErrorLabel.Visibility = Visibility.Visible;
                 passwordGrid.Visibility = Visibility.Visible;
                 comGrid.Visibility = Visibility.Collapsed;
             }

@@ -24,7 +24,7 @@ namespace CALVATO
         /// </summary>
         public static DeviceInfo deviceInfo = new DeviceInfo("192.168.2.1","512");
 
-        private SSDPDiscover sSDPDiscover;
+        private SSDPDiscover ssdpDiscover;
         private SSDPDbs ssdpDbs;
 
         public HashSet<string> LANG = new HashSet<string> { "zh-cn", "en-us", "ko-re", "jp-es", "arabic", "german", "russian", "french", "portuguese", "spanish", "zh-tw" };
@@ -42,9 +42,9 @@ namespace CALVATO
             ipConnBtns.Visibility = Visibility.Hidden;
             modelHelpPanel.Visibility= Visibility.Hidden;
 
-            sSDPDiscover = new SSDPDiscover();
-            sSDPDiscover.delegateDeviceFindOver += searchDevicesEnd;
-            sSDPDiscover.delegateDeviceFindProgress += deviceFindProgress;
+            ssdpDiscover = new SSDPDiscover();
+            ssdpDiscover.delegateDeviceFindOver += searchDevicesEnd;
+            ssdpDiscover.delegateDeviceFindProgress += deviceFindProgress;
 
             //加载语言包
             if (!LANG.Contains(MainWindow.settings.language)) {
@@ -133,7 +133,7 @@ namespace CALVATO
                 SocketManage socketManage = new SocketManage();
                 if (socketManage.syncConnectCommand(deviceInfo.wifi, deviceInfo.ip)) {
                     connected = true;
-                    MainWindow.mainWIndow.btn_ShowList_Click(null, null);
+                    MainWindow.mainWindow.btn_ShowList_Click(null, null);
                 }
                 else {
                     MessageBoxX.Message((string)this.FindResource("dl_conn_fail_tip"));
@@ -172,7 +172,7 @@ namespace CALVATO
             waitCircle.Visibility = Visibility.Visible;
             searchProgress.Visibility = Visibility.Visible;
 
-            sSDPDiscover.startDeviceSearch();
+            ssdpDiscover.startDeviceSearch();
             searchProgress.Content = "0%";
         }
 
@@ -188,14 +188,14 @@ namespace CALVATO
             this.Dispatcher.BeginInvoke(new Action(() => {
                 // A Count is never negative, so this branch always runs, including when the list
                 // is empty.
-                if (sSDPDiscover.resultDeviceList.Count >=  0) {
-                    sSDPDiscover.resultDeviceList.Sort((SsdpDevice a, SsdpDevice b) => {
+                if (ssdpDiscover.resultDeviceList.Count >=  0) {
+                    ssdpDiscover.resultDeviceList.Sort((SsdpDevice a, SsdpDevice b) => {
                         return a.name.CompareTo(b.name);
                     });
                     //更新界面列表
-                    this.drawComboBox(sSDPDiscover.resultDeviceList);
+                    this.drawComboBox(ssdpDiscover.resultDeviceList);
                     //保存数据库
-                    ssdpDbs.write(sSDPDiscover.resultDeviceList);
+                    ssdpDbs.write(ssdpDiscover.resultDeviceList);
                 }
 
                 wifiSearch.Visibility = Visibility.Visible;
@@ -250,7 +250,7 @@ namespace CALVATO
                 des = des.Substring(2, des.IndexOf("\n") - 2).Trim();
                 return des;
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 return "";
             }
         }

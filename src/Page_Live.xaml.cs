@@ -18,8 +18,8 @@ namespace CALVATO{
     /// Page_Live.xaml 的交互逻辑
     /// </summary>
     public partial class Page_Live : Page{
-        private Process exep = new Process();
-		private byte[] rtstIP = new byte[4];
+        private Process rtspProcess = new Process();
+		private byte[] rtspIP = new byte[4];
 
 		private int port = 8553;
 
@@ -72,7 +72,7 @@ namespace CALVATO{
                     this.liveGrid.Visibility = Visibility.Visible;
                 }
                 else{
-                    this.pswErrorLable.Visibility = Visibility.Visible;
+                    this.pswErrorLabel.Visibility = Visibility.Visible;
                     this.liveGrid.Visibility = Visibility.Hidden;
                     this.passwordGrid.Visibility = Visibility.Visible;
                 }
@@ -90,9 +90,9 @@ namespace CALVATO{
             if (!this.connectDeviceRtsp()){//检测是否和TV机器连接上
                 return;
             }
-            // This must succeed before rtstIP is filled. Start later uses rtstIP both for the
+            // This must succeed before rtspIP is filled. Start later uses rtspIP both for the
             // helper's arguments and for the device command.
-            if (!this.getServicerIp()) {//通知TV机器要连接它维护的TCP服务, 获取TCP服务IP
+            if (!this.getServiceIp()) {//通知TV机器要连接它维护的TCP服务, 获取TCP服务IP
                 socketRtsp.Close();
                 return;
             }
@@ -127,10 +127,10 @@ namespace CALVATO{
             this.stopRtsp();//确保先关闭原来投屏
             //转换
             int[] iip = new int[4];
-            iip[0] = this.rtstIP[3] << 24;
-            iip[1] = this.rtstIP[2] << 16;
-            iip[2] = this.rtstIP[1] << 8;
-            iip[3] = this.rtstIP[0];
+            iip[0] = this.rtspIP[3] << 24;
+            iip[1] = this.rtspIP[2] << 16;
+            iip[2] = this.rtspIP[1] << 8;
+            iip[3] = this.rtspIP[0];
             int ipNumber = iip[0] + iip[1] + iip[2] + iip[3];
             // The selection rectangle is divided by the system DPI scale, for example 1.5 at 144
             // DPI, before it is given to the helper.
@@ -141,13 +141,13 @@ namespace CALVATO{
             int cy = (int)(ScreenSelect.rectSelected.Height / scale);
 
             //服务器启动的进程
-            this.exep.StartInfo.FileName = System.Windows.Forms.Application.StartupPath.Trim() + "//rtsp//LinXSplit.exe";
+            this.rtspProcess.StartInfo.FileName = System.Windows.Forms.Application.StartupPath.Trim() + "//rtsp//LinXSplit.exe";
             // The arguments are: x y WIDTHxHEIGHT ipNumber port resolutionCode.
-            this.exep.StartInfo.Arguments = Convert.ToString(x) + " " + Convert.ToString(y) + " " + Convert.ToString(cx) + "x" + Convert.ToString(cy) + " " + Convert.ToString(ipNumber) + " " + Convert.ToString(this.port) + " " + this.getResolution();
-            this.exep.StartInfo.CreateNoWindow = true;
-            this.exep.StartInfo.UseShellExecute = false;
+            this.rtspProcess.StartInfo.Arguments = Convert.ToString(x) + " " + Convert.ToString(y) + " " + Convert.ToString(cx) + "x" + Convert.ToString(cy) + " " + Convert.ToString(ipNumber) + " " + Convert.ToString(this.port) + " " + this.getResolution();
+            this.rtspProcess.StartInfo.CreateNoWindow = true;
+            this.rtspProcess.StartInfo.UseShellExecute = false;
             try{
-                this.exep.Start();
+                this.rtspProcess.Start();
                 this.toldDeviceStartRtsp();
             }
             catch {
@@ -160,14 +160,14 @@ namespace CALVATO{
             //通知POV机器开始投屏
             byte[] sendbyte = new byte[10];
             //开始帧
-            sendbyte[0] = (byte)0x09;
-            sendbyte[1] = (byte)0x35;
-            sendbyte[2] = (byte)0xa4;
-            sendbyte[3] = (byte)0x10;
-            sendbyte[4] = this.rtstIP[0];
-            sendbyte[5] = this.rtstIP[1];
-            sendbyte[6] = this.rtstIP[2];
-            sendbyte[7] = this.rtstIP[3];
+            sendbyte[0] = 0x09;
+            sendbyte[1] = 0x35;
+            sendbyte[2] = 0xa4;
+            sendbyte[3] = 0x10;
+            sendbyte[4] = this.rtspIP[0];
+            sendbyte[5] = this.rtspIP[1];
+            sendbyte[6] = this.rtspIP[2];
+            sendbyte[7] = this.rtspIP[3];
             // The port is sent as two bytes, high byte first. For example, 8553 is sent as 0x21
             // and 0x69.
             sendbyte[8] = (byte)(this.port / 256);
@@ -216,13 +216,13 @@ namespace CALVATO{
                     return;
                 }
 
-                if (recvbytes[0] == (byte)(0x01) && recvbytes[1] == (byte)(0x23) && recvbytes[2] == (byte)(0x45) && recvbytes[3] == (byte)(0x67))
+                if (recvbytes[0] == 0x01 && recvbytes[1] == 0x23 && recvbytes[2] == 0x45 && recvbytes[3] == 0x67)
                 {
                     // This runs on the reconnect thread, while startRtspLive and its callees touch
                     // the page's buttons and resources, so it goes through the Dispatcher.
                     this.Dispatcher.Invoke(startRtspLive);
                 }
-                else if (recvbytes[0] == (byte)(0x00) && recvbytes[1] == (byte)(0x00) && recvbytes[2] == (byte)(0x00) && recvbytes[3] == (byte)(0x01))
+                else if (recvbytes[0] == 0x00 && recvbytes[1] == 0x00 && recvbytes[2] == 0x00 && recvbytes[3] == 0x01)
                 {
                     //提示用户断开
                     this.Dispatcher.Invoke(() => MessageBoxX.Message((string)this.FindResource("dl_conn_live_fail")));
@@ -261,9 +261,9 @@ namespace CALVATO{
             try
             {
 				//服务器启动的进程是否终止
-                if (!exep.HasExited)
+                if (!rtspProcess.HasExited)
                 {
-                    exep.Kill();
+                    rtspProcess.Kill();
                 }
                 SocketWorker calvatoWorker = new SocketWorker();
                 // After the stream stops, the device is told to return to normal playback. Any
@@ -278,7 +278,7 @@ namespace CALVATO{
 
         private void passwordChanged(object sender, RoutedEventArgs e)
         {
-            pswErrorLable.Visibility = Visibility.Collapsed;
+            pswErrorLabel.Visibility = Visibility.Collapsed;
         }
 
         //========================
@@ -301,16 +301,16 @@ namespace CALVATO{
         }
 
         //通知TV机器要连接它维护的TCP服务, 获取TCP服务IP
-        private bool getServicerIp()
+        private bool getServiceIp()
         {
             byte[] buffers = new byte[6];
-            byte[] revcbytes = new byte[7];
-            buffers[0] = (byte)(0x05);
-            buffers[1] = (byte)(0x35);
-            buffers[2] = (byte)(0xa4);
-            buffers[3] = (byte)(0x13);
-            buffers[4] = (byte)(0x00);
-            buffers[5] = (byte)(0x00);
+            byte[] recvbytes = new byte[7];
+            buffers[0] = 0x05;
+            buffers[1] = 0x35;
+            buffers[2] = 0xa4;
+            buffers[3] = 0x13;
+            buffers[4] = 0x00;
+            buffers[5] = 0x00;
 
             SocketManage sm = new SocketManage();
             if (!sm.syncConnectCommand(Page_ConnectDevice.deviceInfo.wifi, Page_ConnectDevice.deviceInfo.ip))
@@ -325,7 +325,7 @@ namespace CALVATO{
                 sm.getSocket().Send(buffers, buffers.Length, SocketFlags.None);
 
                 //接受返回数据
-                sm.getSocket().Receive(revcbytes, revcbytes.Length, SocketFlags.None);
+                sm.getSocket().Receive(recvbytes, recvbytes.Length, SocketFlags.None);
 
                 //最后关闭
                 sm.getSocket().Close();
@@ -337,10 +337,10 @@ namespace CALVATO{
             }
             // The device's reply carries the service IPv4 address in bytes 3 to 6. The first three
             // bytes are not checked.
-            rtstIP[0] = revcbytes[3];
-            rtstIP[1] = revcbytes[4];
-            rtstIP[2] = revcbytes[5];
-            rtstIP[3] = revcbytes[6];
+            rtspIP[0] = recvbytes[3];
+            rtspIP[1] = recvbytes[4];
+            rtspIP[2] = recvbytes[5];
+            rtspIP[3] = recvbytes[6];
             return true;
         }
 
@@ -361,8 +361,8 @@ namespace CALVATO{
             bool occupation = false;//false 表示没有占用, true 表示占用
             IPGlobalProperties ipGP = IPGlobalProperties.GetIPGlobalProperties();
             IPEndPoint[] iPEndPoints = ipGP.GetActiveTcpListeners();
-            foreach (IPEndPoint ipGP1 in iPEndPoints) {
-                if (ipGP1.Port == port) {
+            foreach (IPEndPoint endPoint in iPEndPoints) {
+                if (endPoint.Port == port) {
                     occupation = true;
                     break;
                 }

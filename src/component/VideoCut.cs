@@ -65,15 +65,15 @@ namespace CALVATO.component
         private void videoCut_Load(object sender, EventArgs e)
         {
             this.progressBar.Visible = false;
-            MainWindow mainWIndow = MainWindow.mainWIndow;
-            this.Text = mainWIndow.FindResource("dl_video_cut") as string;
-            this.addBtn.Text = mainWIndow.FindResource("dl_open") as string;
-            this.playBtn.Text = mainWIndow.FindResource("dl_play_pause") as string;
-            this.saveBtn.Text = mainWIndow.FindResource("dl_save") as string;
-            this.autoCut.Text = mainWIndow.FindResource("dl_union_cut") as string;
-            this.rowLabel.Text = mainWIndow.FindResource("dl_row") as string;
-            this.columnLabel.Text = mainWIndow.FindResource("dl_column") as string;
-            this.onlyTranscode.Text = mainWIndow.FindResource("dl_compress") as string;
+            MainWindow mainWindow = MainWindow.mainWindow;
+            this.Text = mainWindow.FindResource("dl_video_cut") as string;
+            this.addBtn.Text = mainWindow.FindResource("dl_open") as string;
+            this.playBtn.Text = mainWindow.FindResource("dl_play_pause") as string;
+            this.saveBtn.Text = mainWindow.FindResource("dl_save") as string;
+            this.autoCut.Text = mainWindow.FindResource("dl_union_cut") as string;
+            this.rowLabel.Text = mainWindow.FindResource("dl_row") as string;
+            this.columnLabel.Text = mainWindow.FindResource("dl_column") as string;
+            this.onlyTranscode.Text = mainWindow.FindResource("dl_compress") as string;
 
             progress = new Process();
             if (Environment.Is64BitOperatingSystem)
@@ -103,7 +103,7 @@ namespace CALVATO.component
             ofd.Filter = "(*.mp4;*.avi;*.mov;*.wmv;*.mkv;*.rmvb;*.flv)|*.mp4;*.avi;*.mov;*.wmv;*.mkv;*.rmvb;*.flv";
             ofd.FilterIndex = 1;
             ofd.RestoreDirectory = true;
-            ofd.Title = MainWindow.mainWIndow.FindResource("dl_open") as string;
+            ofd.Title = MainWindow.mainWindow.FindResource("dl_open") as string;
             ofd.Multiselect = false;
             if (ofd.ShowDialog() == DialogResult.OK)
             {
@@ -192,7 +192,7 @@ namespace CALVATO.component
                 sfd.FilterIndex = 1;
                 sfd.FileName = Path.GetFileNameWithoutExtension(this.filename) + "_crop";
                 sfd.RestoreDirectory = true;
-                sfd.Title = MainWindow.mainWIndow.FindResource("dl_save") as string;
+                sfd.Title = MainWindow.mainWindow.FindResource("dl_save") as string;
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
                     this.disableBtn();
@@ -212,7 +212,7 @@ namespace CALVATO.component
             }
             else
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_small_area") as string);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_small_area") as string);
             }
         }
 
@@ -279,7 +279,7 @@ namespace CALVATO.component
             // A 1x1 grid is a single tile, so at least two tiles are required.
             if (row <= 0 || column <= 0 || ((row <= 1) & (column <= 1)))
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_row_column_wrong") as string);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_row_column_wrong") as string);
                 return;
             }
 
@@ -321,11 +321,11 @@ namespace CALVATO.component
         {
             if (result)
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_cut_finish") as string + ": " + filePathRoot);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_cut_finish") as string + ": " + filePathRoot);
             }
             else
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_cut_failed") as string);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_cut_failed") as string);
             }
             this.enableBtn();
         }
@@ -334,11 +334,11 @@ namespace CALVATO.component
         {
             if (result)
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_success") as string + ": " + filePathRoot);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_success") as string + ": " + filePathRoot);
             }
             else
             {
-                MessageBox.Show(MainWindow.mainWIndow.FindResource("dl_fail") as string);
+                MessageBox.Show(MainWindow.mainWindow.FindResource("dl_fail") as string);
             }
             this.enableBtn();
         }

@@ -48,7 +48,7 @@ namespace CALVATO.control
 
         private void btn_LastVideo_Click(object sender, RoutedEventArgs e)
         {
-            trigerEvent(PlayType.LAST);
+            triggerEvent(PlayType.LAST);
         }
 
         /// <summary>
@@ -58,23 +58,23 @@ namespace CALVATO.control
         private void btn_StartVideo_Click(object sender, RoutedEventArgs e)
         {
             if (IsPause) {
-                trigerEvent(PlayType.UNPAUSE);
+                triggerEvent(PlayType.UNPAUSE);
             } else
             {
-                trigerEvent(PlayType.PAUSE);
+                triggerEvent(PlayType.PAUSE);
             }
         }
 
         private void btn_NextVideo_Click(object sender, RoutedEventArgs e)
         {
-            trigerEvent(PlayType.NEXT);
+            triggerEvent(PlayType.NEXT);
         }
 
         /// <summary>
         /// The PlayType travels as the event source, so handlers read it from e.Source or
         /// e.OriginalSource.
         /// </summary>
-        void trigerEvent(PlayType playType) {
+        void triggerEvent(PlayType playType) {
             RoutedEventArgs args = new RoutedEventArgs(PlaySwitchControl.changeEvent,playType);
             RaiseEvent(args);
         }

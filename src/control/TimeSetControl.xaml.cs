@@ -18,7 +18,7 @@ DependencyProperty.Register(
 "Value", typeof(string), typeof(TimeSetControl), new PropertyMetadata("00:00:00"));
 
         // 注册 TabIndex2 属性
-        public static readonly DependencyProperty TabIndexProperty2 =
+        public static readonly DependencyProperty TabIndex2Property =
             DependencyProperty.Register("TabIndex2", typeof(int), typeof(TimeSetControl), new PropertyMetadata(1, TabIndex2PropertyChanged
                 ));
 
@@ -36,23 +36,23 @@ DependencyProperty.Register(
 
         // 声明 TabIndex2 属性的访问器
         public int TabIndex2 {
-            get => (int)GetValue(TabIndexProperty2);
-            set => SetValue(TabIndexProperty2, value);
+            get => (int)GetValue(TabIndex2Property);
+            set => SetValue(TabIndex2Property, value);
         }
 
         // 首先编写静态的回调函数， TabIndex2PropertyChanged
         // 当属性的值发生变化时，Framework会调用该回调函数。
         private static void TabIndex2PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             // 非强制转换，如果转换失败，返回null
-            TimeSetControl csc = d as TimeSetControl;
+            TimeSetControl control = d as TimeSetControl;
             // The six boxes get consecutive tab stops from TabIndex2, e.g. 10 gives 10 to 15. This
             // runs only when the value changes, so the default of 1 is never applied here.
-            csc.text_OpenHour1.TabIndex = csc.TabIndex2;
-            csc.text_OpenHour0.TabIndex = csc.TabIndex2 + 1;
-            csc.text_OpenMin1.TabIndex = csc.TabIndex2 + 2;
-            csc.text_OpenMin0.TabIndex = csc.TabIndex2 + 3;
-            csc.text_OpenSec1.TabIndex = csc.TabIndex2 + 4;
-            csc.text_OpenSec0.TabIndex = csc.TabIndex2 + 5;
+            control.text_OpenHour1.TabIndex = control.TabIndex2;
+            control.text_OpenHour0.TabIndex = control.TabIndex2 + 1;
+            control.text_OpenMin1.TabIndex = control.TabIndex2 + 2;
+            control.text_OpenMin0.TabIndex = control.TabIndex2 + 3;
+            control.text_OpenSec1.TabIndex = control.TabIndex2 + 4;
+            control.text_OpenSec0.TabIndex = control.TabIndex2 + 5;
         }
 
         public string Value {
@@ -63,7 +63,7 @@ DependencyProperty.Register(
                     + text_OpenMin0.Text + ":" + text_OpenSec1.Text + text_OpenSec0.Text;
             }
             set {
-                char[] cs = value.ToString().ToCharArray();
+                char[] cs = value.ToCharArray();
                 // Only an 8-character string is applied; positions 2 and 5 are skipped as
                 // separators, and digits are not checked here.
                 if (cs.Length == 8) {
@@ -82,8 +82,8 @@ DependencyProperty.Register(
         /// digit advances to the next box.
         /// </summary>
         private void textBox_TextChanged(object sender, TextChangedEventArgs e) {
-            if (System.Windows.Input.Keyboard.FocusedElement is UIElement element) {
-                element.MoveFocus(new TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));
+            if (Keyboard.FocusedElement is UIElement element) {
+                element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 
                 //触发事件
                 RoutedEventArgs args = new RoutedEventArgs();
@@ -106,7 +106,7 @@ DependencyProperty.Register(
 
         private void tb_PreviewTextInput(object sender, TextCompositionEventArgs e) {
             //0-9
-            System.Text.RegularExpressions.Regex re = new Regex("[^0-9]+");
+            Regex re = new Regex("[^0-9]+");
             // Input containing any non-digit is rejected.
             e.Handled = re.IsMatch(e.Text);
         }

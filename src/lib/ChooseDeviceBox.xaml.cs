@@ -62,7 +62,7 @@ namespace CALVATO.lib
         {
             if (owner == null)
             {
-                owner = MainWindow.mainWIndow;
+                owner = MainWindow.mainWindow;
             }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {

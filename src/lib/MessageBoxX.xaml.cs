@@ -65,7 +65,7 @@ namespace CALVATO.lib
             bool res = true;
             if (owner == null)
             {
-                owner = MainWindow.mainWIndow;
+                owner = MainWindow.mainWindow;
             }
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -87,7 +87,7 @@ namespace CALVATO.lib
             bool res = true;
             if (owner == null)
             {
-                owner = MainWindow.mainWIndow;
+                owner = MainWindow.mainWindow;
             }
 
             Application.Current.Dispatcher.Invoke(() =>
@@ -109,7 +109,7 @@ namespace CALVATO.lib
 
             if (owner == null)
             {
-                owner = MainWindow.mainWIndow;
+                owner = MainWindow.mainWindow;
             }
 
             Application.Current.Dispatcher.Invoke(() =>

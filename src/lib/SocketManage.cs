@@ -131,7 +131,7 @@ namespace CALVATO.lib
             bool toWrite = false;
             if (string.IsNullOrEmpty(password))
             {
-                password = MessageBoxX.Prompt(MainWindow.mainWIndow.FindResource("dl_connect_device") + ": " + wifiName + ", " + MainWindow.mainWIndow.FindResource("dl_psd"));
+                password = MessageBoxX.Prompt(MainWindow.mainWindow.FindResource("dl_connect_device") + ": " + wifiName + ", " + MainWindow.mainWindow.FindResource("dl_psd"));
                 if (string.IsNullOrEmpty(password))
                 {
                     // A cancelled or empty prompt fails without any message.
@@ -141,7 +141,7 @@ namespace CALVATO.lib
             }
             if (password.Length != 8)
             {
-                MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
+                MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_psd_wrong"));
                 if (!toWrite)
                 {
                     passwordSaved.delete(wifiName + "," + password);
@@ -161,7 +161,7 @@ namespace CALVATO.lib
             }
             if (buffer_rcv[0] != 49)
             {
-                MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
+                MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_psd_wrong"));
                 socket.Close();
                 currentPsd = "";
                 if (!toWrite)
@@ -189,15 +189,15 @@ namespace CALVATO.lib
             var password = passwordSaved.getPassword(wifiName);
             if (string.IsNullOrEmpty(password))
             {
-                password = MessageBoxX.Prompt(MainWindow.mainWIndow.FindResource("dl_connect_device") + ": " + wifiName + ", " + MainWindow.mainWIndow.FindResource("dl_psd"));
+                password = MessageBoxX.Prompt(MainWindow.mainWindow.FindResource("dl_connect_device") + ": " + wifiName + ", " + MainWindow.mainWindow.FindResource("dl_psd"));
                 if (string.IsNullOrEmpty(password))
                 {
-                    MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
+                    MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_psd_wrong"));
                     return "";
                 }
                 if (password.Length != 8)
                 {
-                    MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_psd_wrong"));
+                    MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_psd_wrong"));
                     return "";
                 }
                 currentWifi = wifiName;
@@ -242,7 +242,7 @@ namespace CALVATO.lib
             }
             catch
             {
-                MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_device_closed"));
+                MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_device_closed"));
                 socket.Close();
                 return false;
             }
@@ -251,15 +251,15 @@ namespace CALVATO.lib
             {
                 if (buffer_rcv[3] == (byte)0x01)
                 {
-                    MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_sdcard_unmount"));
+                    MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_sdcard_unmount"));
                 }
                 else if (buffer_rcv[4] == (byte)0x01)
                 {
-                    MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_calvato_not_run"));
+                    MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_calvato_not_run"));
                 }
                 else
                 {
-                    MessageBoxX.Message((string)MainWindow.mainWIndow.FindResource("dl_device_ok"));
+                    MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_device_ok"));
                 }
             }
             socket.Close();

@@ -19,7 +19,7 @@ namespace CALVATO.lib
             fileDialog.FilterIndex = 1;
             fileDialog.RestoreDirectory = true;
             // The title comes from the main window's resources, and a missing key throws.
-            fileDialog.Title = (string)MainWindow.mainWIndow.FindResource("dl_add_file");
+            fileDialog.Title = (string)MainWindow.mainWindow.FindResource("dl_add_file");
             fileDialog.Multiselect = false;
 
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -36,7 +36,7 @@ namespace CALVATO.lib
                 + "|图片-Images(*.BMP;*.JPG;*.GIF;*.PNG)|*.BMP;*.JPG;*.GIF;*.PNG";
             fileDialog.FilterIndex = 1;
             fileDialog.RestoreDirectory = true;
-            fileDialog.Title = (string)MainWindow.mainWIndow.FindResource("dl_add_file");
+            fileDialog.Title = (string)MainWindow.mainWindow.FindResource("dl_add_file");
             fileDialog.Multiselect = true;
 
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -44,7 +44,7 @@ namespace CALVATO.lib
                 // More than 100 picks are rejected outright and return null, the same as cancel.
                 if (fileDialog.FileNames.Length > 100)
                 {
-                    MessageBoxX.Message(MainWindow.mainWIndow.FindResource("dl_too_many_files").ToString(), null);
+                    MessageBoxX.Message(MainWindow.mainWindow.FindResource("dl_too_many_files").ToString(), null);
                     return null;
                 }
                 return fileDialog.FileNames;

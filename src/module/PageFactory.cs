@@ -43,9 +43,9 @@ namespace CALVATO.module
             {
                 page_Login = new Page_Login();
             }
-            // Assumes MainWindow.mainWIndow is already set; navigating before the main window
+            // Assumes MainWindow.mainWindow is already set; navigating before the main window
             // exists fails.
-            MainWindow.mainWIndow.win_Frame.Content = page_Login;
+            MainWindow.mainWindow.win_Frame.Content = page_Login;
 
         }
         /// <summary>
@@ -65,7 +65,7 @@ namespace CALVATO.module
             // Set on every visit because the cached page is reused and the flag must reflect this
             // navigation.
             page_config.fromMainWindow = fromMain;
-            MainWindow.mainWIndow.win_Frame.Content = page_config;
+            MainWindow.mainWindow.win_Frame.Content = page_config;
         }
 
         public Page_Play toPlay(bool fromMain)
@@ -75,7 +75,7 @@ namespace CALVATO.module
             page_paly = new Page_Play();
             page_paly.fromMainWindow = fromMain;
 
-            MainWindow.mainWIndow.win_Frame.Content = page_paly;
+            MainWindow.mainWindow.win_Frame.Content = page_paly;
             return page_paly;
         }
         public Page_Play getPage_Play()
@@ -94,7 +94,7 @@ namespace CALVATO.module
         {
             if (page_paly != null)
             {
-                MainWindow.mainWIndow.win_Frame.Content = page_paly;
+                MainWindow.mainWindow.win_Frame.Content = page_paly;
             }
         }
 
@@ -104,7 +104,7 @@ namespace CALVATO.module
             {
                 page_Play_Lists = new Page_Play_Lists();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_Play_Lists;
+            MainWindow.mainWindow.win_Frame.Content = page_Play_Lists;
 
         }
 
@@ -121,7 +121,7 @@ namespace CALVATO.module
 
             page_Union_Play_List = new Page_Union_Play_List();
 
-            MainWindow.mainWIndow.win_Frame.Content = page_Union_Play_List;
+            MainWindow.mainWindow.win_Frame.Content = page_Union_Play_List;
 
         }
 
@@ -144,13 +144,13 @@ namespace CALVATO.module
             {
                 page_Play_Lists_Info = new Page_Play_Lists_Info();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_Play_Lists_Info;
+            MainWindow.mainWindow.win_Frame.Content = page_Play_Lists_Info;
         }
         public Page_Union_Play_List_Info toUnionPlayListInfo()
         {
             page_Union_Play_List_Info = new Page_Union_Play_List_Info();
 
-            MainWindow.mainWIndow.win_Frame.Content = page_Union_Play_List_Info;
+            MainWindow.mainWindow.win_Frame.Content = page_Union_Play_List_Info;
             return page_Union_Play_List_Info;
         }
         /// <summary>
@@ -159,7 +159,7 @@ namespace CALVATO.module
         /// </summary>
         public void backToUnionPlayListInfo()
         {
-            MainWindow.mainWIndow.win_Frame.Content = page_Union_Play_List_Info;
+            MainWindow.mainWindow.win_Frame.Content = page_Union_Play_List_Info;
         }
         public void clearPlayListsInfo()
         {
@@ -175,7 +175,7 @@ namespace CALVATO.module
             }
             // Set before showing so the reused page opens in the right mode.
             page_Video.isChooseVideo = isChoose;
-            MainWindow.mainWIndow.win_Frame.Content = page_Video;
+            MainWindow.mainWindow.win_Frame.Content = page_Video;
         }
         public void clearVideo()
         {
@@ -195,7 +195,7 @@ namespace CALVATO.module
             {
                 page_union = new Page_Union();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_union;
+            MainWindow.mainWindow.win_Frame.Content = page_union;
 
         }
 
@@ -205,7 +205,7 @@ namespace CALVATO.module
             {
                 page_unionEdit= new Page_Union_Edit();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_unionEdit;
+            MainWindow.mainWindow.win_Frame.Content = page_unionEdit;
         }
         
         public void toUnionLook()
@@ -216,7 +216,7 @@ namespace CALVATO.module
             }
             // Set on each visit to this page, before it is shown.
             lib.SocketManage.needPassword = true;
-            MainWindow.mainWIndow.win_Frame.Content = page_unionLook;
+            MainWindow.mainWindow.win_Frame.Content = page_unionLook;
         }
 
         public void toMonitorUpload()
@@ -225,7 +225,7 @@ namespace CALVATO.module
             {
                 page_Monitor_Upload = new Page_Monitor_Upload();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_Monitor_Upload;
+            MainWindow.mainWindow.win_Frame.Content = page_Monitor_Upload;
         }
 
         public void toSyncVideo()
@@ -234,7 +234,7 @@ namespace CALVATO.module
             {
                 page_Sync_Video= new Page_Sync_Video();
             }
-            MainWindow.mainWIndow.win_Frame.Content = page_Sync_Video;
+            MainWindow.mainWindow.win_Frame.Content = page_Sync_Video;
         }
     }
 }

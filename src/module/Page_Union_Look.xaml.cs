@@ -41,7 +41,7 @@ namespace CALVATO.module
         private bool isDelCorrectPic;
         private String correctPicName = "校准图";
 
-        private SSDPDiscover sSDPDiscover;
+        private SSDPDiscover ssdpDiscover;
         private HashSet<String> checkedDevice;
         private bool hasChange;
         private bool uploadCorrectPicPlayListChanged;
@@ -1271,15 +1271,15 @@ namespace CALVATO.module
             closeCheckPanel.Visibility = Visibility.Visible;
             btn_CloseCheck.IsEnabled = true;
             checkProcessLabel.Content = "0%";
-            if (this.sSDPDiscover == null)
+            if (this.ssdpDiscover == null)
             {
-                this.sSDPDiscover = new SSDPDiscover();
-                this.sSDPDiscover.delegateDeviceFindOver += searchDevicesEnd;
-                this.sSDPDiscover.delegateDeviceFindProgress += deviceFindProgress;
+                this.ssdpDiscover = new SSDPDiscover();
+                this.ssdpDiscover.delegateDeviceFindOver += searchDevicesEnd;
+                this.ssdpDiscover.delegateDeviceFindProgress += deviceFindProgress;
             }
             // A new search starts before the set of found names is cleared; this works only if
             // results come back later than this call.
-            this.sSDPDiscover.startDeviceSearch();
+            this.ssdpDiscover.startDeviceSearch();
             if (this.checkedDevice == null)
             {
                 this.checkedDevice = new HashSet<String>();
@@ -1308,7 +1308,7 @@ namespace CALVATO.module
             {
                 if (!stopCheck)
                 {
-                    foreach (SsdpDevice resultDevice in this.sSDPDiscover.resultDeviceList)
+                    foreach (SsdpDevice resultDevice in this.ssdpDiscover.resultDeviceList)
                     {
                         for (int i = 0; i < unionData.devices.Count; i++)
                         {

@@ -25,7 +25,7 @@ namespace CALVATO.module
         private int column = 3;
         private Boolean firstIsTop = false;
         public static Boolean isEdit = false;
-        SSDPDiscover sSDPDiscover = null;
+        SSDPDiscover ssdpDiscover = null;
         private ObservableCollection<SsdpDevice> sourceDevice = new ObservableCollection<SsdpDevice>();
         private SsdpDevice selectedDevice = null;
         private SsdpDevice masterDevice = null;
@@ -41,9 +41,9 @@ namespace CALVATO.module
             waitCircle.Visibility = Visibility.Hidden;
             searchProgress.Visibility = Visibility.Hidden;
 
-            sSDPDiscover = new SSDPDiscover();
-            sSDPDiscover.delegateDeviceFindOver += new Delegate_DeviceFindOver(searchDevicesEnd);
-            sSDPDiscover.delegateDeviceFindProgress += new Delegate_DeviceFindProgress(deviceFindProgress);
+            ssdpDiscover = new SSDPDiscover();
+            ssdpDiscover.delegateDeviceFindOver += new Delegate_DeviceFindOver(searchDevicesEnd);
+            ssdpDiscover.delegateDeviceFindProgress += new Delegate_DeviceFindProgress(deviceFindProgress);
             devicelistBox.ItemsSource = this.sourceDevice;
         }
 
@@ -123,15 +123,15 @@ namespace CALVATO.module
             {
                 // A Count is never negative, so this always runs and replaces the list even when a
                 // search finds nothing; the sorted result is also written to storage.
-                if (sSDPDiscover.resultDeviceList.Count >= 0)
+                if (ssdpDiscover.resultDeviceList.Count >= 0)
                 {
                     sourceDevice.Clear();
-                    sSDPDiscover.resultDeviceList.Sort((a, b) => { return a.name.CompareTo(b.name); });
-                    foreach (SsdpDevice device in sSDPDiscover.resultDeviceList)
+                    ssdpDiscover.resultDeviceList.Sort((a, b) => { return a.name.CompareTo(b.name); });
+                    foreach (SsdpDevice device in ssdpDiscover.resultDeviceList)
                     {
                         sourceDevice.Add(device);
                     }
-                    ssdpDbs.write(sSDPDiscover.resultDeviceList);
+                    ssdpDbs.write(ssdpDiscover.resultDeviceList);
                 }
                 wifiSearch.Visibility = Visibility.Visible;
                 waitCircle.Visibility = Visibility.Hidden;
@@ -149,7 +149,7 @@ namespace CALVATO.module
             wifiSearch.Visibility = Visibility.Hidden;
             waitCircle.Visibility = Visibility.Visible;
             searchProgress.Visibility = Visibility.Visible;
-            sSDPDiscover.startDeviceSearch();
+            ssdpDiscover.startDeviceSearch();
             searchProgress.Content = ("0%");
             
         }
