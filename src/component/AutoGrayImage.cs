@@ -50,21 +50,21 @@ namespace CALVATO.component
             new PropertyMetadata(null, OnSourceChanged));
         static void OnSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            AutoGrayImage mySelf = sender as AutoGrayImage;
-            if (null == mySelf)
+            AutoGrayImage image = sender as AutoGrayImage;
+            if (null == image)
                 return;
 
-            if (null == mySelf.Source)
-                mySelf.DisabledSource = null;
+            if (null == image.Source)
+                image.DisabledSource = null;
             else
             {
                 // Gray8 drops alpha, so the original image as opacity mask keeps transparent areas
                 // transparent.
-                mySelf.DisabledSource = new FormatConvertedBitmap(mySelf.Source, System.Windows.Media.PixelFormats.Gray8, null, 0);
-                mySelf.OpacityMask = new ImageBrush(mySelf.Source);
+                image.DisabledSource = new FormatConvertedBitmap(image.Source, PixelFormats.Gray8, null, 0);
+                image.OpacityMask = new ImageBrush(image.Source);
             }
             // Reapply the current enabled state so the new source shows at once.
-            mySelf.OnIsEnabledChanged(mySelf, new DependencyPropertyChangedEventArgs());
+            image.OnIsEnabledChanged(image, new DependencyPropertyChangedEventArgs());
         }
     }
 }

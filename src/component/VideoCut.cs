@@ -14,7 +14,7 @@ namespace CALVATO.component
         /// Helper form hosted inside panel1; it draws the selection square over the video.
         /// </summary>
         VideoCutHelper videoCutHelper;
-        private Process progress;
+        private Process mplayer;
         private string filename;
         private delegate void NoParamDelegate();
         /// <summary>
@@ -45,11 +45,11 @@ namespace CALVATO.component
         /// </summary>
         private void VideoCut_FormClosed(object sender, FormClosedEventArgs e)
         {
-            if (this.progress != null)
+            if (this.mplayer != null)
             {
                 try
                 {
-                    this.progress.Kill();
+                    this.mplayer.Kill();
                 }
                 catch
                 {
@@ -61,7 +61,7 @@ namespace CALVATO.component
         /// <summary>
         /// Source pixels per displayed pixel; stays 1 until a file is opened.
         /// </summary>
-        double bilv = 1;
+        double ratio = 1;
         private void videoCut_Load(object sender, EventArgs e)
         {
             this.progressBar.Visible = false;
@@ -75,20 +75,20 @@ namespace CALVATO.component
             this.columnLabel.Text = mainWindow.FindResource("dl_column") as string;
             this.onlyTranscode.Text = mainWindow.FindResource("dl_compress") as string;
 
-            progress = new Process();
+            mplayer = new Process();
             if (Environment.Is64BitOperatingSystem)
             {
-                progress.StartInfo.FileName = Application.StartupPath.Trim() + @"//ffmpeg-latest-win64-static//bin//mplayer.exe";
+                mplayer.StartInfo.FileName = Application.StartupPath.Trim() + @"//ffmpeg-latest-win64-static//bin//mplayer.exe";
             }
             else
             {
-                progress.StartInfo.FileName = Application.StartupPath.Trim() + @"//ffmpeg-latest-win32-static//bin//mplayer.exe";
+                mplayer.StartInfo.FileName = Application.StartupPath.Trim() + @"//ffmpeg-latest-win32-static//bin//mplayer.exe";
             }
-            progress.StartInfo.CreateNoWindow = true;         // 不显示dos程式执行视窗  
-            progress.StartInfo.UseShellExecute = false;       // 是否使用操作系统shell启动   
-            progress.StartInfo.RedirectStandardInput = true;  // 接受来自调用程式的输入资讯
-            progress.StartInfo.RedirectStandardOutput = true; // 由调用程式获取输出资讯 
-            progress.StartInfo.RedirectStandardError = true;  // 重定向标准错误输出
+            mplayer.StartInfo.CreateNoWindow = true;         // 不显示dos程式执行视窗  
+            mplayer.StartInfo.UseShellExecute = false;       // 是否使用操作系统shell启动   
+            mplayer.StartInfo.RedirectStandardInput = true;  // 接受来自调用程式的输入资讯
+            mplayer.StartInfo.RedirectStandardOutput = true; // 由调用程式获取输出资讯 
+            mplayer.StartInfo.RedirectStandardError = true;  // 重定向标准错误输出
 
             args = "-quiet -identify -slave -loop 0 ";
             args += @"-nomouseinput -sub-fuzziness 1 ";
@@ -112,10 +112,10 @@ namespace CALVATO.component
                 {
                     // HasExited throws before the first Start, so the first open falls into the
                     // catch and goes on to start.
-                    if (!progress.HasExited)
+                    if (!mplayer.HasExited)
                     {
-                        progress.Kill();
-                        progress.WaitForExit();
+                        mplayer.Kill();
+                        mplayer.WaitForExit();
                     }
                 }
                 catch
@@ -123,23 +123,23 @@ namespace CALVATO.component
                 }
                 try
                 {
-                    progress.StartInfo.Arguments = args + " \"" + filename + "\"";
-                    progress.Start();
+                    mplayer.StartInfo.Arguments = args + " \"" + filename + "\"";
+                    mplayer.Start();
                     //这里;我们要用标准输入流的写入功能，记得设置输入重定向
-                    progress.StandardInput.AutoFlush = true;
-                    progress.StandardInput.WriteLine("get_video_resolution");
+                    mplayer.StandardInput.AutoFlush = true;
+                    mplayer.StandardInput.WriteLine("get_video_resolution");
                     // Skip identify output until the resolution answer. If the player exits first,
                     // ReadLine returns null and the resulting exception is shown by the catch
                     // below.
-                    string temp = progress.StandardOutput.ReadLine();
+                    string temp = mplayer.StandardOutput.ReadLine();
                     while (!temp.StartsWith("ANS_VIDEO_RESOLUTION"))
                     {
-                        temp = progress.StandardOutput.ReadLine();
+                        temp = mplayer.StandardOutput.ReadLine();
                     }
                     // The player keeps writing to both pipes; they are drained from here on so it
                     // never blocks on a full one.
-                    progress.StandardOutput.BaseStream.CopyToAsync(System.IO.Stream.Null);
-                    progress.StandardError.BaseStream.CopyToAsync(System.IO.Stream.Null);
+                    mplayer.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+                    mplayer.StandardError.BaseStream.CopyToAsync(Stream.Null);
                     // Letters go too, so "ANS_VIDEO_RESOLUTION='1280 x 720'" becomes "1280  720";
                     // the double space leaves an empty entry at index 1, hence width at 0 and
                     // height at 2.
@@ -148,18 +148,18 @@ namespace CALVATO.component
                     this.widthS = Convert.ToDouble(info[0]);
                     this.heightS = Convert.ToDouble(info[2]);
                     // Scale the longer side to 665 display pixels, the panel width. Example:
-                    // 1280x720 gives bilv ≈ 1.925 and a 665x374 display.
+                    // 1280x720 gives ratio ≈ 1.925 and a 665x374 display.
                     if (widthS > heightS)
                     {
-                        bilv = widthS / 665;
+                        ratio = widthS / 665;
                     }
                     else
                     {
-                        bilv = heightS / 665;
+                        ratio = heightS / 665;
                     }
                     
-                    endWidth = Convert.ToInt32(widthS / bilv);
-                    endHeight = Convert.ToInt32(heightS / bilv);
+                    endWidth = Convert.ToInt32(widthS / ratio);
+                    endHeight = Convert.ToInt32(heightS / ratio);
                     this.panel1.Size = new Size(endWidth, endHeight);
                     this.videoCutHelper.Size = this.panel1.Size;
                     // isStart true means playing; a mouse down in the helper then pauses first.
@@ -175,7 +175,7 @@ namespace CALVATO.component
         }
         private void playBtn_Click(object sender, EventArgs e)
         {
-            progress.StandardInput.WriteLine("pause");
+            mplayer.StandardInput.WriteLine("pause");
             // Mirrors the player's pause toggle; isNewCut forces a fresh frame capture at the next
             // selection.
             this.videoCutHelper.isStart = !this.videoCutHelper.isStart;
@@ -205,8 +205,8 @@ namespace CALVATO.component
                     // extension stays in front of it.
                     cropObj.resultPath = sfd.FileName + Path.GetExtension(this.filename);
                     // width:height:x:y in source pixels. Convert.ToInt32 rounds halves to even: a
-                    // 200-pixel square at (10,20) with bilv 1.9248 gives 385:385:19:38.
-                    cropObj.crop = Convert.ToInt32(VideoCutHelper.CatchRect.Width * bilv) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.Height * bilv) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.X * bilv) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.Y * bilv);
+                    // 200-pixel square at (10,20) with ratio 1.9248 gives 385:385:19:38.
+                    cropObj.crop = Convert.ToInt32(VideoCutHelper.CatchRect.Width * ratio) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.Height * ratio) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.X * ratio) + ":" + Convert.ToInt32(VideoCutHelper.CatchRect.Y * ratio);
                     transcodeManage.cropVideo(cropObj);
                 }
             }
@@ -277,7 +277,7 @@ namespace CALVATO.component
             { }
             
             // A 1x1 grid is a single tile, so at least two tiles are required.
-            if (row <= 0 || column <= 0 || ((row <= 1) & (column <= 1)))
+            if (row <= 0 || column <= 0 || ((row <= 1) && (column <= 1)))
             {
                 MessageBox.Show(MainWindow.mainWindow.FindResource("dl_row_column_wrong") as string);
                 return;

@@ -83,10 +83,9 @@ namespace CALVATO.component
                 g.DrawRectangle(pen, CatchRect);
                 g.Dispose();
                 pen.Dispose();
-                this.CreateGraphics().Dispose();
-                Graphics copygra = this.CreateGraphics();
-                copygra.DrawImage(boardBmp, new Point(0, 0));
-                copygra.Dispose();
+                Graphics graphics = this.CreateGraphics();
+                graphics.DrawImage(boardBmp, new Point(0, 0));
+                graphics.Dispose();
                 boardBmp.Dispose();
             }
         }

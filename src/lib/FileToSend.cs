@@ -9,7 +9,7 @@ namespace CALVATO.lib
     {
         public string[] Paths { get; set; }
         public byte Type { get; set; }
-        public bool Rcevi { get; set; }
+        public bool Receive { get; set; }
         public byte CountFile { get; set; }
     }
 }

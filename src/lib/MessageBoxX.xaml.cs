@@ -26,7 +26,7 @@ namespace CALVATO.lib
 
             if (!showCancelBtn)
             {
-                btn_Cancle.Visibility = Visibility.Collapsed;
+                btn_Cancel.Visibility = Visibility.Collapsed;
             }
             if (hasInput)
             {

@@ -96,8 +96,8 @@ namespace CALVATO.lib
                     else if (str.Length == 3)
                     {
                         isOpenTime = Convert.ToBoolean(str[0]);
-                        startTime = Convert.ToString(str[1]);
-                        stopTime = Convert.ToString(str[2]);
+                        startTime = str[1];
+                        stopTime = str[2];
                     }
 
                     num++;

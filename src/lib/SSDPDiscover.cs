@@ -146,7 +146,7 @@ namespace CALVATO.lib
 
                     checkDeviceSearchEnd(false);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     socket.Close();
                     isSsdpRun = false;
@@ -179,7 +179,7 @@ namespace CALVATO.lib
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -190,8 +190,8 @@ namespace CALVATO.lib
         private void startTcpSearch()
         {
             //只要内网不是局域网络默认就存在多个网络，比如说：VMware，以太网，还有WIFI。因此总计IP数量不止一个
-            System.Threading.ThreadPool.SetMinThreads(200, 150);
-            System.Threading.ThreadPool.SetMaxThreads(300, 200);
+            ThreadPool.SetMinThreads(200, 150);
+            ThreadPool.SetMaxThreads(300, 200);
 
             ipList.Clear();
             var addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
@@ -204,7 +204,7 @@ namespace CALVATO.lib
                     var ipString = ipAddress.ToString();
                     if (!alreadyAddIp(ipString))
                     {
-                        ipList.Add(ipAddress.ToString());
+                        ipList.Add(ipString);
                     }
                 }
             }
@@ -220,7 +220,7 @@ namespace CALVATO.lib
                     }
                     return false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return false;
                 }
@@ -284,14 +284,14 @@ namespace CALVATO.lib
                     tcpSocket.Close();
                     checkDeviceSearchEnd();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     tcpSocket.Close();
                     checkDeviceSearchEnd();
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tcpSocket.Close();
                 checkDeviceSearchEnd();
@@ -409,7 +409,7 @@ namespace CALVATO.lib
                 }
                 return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -417,23 +417,23 @@ namespace CALVATO.lib
 
         private void updateSupportTcpSearch(string ip)
         {
-            SsdpDevice array = null;
+            SsdpDevice found = null;
             foreach (var device in resultDeviceList)
             {
                 if (device.ip == ip)
                 {
-                    array = device;
+                    found = device;
                     break;
                 }
             }
 
-            if (array != null)
+            if (found != null)
             {
                 // The entry is replaced by a new one that keeps the name, so it moves to the end
                 // of the list.
-                var device = new SsdpDevice(array.name, ip);
+                var device = new SsdpDevice(found.name, ip);
                 device.isSupportTcpSearch = true;
-                resultDeviceList.Remove(array);
+                resultDeviceList.Remove(found);
                 resultDeviceList.Add(device);
             }
         }

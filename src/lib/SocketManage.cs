@@ -98,15 +98,15 @@ namespace CALVATO.lib
             }
             catch
             {
-                return syncConnect(wifiName, ip, port, needPsd, retryCount -= 1);
+                return syncConnect(wifiName, ip, port, needPsd, retryCount - 1);
             }
 
             if (!socket.Connected)
             {
-                return syncConnect(wifiName, ip, port, needPsd, retryCount -= 1);
+                return syncConnect(wifiName, ip, port, needPsd, retryCount - 1);
             }
 
-            if (socket.Connected & needPsd && !checkPassword(wifiName))
+            if (socket.Connected && needPsd && !checkPassword(wifiName))
             {
                 return false;
             }
@@ -228,12 +228,12 @@ namespace CALVATO.lib
             }
             byte[] buffer_snd = new byte[6];
             byte[] buffer_rcv = new byte[5];
-            buffer_snd[0] = (byte)0x05;
-            buffer_snd[1] = (byte)0x35;
-            buffer_snd[2] = (byte)0xA4;
-            buffer_snd[3] = (byte)0x10;
-            buffer_snd[4] = (byte)0x00;
-            buffer_snd[5] = (byte)0x00;
+            buffer_snd[0] = 0x05;
+            buffer_snd[1] = 0x35;
+            buffer_snd[2] = 0xA4;
+            buffer_snd[3] = 0x10;
+            buffer_snd[4] = 0x00;
+            buffer_snd[5] = 0x00;
 
             try
             {
@@ -247,13 +247,13 @@ namespace CALVATO.lib
                 return false;
             }
 
-            if (buffer_rcv[0] == (byte)0x35 && buffer_rcv[1] == (byte)0xA4 && buffer_rcv[2] == (byte)0x10)
+            if (buffer_rcv[0] == 0x35 && buffer_rcv[1] == 0xA4 && buffer_rcv[2] == 0x10)
             {
-                if (buffer_rcv[3] == (byte)0x01)
+                if (buffer_rcv[3] == 0x01)
                 {
                     MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_sdcard_unmount"));
                 }
-                else if (buffer_rcv[4] == (byte)0x01)
+                else if (buffer_rcv[4] == 0x01)
                 {
                     MessageBoxX.Message((string)MainWindow.mainWindow.FindResource("dl_calvato_not_run"));
                 }

@@ -35,7 +35,7 @@ namespace CALVATO.lib
         /// Counts finished tiles of the current grid cut. A failure sets it to -10000, so later
         /// tiles can never count it up to the total.
         /// </summary>
-        int cutedNum = 0;
+        int cutCount = 0;
         public TranscodeManage()
         {
             // This limit is process-wide and applies to every thread-pool user in the application.
@@ -140,7 +140,7 @@ namespace CALVATO.lib
 
             try
             {
-                string command = getTransCodeComand(filePath, targetFile, resolution, bitRate);
+                string command = getTransCodeCommand(filePath, targetFile, resolution, bitRate);
                 // Null when the resolution probe failed, which has raised its own failure event.
                 if (command == null)
                 {
@@ -234,11 +234,11 @@ namespace CALVATO.lib
         /// wider, and the caller then falls back to a plain scale; null when the resolution probe
         /// failed, after raising the failure event.
         /// </summary>
-        private string zhuXinPinCodeComand(string sorceFile, string targetFile,string bitRate, string type)
+        private string zhuXinPinCodeCommand(string sourceFile, string targetFile,string bitRate, string type)
         {
             String command = "";
 
-            VideoObj videoObj = getVideoResolution(sorceFile);
+            VideoObj videoObj = getVideoResolution(sourceFile);
             if (videoObj == null)
             {
                 complete_Transcode("dl_get_resolution_failed",false);
@@ -251,18 +251,18 @@ namespace CALVATO.lib
             {
                 if ("video".Equals(type))
                 {
-                    command = " -y -i \"" + sorceFile + "\" -i \"" + sorceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
+                    command = " -y -i \"" + sourceFile + "\" -i \"" + sourceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
                         + "overlay=719\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v " + bitRate + " -c:a"
                         + " libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
                 }else if ("gif".Equals(type))
                 {
-                    command = " -y -f gif -i \"" + sorceFile + "\" -i \"" + sorceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
+                    command = " -y -f gif -i \"" + sourceFile + "\" -i \"" + sourceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
                         + "overlay=719\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v " + bitRate + " -c:a"
                         + " libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
                 }else if ("image".Equals(type))
                 {
                     // Still images loop for 5 seconds (-t 5) and get no audio options.
-                    command = " -y -loop 1 -i \"" + sorceFile + "\" -i \"" + sorceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
+                    command = " -y -loop 1 -i \"" + sourceFile + "\" -i \"" + sourceFile + "\" -filter_complex \"[0:v]scale=512:512,pad=1300:512:69:0[a];[1:v]scale=512:512[b];[a][b]"
                         + "overlay=719\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v " + bitRate + " -pix_fmt yuvj420p -t 5 \"" + targetFile + "\"";
                 }
 
@@ -276,15 +276,15 @@ namespace CALVATO.lib
             {
                 if ("video".Equals(type))
                 {
-                    command = " -y -i \"" + sorceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
+                    command = " -y -i \"" + sourceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
                         + bitRate + " -c:a libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
                 }else if ("gif".Equals(type))
                 {
-                    command = " -y -f gif -i \"" + sorceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
+                    command = " -y -f gif -i \"" + sourceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
                         + bitRate + " -c:a libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
                 }else if ("image".Equals(type))
                 {
-                    command = " -y -loop 1 -i \"" + sorceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
+                    command = " -y -loop 1 -i \"" + sourceFile + "\" -vf \"scale=-1:512,pad=1300:512:0:0\" -c:v libx264 -vprofile baseline -level 30  -r 30 -refs 1 -b:v "
                         + bitRate + " -pix_fmt yuvj420p -t 5 \"" + targetFile + "\"";
                 }
 
@@ -299,9 +299,9 @@ namespace CALVATO.lib
         /// probe failed. Only the exact string "1300x512" tries the special layout; any other size
         /// is passed to -s unchanged.
         /// </summary>
-        private string getTransCodeComand(string sorceFile, string targetFile,string resolutionStr, string bitRate)
+        private string getTransCodeCommand(string sourceFile, string targetFile,string resolutionStr, string bitRate)
         {
-            String fullName = Path.GetFileName(sorceFile);
+            String fullName = Path.GetFileName(sourceFile);
             string resolution = "";
             if (!string.IsNullOrEmpty(resolutionStr))
             {
@@ -312,7 +312,7 @@ namespace CALVATO.lib
             string type = checkFileType(fullName.ToLower());
             if (resolutionStr.Equals("1300x512"))
             {
-                command = zhuXinPinCodeComand(sorceFile, targetFile, bitRate, type);
+                command = zhuXinPinCodeCommand(sourceFile, targetFile, bitRate, type);
                 if (command != "")
                 {
                     return command;
@@ -321,17 +321,17 @@ namespace CALVATO.lib
             
             if ("video".Equals(type))
             {
-                command = " -y -i \"" + sorceFile + "\" -c:v libx264 -vprofile baseline -level 30" + resolution + " -r 30 -refs 1 -b:v "
+                command = " -y -i \"" + sourceFile + "\" -c:v libx264 -vprofile baseline -level 30" + resolution + " -r 30 -refs 1 -b:v "
                     + bitRate + " -maxrate " + bitRate + " -bufsize 2M -c:a libmp3lame -ac 2 -ar 22050 -pix_fmt yuvj420p \"" + targetFile + "\"";
             }
             else if ("gif".Equals(type))
             {
-                command = " -y -f gif -i \"" + sorceFile + "\" -c:v libx264 -vprofile baseline -level 30" + resolution + " -r 30 -refs 1 -b:v "
+                command = " -y -f gif -i \"" + sourceFile + "\" -c:v libx264 -vprofile baseline -level 30" + resolution + " -r 30 -refs 1 -b:v "
                     + bitRate + " -maxrate " + bitRate + " -bufsize 2M -c:a libmp3lame -pix_fmt yuvj420p \"" + targetFile + "\"";
             }
             else if ("image".Equals(type))
             {
-                command = " -y -loop 1 -i \"" + sorceFile + "\" -c:v libx264 -vprofile baseline -level 3" + resolution + " -r 30 -refs 1 -b:v "
+                command = " -y -loop 1 -i \"" + sourceFile + "\" -c:v libx264 -vprofile baseline -level 3" + resolution + " -r 30 -refs 1 -b:v "
                     + bitRate + " -maxrate " + bitRate + " -bufsize 2M -c:a libmp3lame -pix_fmt yuvj420p -t 5 \"" + targetFile + "\"";
             }
             return command;
@@ -398,8 +398,7 @@ namespace CALVATO.lib
                 p.Close();
                 if (wxh.Length > 1)
                 {
-                    VideoObj videoObj = new VideoObj(Convert.ToInt32(wxh[0]), Convert.ToInt32(wxh[1]));
-                    return videoObj;
+                    return new VideoObj(Convert.ToInt32(wxh[0]), Convert.ToInt32(wxh[1]));
                 }
             }
             catch
@@ -434,7 +433,7 @@ namespace CALVATO.lib
             CutObj cut = (CutObj)cutObj;
             // The non-short-circuit & still requires both counts to be at most 1 before rejecting,
             // so a 1×3 grid is accepted.
-            if (cut.row <= 1 & cut.column <= 1)
+            if (cut.row <= 1 && cut.column <= 1)
             {
                 complete_Transcode.Invoke("errorRowColumn", false);
                 return;
@@ -532,7 +531,7 @@ namespace CALVATO.lib
             //开始裁剪与overLaylay压制
             int total = cut.row * cut.column;
             string resolution = diameter.ToString() + "x" + diameter.ToString();
-            cutedNum = 0;
+            cutCount = 0;
             for (int y = 0; y < cut.row; y++)
             {
                 for (int x = 0; x < cut.column; x++)
@@ -544,10 +543,10 @@ namespace CALVATO.lib
                         + (overlayD * x) + ":" + (overlayD * y) + "\" \"" + targetfile + "\"";
 
                     CutAndTrans cutAndTrans = new CutAndTrans();
-                    // x holds the row and y the column. The result name below uses them in that
-                    // order, matching the _row_col cut name.
-                    cutAndTrans.x = y;
-                    cutAndTrans.y = x;
+                    // The result name below uses row and column in that order, matching the
+                    // _row_col cut name.
+                    cutAndTrans.row = y;
+                    cutAndTrans.column = x;
                     cutAndTrans.total = total;
                     cutAndTrans.cutCommand = cutCMD;
                     cutAndTrans.cutTarget = targetfile;
@@ -582,7 +581,7 @@ namespace CALVATO.lib
                 if (cutAndTrans.needTrans)
                 {
                     success = syncTransCode(cutAndTrans.cutTarget,
-                        cutAndTrans.rootName + "_result_" + (cutAndTrans.x + 1).ToString() + "_" + (cutAndTrans.y + 1).ToString() + ".mp4"
+                        cutAndTrans.rootName + "_result_" + (cutAndTrans.row + 1).ToString() + "_" + (cutAndTrans.column + 1).ToString() + ".mp4"
                         , cutAndTrans.resolution, cutAndTrans.bitRate,p);
                 }
             }
@@ -594,22 +593,22 @@ namespace CALVATO.lib
             // tile.
             lock (lockObj)
             {
-                cutedNum++;
-                // After the first failure cutedNum is negative, so every later tile lands in the
+                cutCount++;
+                // After the first failure cutCount is negative, so every later tile lands in the
                 // else branch and raises the failure again, and the total is never reached.
-                if (success && cutedNum > 0)
+                if (success && cutCount > 0)
                 {
                     // Tile progress spans 24–99 after the earlier 25. With 6 tiles and 3 done: 24
                     // + 37 = 61.
-                    int progress = 24 + (int)(((double)cutedNum / (double)cutAndTrans.total) * 75);
+                    int progress = 24 + (int)(((double)cutCount / cutAndTrans.total) * 75);
                     progress_Transcode.Invoke(progress);
                 }
                 else
                 {
-                    cutedNum = -10000;
+                    cutCount = -10000;
                     complete_Transcode.Invoke("dl_cut_failed", false);
                 }
-                if (cutedNum == cutAndTrans.total)
+                if (cutCount == cutAndTrans.total)
                 {
                     progress_Transcode.Invoke(100);
                     complete_Transcode.Invoke(cutAndTrans.rootName, true);
@@ -624,8 +623,8 @@ namespace CALVATO.lib
     /// </summary>
     class CutAndTrans
     {
-        public int x;
-        public int y;
+        public int row;
+        public int column;
         public int total;
         public String rootName;
         public string cutCommand;

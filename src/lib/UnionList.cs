@@ -24,10 +24,10 @@ namespace CALVATO.lib
         /// </summary>
         private void clear()
         {
-            FileStream fse = File.Open(stFilePath, FileMode.OpenOrCreate, FileAccess.Write);
-            fse.Seek(0, SeekOrigin.Begin);
-            fse.SetLength(0);
-            fse.Close();
+            FileStream fileStream = File.Open(stFilePath, FileMode.OpenOrCreate, FileAccess.Write);
+            fileStream.Seek(0, SeekOrigin.Begin);
+            fileStream.SetLength(0);
+            fileStream.Close();
         }
 
         public void write(List<UnionData> unionDatas)
