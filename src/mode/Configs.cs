@@ -24,8 +24,8 @@ namespace CALVATO.mode
         /// </summary>
         public char[] openTime;
         public char[] closeTime;
-        public int angel;
-        public double volum;
+        public int angle;
+        public double volume;
         public int breath;
         public int blueTooth;
         public int autoPlay;

@@ -272,13 +272,13 @@ namespace CALVATO.module
                     slider_ScreenLight.Value = result.light;
                 }
                 //音量
-                if (result.volum >= 0 && result.volum <= 10)
+                if (result.volume >= 0 && result.volume <= 10)
                 {
-                    sliderVolume.Value = result.volum;
+                    sliderVolume.Value = result.volume;
                 }
                 //角度调整
-                myGauge.CurrentValue = result.angel;
-                angleNum.Content = result.angel.ToString();
+                myGauge.CurrentValue = result.angle;
+                angleNum.Content = result.angle.ToString();
                 //显示定时器
                 btn_TimerOpen.Tag = result.isTime;
                 setSwitchBtnUI(btn_TimerOpen, result.isTime);
@@ -740,7 +740,7 @@ namespace CALVATO.module
         {
             int setTag = (Convert.ToInt16(blueToochSwitch.Tag) == 1) ? 0 : 1;
             selectedDevice.positionX = Convert.ToUInt16(setTag);
-            getSocketWorker().setBlutooth(selectedDevice);
+            getSocketWorker().setBluetooth(selectedDevice);
         }
 
         private void autoPlay_Click(object sender, RoutedEventArgs e)

@@ -77,9 +77,9 @@ namespace CALVATO.lib.worker
                         {
                             head = new byte[2];
                             socketManage.getSocket().Receive(head, head.Length, SocketFlags.None);
-                            int index = (head[1] << 8) + head[0];
+                            int replyLength = (head[1] << 8) + head[0];
 
-                            byte[] recivebyte = new byte[1024];
+                            byte[] receiveBuffer = new byte[1024];
 
                             int length = 0;
 
@@ -87,20 +87,20 @@ namespace CALVATO.lib.worker
 
                             StringBuilder sb = new StringBuilder();
                             Decoder decoder = Encoding.UTF8.GetDecoder();
-                            while (count < index)
+                            while (count < replyLength)
                             {
-                                length = socketManage.getSocket().Receive(recivebyte, recivebyte.Length, SocketFlags.None);
+                                length = socketManage.getSocket().Receive(receiveBuffer, receiveBuffer.Length, SocketFlags.None);
                                 if (length == 0)
                                 {
                                     break;
                                 }
-                                char[] chars = new char[decoder.GetCharCount(recivebyte, 0, length)];
-                                decoder.GetChars(recivebyte, 0, length, chars, 0);
+                                char[] chars = new char[decoder.GetCharCount(receiveBuffer, 0, length)];
+                                decoder.GetChars(receiveBuffer, 0, length, chars, 0);
                                 sb.Append(chars);
                                 count += length;
                             }
 
-                            if (count == index)
+                            if (count == replyLength)
                             {
                                 socket_Complete(new BackObj(device.command, true, sb.ToString()));
                                 socketManage.getSocket().Close();
@@ -160,7 +160,7 @@ namespace CALVATO.lib.worker
             byte[] otherByte = Encoding.UTF8.GetBytes(device.other);
 
             byte[] sendByte = new byte[otherByte.Length + 5];
-            byte[] reciveByte = new byte[3];
+            byte[] receiveByte = new byte[3];
 
             sendByte[0] = (byte)(sendByte.Length - 1);
             sendByte[1] = 0x35;
@@ -172,7 +172,7 @@ namespace CALVATO.lib.worker
             try
             {
                 socketManage.getSocket().Send(sendByte, sendByte.Length, SocketFlags.None);
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
             }
             catch
             {
@@ -181,7 +181,7 @@ namespace CALVATO.lib.worker
                 socket_Complete(new BackObj(Commands.connBluetooth, false));
                 return;
             }
-            if (reciveByte[0] == 0x35 && reciveByte[1] == 0xA4 && reciveByte[2] == Commands.connBluetooth)
+            if (receiveByte[0] == 0x35 && receiveByte[1] == 0xA4 && receiveByte[2] == Commands.connBluetooth)
             {
                 socketManage.getSocket().Close();
                 socket_Complete(new BackObj(Commands.connBluetooth, true));
@@ -212,7 +212,7 @@ namespace CALVATO.lib.worker
             byte[] otherByte = Encoding.UTF8.GetBytes(device.other);
 
             byte[] sendByte = new byte[otherByte.Length + 5];
-            byte[] reciveByte = new byte[3];
+            byte[] receiveByte = new byte[3];
 
             sendByte[0] = (byte)(sendByte.Length - 1);
             sendByte[1] = 0x35;
@@ -224,7 +224,7 @@ namespace CALVATO.lib.worker
             try
             {
                 socketManage.getSocket().Send(sendByte, sendByte.Length, SocketFlags.None);
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
             }
             catch
             {
@@ -233,7 +233,7 @@ namespace CALVATO.lib.worker
                 socket_Complete(new BackObj(Commands.modifyConnectPwd, false));
                 return;
             }
-            if (reciveByte[0] == 0x35 && reciveByte[1] == 0xA4 && reciveByte[2] == Commands.modifyConnectPwd)
+            if (receiveByte[0] == 0x35 && receiveByte[1] == 0xA4 && receiveByte[2] == Commands.modifyConnectPwd)
             {
                 socketManage.getSocket().Close();
                 socket_Complete(new BackObj(Commands.modifyConnectPwd, true));
@@ -261,11 +261,11 @@ namespace CALVATO.lib.worker
                 return;
             }
 
-            byte[] reciveByte = new byte[4];
+            byte[] receiveByte = new byte[4];
             try
             {
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
-                int dataLength = (reciveByte[0] << 24) + (reciveByte[1] << 16) + (reciveByte[2] << 8) + reciveByte[3];
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                int dataLength = (receiveByte[0] << 24) + (receiveByte[1] << 16) + (receiveByte[2] << 8) + receiveByte[3];
 
                 if (dataLength <= 0)
                 {
@@ -274,10 +274,10 @@ namespace CALVATO.lib.worker
                     return;
                 }
 
-                reciveByte = new byte[dataLength];
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                receiveByte = new byte[dataLength];
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
 
-                List<BtInfo> blueTooths = JsonConvert.DeserializeObject<List<BtInfo>>(Encoding.UTF8.GetString(reciveByte));
+                List<BtInfo> blueTooths = JsonConvert.DeserializeObject<List<BtInfo>>(Encoding.UTF8.GetString(receiveByte));
 
                 socketManage.getSocket().Close();
 
@@ -378,11 +378,11 @@ namespace CALVATO.lib.worker
                 return;
             }
 
-            byte[] reciveByte = new byte[2];
+            byte[] receiveByte = new byte[2];
             try
             {
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
-                int value = reciveByte[1] + (reciveByte[0] << 8);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                int value = receiveByte[1] + (receiveByte[0] << 8);
 
                 if (index == 0x0200||index==0)
                 {
@@ -396,10 +396,10 @@ namespace CALVATO.lib.worker
                 }
                 else if (index == 0x0300)
                 {
-                    reciveByte = new byte[value];
-                    socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                    receiveByte = new byte[value];
+                    socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
 
-                    string result = Encoding.UTF8.GetString(reciveByte);
+                    string result = Encoding.UTF8.GetString(receiveByte);
 
                     socketManage.getSocket().Close();
                     BackObj backObj = new BackObj(Commands.rIndex, true, result);
@@ -466,7 +466,7 @@ namespace CALVATO.lib.worker
 
                 moveX = config.moveX;
                 moveY = config.moveY;
-                angle = config.angel;
+                angle = config.angle;
 
             }
 
@@ -564,7 +564,7 @@ namespace CALVATO.lib.worker
         }
 
         /// 蓝牙设置
-        public void setBlutooth(SsdpDevice device)
+        public void setBluetooth(SsdpDevice device)
         {
             this.device = device;
             ThreadPool.QueueUserWorkItem(singleNormalThreadHandler, new Command(Commands.bluetooth, Convert.ToUInt16(device.positionX)));
@@ -756,7 +756,7 @@ namespace CALVATO.lib.worker
             byte[] pwdByte = Encoding.UTF8.GetBytes(strs[1]);
 
             byte[] sendByte = new byte[ssidByte.Length + pwdByte.Length + 6];
-            byte[] reciveByte = new byte[3];
+            byte[] receiveByte = new byte[3];
 
             sendByte[0] = (byte)(sendByte.Length - 1);
             sendByte[1] = 0x35;
@@ -770,7 +770,7 @@ namespace CALVATO.lib.worker
             try
             {
                 socketManage.getSocket().Send(sendByte, sendByte.Length, SocketFlags.None);
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
             }
             catch
             {
@@ -779,7 +779,7 @@ namespace CALVATO.lib.worker
                 socket_Complete(new BackObj(Commands.connWlan, false));
                 return;
             }
-            if (reciveByte[0] == 0x35 && reciveByte[1] == 0xA4 && reciveByte[2] == Commands.connWlan)
+            if (receiveByte[0] == 0x35 && receiveByte[1] == 0xA4 && receiveByte[2] == Commands.connWlan)
             {
                 socketManage.getSocket().Close();
                 socket_Complete(new BackObj(Commands.connWlan, true));
@@ -813,16 +813,16 @@ namespace CALVATO.lib.worker
             byte closeLength = (byte)closeStr.Length;
 
             byte[] sendByte = new byte[nowLength + openLength + closeLength + 7];
-            byte[] reciveByte = new byte[3];
+            byte[] receiveByte = new byte[3];
 
             sendByte[0] = (byte)(nowLength + openLength + closeLength + 6);
             sendByte[1] = 0x35;
             sendByte[2] = 0xA4;
             sendByte[3] = Commands.onTime;
 
-            sendByte[4] = (byte)nowLength;
-            sendByte[5] = (byte)openLength;
-            sendByte[6] = (byte)closeLength;
+            sendByte[4] = nowLength;
+            sendByte[5] = openLength;
+            sendByte[6] = closeLength;
             Array.Copy(Encoding.ASCII.GetBytes(nowStr), 0, sendByte, 7, nowLength);
             Array.Copy(Encoding.ASCII.GetBytes(openStr), 0, sendByte, 7 + nowLength, openLength);
             Array.Copy(Encoding.ASCII.GetBytes(closeStr), 0, sendByte, 7 + nowLength + openLength, closeLength);
@@ -830,7 +830,7 @@ namespace CALVATO.lib.worker
             try
             {
                 socketManage.getSocket().Send(sendByte, sendByte.Length, SocketFlags.None);
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
             }
             catch
             {
@@ -839,7 +839,7 @@ namespace CALVATO.lib.worker
                 socket_Complete(new BackObj(Commands.onTime, false));
                 return;
             }
-            if (reciveByte[0] == 0x35 && reciveByte[1] == 0xA4 && reciveByte[2] == Commands.onTime)
+            if (receiveByte[0] == 0x35 && receiveByte[1] == 0xA4 && receiveByte[2] == Commands.onTime)
             {
                 socketManage.getSocket().Close();
                 socket_Complete(new BackObj(Commands.onTime, true));
@@ -880,41 +880,41 @@ namespace CALVATO.lib.worker
                     socket_Complete(new BackObj(Commands.rMask, true));
                     return;
                 }
-                byte[] reciveByte = new byte[length];
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
-                maskConfig.moveX = reciveByte[0] < 0 || reciveByte[0] > 255 ? 0 : reciveByte[0] - 128;
-                maskConfig.moveY = reciveByte[1] < 0 || reciveByte[1] > 255 ? 0 : reciveByte[1] - 128;
+                byte[] receiveByte = new byte[length];
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                maskConfig.moveX = receiveByte[0] < 0 || receiveByte[0] > 255 ? 0 : receiveByte[0] - 128;
+                maskConfig.moveY = receiveByte[1] < 0 || receiveByte[1] > 255 ? 0 : receiveByte[1] - 128;
 
-                maskConfig.maskType = (reciveByte[2] >= 0 && reciveByte[2] <= 3) ? reciveByte[2] : 0;
-                maskConfig.isWhite = reciveByte[3] == 0 ? 0 : 1;
+                maskConfig.maskType = (receiveByte[2] >= 0 && receiveByte[2] <= 3) ? receiveByte[2] : 0;
+                maskConfig.isWhite = receiveByte[3] == 0 ? 0 : 1;
 
-                int tempValue = (int)((int)(reciveByte[4] << 8) + reciveByte[5]);
+                int tempValue = (receiveByte[4] << 8) + receiveByte[5];
                 maskConfig.radius = tempValue < 0 || tempValue > 360 ? 0 : tempValue;
 
-                maskConfig.coverLong = (reciveByte[6] >= 0 && reciveByte[6] <= 255) ? reciveByte[6] : 0;
+                maskConfig.coverLong = (receiveByte[6] >= 0 && receiveByte[6] <= 255) ? receiveByte[6] : 0;
 
-                tempValue = (int)((int)(reciveByte[7] << 8) + reciveByte[8]);
+                tempValue = (receiveByte[7] << 8) + receiveByte[8];
                 maskConfig.angle1 = tempValue > 2047 || (tempValue > 512 && tempValue < 1536) ? 0 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[9] << 8) + reciveByte[10]);
+                tempValue = (receiveByte[9] << 8) + receiveByte[10];
                 maskConfig.distance1 = tempValue < 360 || tempValue > 1023 ? 360 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[11] << 8) + reciveByte[12]);
+                tempValue = (receiveByte[11] << 8) + receiveByte[12];
                 maskConfig.angle2 = tempValue < 0 || tempValue > 1024 ? 0 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[13] << 8) + reciveByte[14]);
+                tempValue = (receiveByte[13] << 8) + receiveByte[14];
                 maskConfig.distance2 = tempValue < 360 || tempValue > 1023 ? 360 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[15] << 8) + reciveByte[16]);
+                tempValue = (receiveByte[15] << 8) + receiveByte[16];
                 maskConfig.angle3 = tempValue < 512 || tempValue > 1536 ? 512 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[17] << 8) + reciveByte[18]);
+                tempValue = (receiveByte[17] << 8) + receiveByte[18];
                 maskConfig.distance3 = tempValue < 360 || tempValue > 1023 ? 360 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[19] << 8) + reciveByte[20]);
+                tempValue = (receiveByte[19] << 8) + receiveByte[20];
                 maskConfig.angle4 = tempValue < 1024 || tempValue > 2047 ? 1024 : tempValue;
 
-                tempValue = (int)((int)(reciveByte[21] << 8) + reciveByte[22]);
+                tempValue = (receiveByte[21] << 8) + receiveByte[22];
                 maskConfig.distance4 = tempValue < 360 || tempValue > 1023 ? 360 : tempValue;
 
                 socketManage.getSocket().Close();
@@ -951,35 +951,35 @@ namespace CALVATO.lib.worker
             }
 
             Configs config = new Configs();
-            byte[] reciveByte = new byte[33];
+            byte[] receiveByte = new byte[33];
             try
             {
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
 
-                config.status = reciveByte[0];
-                config.light = Convert.ToDouble(reciveByte[2]);
+                config.status = receiveByte[0];
+                config.light = Convert.ToDouble(receiveByte[2]);
 
-                int tempIndex = (reciveByte[3] << 8) + reciveByte[4];
+                int tempIndex = (receiveByte[3] << 8) + receiveByte[4];
                 tempIndex = tempIndex >= 1000 ? -1 : tempIndex;
                 config.playIndex = tempIndex;
 
-                config.isTime = reciveByte[6];
+                config.isTime = receiveByte[6];
 
                 byte[] totalvolumeByte = new byte[8];
-                Array.Copy(reciveByte, 7, totalvolumeByte, 0, 8);
+                Array.Copy(receiveByte, 7, totalvolumeByte, 0, 8);
                 Array.Reverse(totalvolumeByte);
                 config.sdVolume = BitConverter.ToUInt64(totalvolumeByte, 0);
 
-                if (reciveByte[15] >= 5 && reciveByte[16] >= 5)
+                if (receiveByte[15] >= 5 && receiveByte[16] >= 5)
                 {
                     try
                     {
-                        byte[] openByte = new byte[reciveByte[15]];
-                        Array.Copy(reciveByte, 17, openByte, 0, reciveByte[15]);
+                        byte[] openByte = new byte[receiveByte[15]];
+                        Array.Copy(receiveByte, 17, openByte, 0, receiveByte[15]);
                         config.openTime = DateTime.Parse(Encoding.ASCII.GetString(openByte)).ToString("HH:mm:ss").ToCharArray();
 
-                        byte[] closeByte = new byte[reciveByte[16]];
-                        Array.Copy(reciveByte, 17+reciveByte[15], closeByte, 0, reciveByte[16]);
+                        byte[] closeByte = new byte[receiveByte[16]];
+                        Array.Copy(receiveByte, 17+receiveByte[15], closeByte, 0, receiveByte[16]);
                         config.closeTime = DateTime.Parse(Encoding.ASCII.GetString(closeByte)).ToString("HH:mm:ss").ToCharArray();
                     }
                     catch
@@ -988,16 +988,16 @@ namespace CALVATO.lib.worker
                    
                 }
 
-                int valueLength = reciveByte[1];
-                config.hasCloudFunction = valueLength > 1 ? true : false;
+                int valueLength = receiveByte[1];
+                config.hasCloudFunction = valueLength > 1;
 
 
 
 
                 byte[] coreBytes = new byte[6];
                 socketManage.getSocket().Receive(coreBytes, coreBytes.Length, SocketFlags.None);
-                config.angel = (coreBytes[0] << 8) + coreBytes[1];
-                config.volum = coreBytes[2];
+                config.angle = (coreBytes[0] << 8) + coreBytes[1];
+                config.volume = coreBytes[2];
                 config.breath = coreBytes[3];
                 config.blueTooth = coreBytes[4];
                 config.autoPlay = coreBytes[5];
@@ -1099,11 +1099,11 @@ namespace CALVATO.lib.worker
                 return;
             }
 
-            byte[] reciveByte = new byte[4];
+            byte[] receiveByte = new byte[4];
             try
             {
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
-                int dataLength = reciveByte[3] + (reciveByte[2] << 8) + (reciveByte[1] << 16) + (reciveByte[0] << 24);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                int dataLength = receiveByte[3] + (receiveByte[2] << 8) + (receiveByte[1] << 16) + (receiveByte[0] << 24);
                 if (dataLength > 0)
                 {
                     ReceiveObj receiveObj = new ReceiveObj();
@@ -1294,13 +1294,13 @@ namespace CALVATO.lib.worker
             socketManage = new SocketManage();
             if (socketManage.syncConnectCommand(device.name, device.ip))
             {
-                int nameDistance = (int)((DeviceInfo.getDeviceInfo(device.name).diameter / 2) * 1.414) + 1;
+                int baseDistance = (int)((DeviceInfo.getDeviceInfo(device.name).diameter / 2) * 1.414) + 1;
 
                 int longValue = 333;
                 int shortValue = 30;
                 if (device.name.Contains("78H"))
                 {
-                    nameDistance = 700;
+                    baseDistance = 700;
                     longValue = 350;
                     shortValue = 50;
                 }
@@ -1334,19 +1334,19 @@ namespace CALVATO.lib.worker
                     int rightdistance = 1023, topdistance = 1023, leftdistance = 1023, bottomdistance = 1023;
                     if (device.positionY < device.column)
                     {
-                        rightdistance = nameDistance;
+                        rightdistance = baseDistance;
                     }
                     if (device.positionX > 1)
                     {
-                        topdistance = nameDistance;
+                        topdistance = baseDistance;
                     }
                     if (device.positionY > 1)
                     {
-                        leftdistance = nameDistance;
+                        leftdistance = baseDistance;
                     }
                     if (device.positionX < device.row)
                     {
-                        bottomdistance = nameDistance;
+                        bottomdistance = baseDistance;
                     }
                     if (sendCommand(Commands.mask,Convert.ToUInt16(2)) &&
                         sendCommand(Commands.maskShort, Convert.ToUInt16(shortValue))
@@ -1451,7 +1451,7 @@ namespace CALVATO.lib.worker
         {
             
             socketManage = new SocketManage();
-            bool intValue = false;
+            bool scaleDistances = false;
             double realAngle = 463;
             int showDiameter = 1024;
             double maxRadius = 650;
@@ -1460,7 +1460,7 @@ namespace CALVATO.lib.worker
                 realAngle = 463;
                 showDiameter = 1024;
                 maxRadius = 650;
-                intValue = true;
+                scaleDistances = true;
             }
             else if (DeviceInfo.getDeviceInfo(device.name).wifi.Split('_')[1].Contains("60H"))
             {
@@ -1488,12 +1488,12 @@ namespace CALVATO.lib.worker
             }
             else
             {
-                intValue = false;
+                scaleDistances = false;
             }
 
             if (socketManage.syncConnectCommand(device.name, device.ip))
             {
-                int nameDistance = (int)((realAngle/maxRadius) * showDiameter);
+                int baseDistance = (int)((realAngle/maxRadius) * showDiameter);
                 double realRatio = (showDiameter * 1.0f) / 720;
 
                 int longValue = 313;
@@ -1530,7 +1530,7 @@ namespace CALVATO.lib.worker
 
                 }
 
-                int temp = device.isTop ? 1 : 2;
+                int maskMode = device.isTop ? 1 : 2;
 
                 if (DeviceInfo.getDeviceInfo(device.name).wifi.Split('_')[2].Substring(0, 5).Contains("5002"))
                 {
@@ -1540,7 +1540,7 @@ namespace CALVATO.lib.worker
 
                 if (device.isTop)
                 {
-                    if (sendCommand(Commands.mask, Convert.ToUInt16(temp))
+                    if (sendCommand(Commands.mask, Convert.ToUInt16(maskMode))
                         && sendCommand(Commands.maskShort, Convert.ToUInt16(shortValue))
                     && sendCommand(Commands.maskLong, Convert.ToUInt16(longValue)))
                     {
@@ -1575,7 +1575,7 @@ namespace CALVATO.lib.worker
                             if (xx1 >= 0)
                             {
                                 double ax1 = Math.Abs(xx1) + Math.Abs(xx2);
-                                leftdistance = nameDistance - (int)((ax1) * realRatio);
+                                leftdistance = baseDistance - (int)((ax1) * realRatio);
                             }
                             else
                             {
@@ -1584,12 +1584,12 @@ namespace CALVATO.lib.worker
                                 if (absX2 > absX1)
                                 {
                                     double x2 = absX2 - absX1;
-                                    leftdistance = (int)(x2 * realRatio) + nameDistance;
+                                    leftdistance = (int)(x2 * realRatio) + baseDistance;
                                 }
                                 else
                                 {
                                     double x1 = absX1 - absX2;
-                                    leftdistance = (int)(x1 * realRatio) + nameDistance;
+                                    leftdistance = (int)(x1 * realRatio) + baseDistance;
                                 }
                             }
                         }
@@ -1600,12 +1600,12 @@ namespace CALVATO.lib.worker
                                 if (xx1 > xx2)
                                 {
                                     double x2 = xx1 - xx2;
-                                    leftdistance = (int)(x2 * realRatio) + nameDistance;
+                                    leftdistance = (int)(x2 * realRatio) + baseDistance;
                                 }
                                 else
                                 {
                                     double x1 = xx2 - xx1;
-                                    leftdistance = (int)(x1 * realRatio) + nameDistance;
+                                    leftdistance = (int)(x1 * realRatio) + baseDistance;
                                 }
                             }
                             else
@@ -1613,7 +1613,7 @@ namespace CALVATO.lib.worker
                                 double xAbs1 = Math.Abs(xx1);
 
                                 double x1 = xx2 + xAbs1;
-                                leftdistance = (int)(x1 * realRatio) + nameDistance;
+                                leftdistance = (int)(x1 * realRatio) + baseDistance;
                             }
                         }
 
@@ -1675,7 +1675,7 @@ namespace CALVATO.lib.worker
                         }
 
 
-                        if( intValue)
+                        if( scaleDistances)
                         {
                             leftdistance =(int)( leftdistance / realRatio);
                         }
@@ -1698,7 +1698,7 @@ namespace CALVATO.lib.worker
                             if (xx1 >= 0)
                             {
                                 double ax1 = Math.Abs(xx1) + Math.Abs(xx2);
-                                rightdistance = (int)((ax1) * realRatio) + nameDistance;
+                                rightdistance = (int)((ax1) * realRatio) + baseDistance;
                             }
                             else
                             {
@@ -1708,12 +1708,12 @@ namespace CALVATO.lib.worker
                                 if (absX2 > absX1)
                                 {
                                     double x2 = absX2 - absX1;
-                                    rightdistance = nameDistance - (int)(x2 * realRatio);
+                                    rightdistance = baseDistance - (int)(x2 * realRatio);
                                 }
                                 else
                                 {
                                     double x1 = absX1 - absX2;
-                                    rightdistance = (int)(x1 * realRatio) + nameDistance;
+                                    rightdistance = (int)(x1 * realRatio) + baseDistance;
                                 }
                             }
                         }
@@ -1724,12 +1724,12 @@ namespace CALVATO.lib.worker
                                 if (xx1 > xx2)
                                 {
                                     double x2 = Math.Abs(xx1) -Math.Abs(xx2);
-                                    rightdistance =(int)( x2* realRatio)+nameDistance;
+                                    rightdistance =(int)( x2* realRatio)+baseDistance;
                                 }
                                 else
                                 {
                                     double x1 = Math.Abs(xx2)- Math.Abs(xx1);
-                                    rightdistance = nameDistance - (int)(x1*realRatio);
+                                    rightdistance = baseDistance - (int)(x1*realRatio);
                                 }
                             }
                             else
@@ -1738,7 +1738,7 @@ namespace CALVATO.lib.worker
                                 double xAbs2 = Math.Abs(xx2);
 
                                 double x1 = xAbs1 + xAbs2;
-                                rightdistance = nameDistance -(int)( x1* realRatio);
+                                rightdistance = baseDistance -(int)( x1* realRatio);
                             }
                         }
 
@@ -1802,7 +1802,7 @@ namespace CALVATO.lib.worker
                         }
 
 
-                        if (intValue)
+                        if (scaleDistances)
                         {
                             rightdistance = (int)(rightdistance / realRatio);
                         }
@@ -1825,7 +1825,7 @@ namespace CALVATO.lib.worker
                             if (yy1 >= 0)
                             {
                                 double xAbs1 = Math.Abs(yy1) +Math.Abs(yy2);
-                                topdistance =nameDistance- (int)((xAbs1) * realRatio);
+                                topdistance =baseDistance- (int)((xAbs1) * realRatio);
                             }
                             else
                             {
@@ -1834,12 +1834,12 @@ namespace CALVATO.lib.worker
                                 if (absX2 > absX1)
                                 {
                                     double x2 = absX2 - absX1;
-                                    topdistance =nameDistance + (int)(x2 * realRatio);
+                                    topdistance =baseDistance + (int)(x2 * realRatio);
                                 }
                                 else
                                 {
                                     double x1 = absX1 - absX2;
-                                    topdistance =nameDistance- (int)(x1 * realRatio);
+                                    topdistance =baseDistance- (int)(x1 * realRatio);
                                 }
                             }
                         }
@@ -1850,12 +1850,12 @@ namespace CALVATO.lib.worker
                                 if (yy1 > yy2)
                                 {
                                     double x2 = Math.Abs(yy1) - Math.Abs(yy2);
-                                    topdistance = nameDistance - (int)(x2 * realRatio) ;
+                                    topdistance = baseDistance - (int)(x2 * realRatio) ;
                                 }
                                 else
                                 {
                                     double x1 = Math.Abs(yy2) - Math.Abs(yy1);
-                                    topdistance =nameDistance+ (int)(x1 * realRatio);
+                                    topdistance =baseDistance+ (int)(x1 * realRatio);
                                 }
                             }
                             else
@@ -1864,7 +1864,7 @@ namespace CALVATO.lib.worker
                                 double xAbs2 = Math.Abs(yy2);
 
                                 double x1 = xAbs1 + xAbs2;
-                                topdistance =nameDistance+( int)(x1 * realRatio) ;
+                                topdistance =baseDistance+( int)(x1 * realRatio) ;
                             }
                         }
 
@@ -1928,7 +1928,7 @@ namespace CALVATO.lib.worker
                         }
 
 
-                        if (intValue)
+                        if (scaleDistances)
                         {
                             topdistance = (int)(topdistance / realRatio);
                         }
@@ -1950,7 +1950,7 @@ namespace CALVATO.lib.worker
                             if (yy1 >= 0)
                             {
                                 double xAbs1 = Math.Abs(yy1) +Math.Abs(yy2);
-                                bottomdistance = nameDistance + (int)((xAbs1) * realRatio);
+                                bottomdistance = baseDistance + (int)((xAbs1) * realRatio);
                             }
                             else
                             {
@@ -1959,12 +1959,12 @@ namespace CALVATO.lib.worker
                                 if (absX2 > absX1)
                                 {
                                     double x2 = absX2 - absX1;
-                                    bottomdistance = nameDistance - (int)(x2 * realRatio);
+                                    bottomdistance = baseDistance - (int)(x2 * realRatio);
                                 }
                                 else
                                 {
                                     double x1 = absX1 - absX2;
-                                    bottomdistance = nameDistance + (int)(x1 * realRatio);
+                                    bottomdistance = baseDistance + (int)(x1 * realRatio);
                                 }
                             }
                         }
@@ -1975,12 +1975,12 @@ namespace CALVATO.lib.worker
                                 if (yy1 > yy2)
                                 {
                                     double x2 = Math.Abs(yy1) - Math.Abs(yy2);
-                                    bottomdistance =nameDistance+ (int)(x2 * realRatio);
+                                    bottomdistance =baseDistance+ (int)(x2 * realRatio);
                                 }
                                 else
                                 {
                                     double x1 = Math.Abs(yy2) - Math.Abs(yy1);
-                                    bottomdistance = nameDistance - (int)(x1 * realRatio);
+                                    bottomdistance = baseDistance - (int)(x1 * realRatio);
                                 }
                             }
                             else
@@ -1989,7 +1989,7 @@ namespace CALVATO.lib.worker
                                 double xAbs2 = Math.Abs(yy2);
 
                                 double x1 = xAbs1 + xAbs2;
-                                bottomdistance =nameDistance- (int)(x1 * realRatio);
+                                bottomdistance =baseDistance- (int)(x1 * realRatio);
                             }
                         }
 
@@ -2053,7 +2053,7 @@ namespace CALVATO.lib.worker
                         }
 
 
-                        if (intValue)
+                        if (scaleDistances)
                         {
                             bottomdistance = (int)(bottomdistance / realRatio);
                         }
@@ -2063,7 +2063,7 @@ namespace CALVATO.lib.worker
 
 
 
-                    if (sendCommand(Commands.mask, Convert.ToUInt16(temp)) &&
+                    if (sendCommand(Commands.mask, Convert.ToUInt16(maskMode)) &&
                         sendCommand(Commands.maskShort, Convert.ToUInt16(shortValue))
                      && sendCommand(Commands.maskLong, Convert.ToUInt16(longValue))
                     && sendCommand(Commands.maskRightAngle, Convert.ToUInt16(rightangle))
@@ -2097,8 +2097,8 @@ namespace CALVATO.lib.worker
             socketManage = new SocketManage();
             if (socketManage.syncConnectCommand(device.name, device.ip))
             {
-                int temp = device.isTop ? 1 : 2;
-                if (sendCommand(Commands.mask, Convert.ToUInt16(temp)))
+                int maskMode = device.isTop ? 1 : 2;
+                if (sendCommand(Commands.mask, Convert.ToUInt16(maskMode)))
                 {
                     socketSuccess(Commands.configMasks);
                     return;
@@ -2107,10 +2107,10 @@ namespace CALVATO.lib.worker
             socketFailed(Commands.configMasks);
         }
 
-        private bool sendCommand(byte order, ushort date = 0)
+        private bool sendCommand(byte order, ushort data = 0)
         {
             byte[] sendByte = new byte[6];
-            byte[] reciveByte = new byte[3];
+            byte[] receiveByte = new byte[3];
             byte[] dataArray = new byte[2];
 
             sendByte[0] = 5;
@@ -2118,7 +2118,7 @@ namespace CALVATO.lib.worker
             sendByte[2] = 0xA4;
             sendByte[3] = order;
 
-            dataArray = BitConverter.GetBytes(date);
+            dataArray = BitConverter.GetBytes(data);
 
             sendByte[4] = dataArray[1];
             sendByte[5] = dataArray[0];
@@ -2126,15 +2126,14 @@ namespace CALVATO.lib.worker
             try
             {
                 socketManage.getSocket().Send(sendByte, sendByte.Length, SocketFlags.None);
-                socketManage.getSocket().Receive(reciveByte, reciveByte.Length, SocketFlags.None);
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
                 return false;
             }
 
-            if (reciveByte[0] == 0x35 && reciveByte[1] == 0xA4 && reciveByte[2] == order)
+            if (receiveByte[0] == 0x35 && receiveByte[1] == 0xA4 && receiveByte[2] == order)
             {
                 return true;
             }
@@ -2190,7 +2189,7 @@ namespace CALVATO.lib.worker
                 {
                     throw new Exception("发送文件大小失败");
                 }
-                if (!sendFileConent(sendData, sendfileinfo.Name))
+                if (!sendFileContent(sendData, sendfileinfo.Name))
                 {
                     throw new Exception("发送文件内容失败");
                 }
@@ -2219,9 +2218,9 @@ namespace CALVATO.lib.worker
 
             byte[] sendbyte = new byte[16 + fileNameBytes.Length];
 
-            byte[] totalLenth = BitConverter.GetBytes(Convert.ToUInt64(16 + fileNameBytes.Length + sendfileinfo.Length));
-            Array.Reverse(totalLenth);
-            Array.Copy(totalLenth, 0, sendbyte, 0, 8);
+            byte[] totalLength = BitConverter.GetBytes(Convert.ToUInt64(16 + fileNameBytes.Length + sendfileinfo.Length));
+            Array.Reverse(totalLength);
+            Array.Copy(totalLength, 0, sendbyte, 0, 8);
 
             byte[] fileNameLen = BitConverter.GetBytes(Convert.ToUInt64(fileNameBytes.Length));
             Array.Reverse(fileNameLen);
@@ -2241,7 +2240,7 @@ namespace CALVATO.lib.worker
         }
 
         /// 发送文件内容
-        private bool sendFileConent(UploadObject sendData, String fileName)
+        private bool sendFileContent(UploadObject sendData, String fileName)
         {
             //打开文件
             fs = new FileStream(sendData.paths[0], FileMode.Open, FileAccess.Read);
@@ -2276,9 +2275,9 @@ namespace CALVATO.lib.worker
                 {
                     reconnectToSendErrorFile(1, fileName);
 
-                    byte[] reviceByte = new byte[4];
-                    socketManage.getSocket().Receive(reviceByte, reviceByte.Length, SocketFlags.None);
-                    currentProgress = (reviceByte[3] << 24) + (reviceByte[2] << 16) + (reviceByte[1] << 8) + (reviceByte[0]);
+                    byte[] receiveByte = new byte[4];
+                    socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                    currentProgress = (receiveByte[3] << 24) + (receiveByte[2] << 16) + (receiveByte[1] << 8) + (receiveByte[0]);
 
                     if (currentProgress <= 0)
                     {
@@ -2304,9 +2303,9 @@ namespace CALVATO.lib.worker
         {
             if (command == Commands.sendVideo)
             {
-                byte[] reviceByte = new byte[1];
-                socketManage.getSocket().Receive(reviceByte, reviceByte.Length, SocketFlags.None);
-                if (reviceByte[0] != 1)
+                byte[] receiveByte = new byte[1];
+                socketManage.getSocket().Receive(receiveByte, receiveByte.Length, SocketFlags.None);
+                if (receiveByte[0] != 1)
                 {
                     return false;
                 }
@@ -2326,17 +2325,17 @@ namespace CALVATO.lib.worker
                 throw new Exception();
             }
 
-            byte[] bytet = Encoding.UTF8.GetBytes(fileName);
+            byte[] fileNameBytes = Encoding.UTF8.GetBytes(fileName);
 
-            byte[] sendBytes = new byte[8 + 1 + bytet.Length];
+            byte[] sendBytes = new byte[8 + 1 + fileNameBytes.Length];
 
-            sendBytes[0] = (byte)(((byte)fileCount) | 0x80);
+            sendBytes[0] = (byte)(fileCount | 0x80);
             // 文件名长度
-            byte[] totalLenth = BitConverter.GetBytes(Convert.ToUInt64(bytet.Length));
-            Array.Reverse(totalLenth);
-            Array.Copy(totalLenth, 0, sendBytes, 1, 8);
+            byte[] totalLength = BitConverter.GetBytes(Convert.ToUInt64(fileNameBytes.Length));
+            Array.Reverse(totalLength);
+            Array.Copy(totalLength, 0, sendBytes, 1, 8);
             // 文件名
-            Array.Copy(bytet, 0, sendBytes, 9, bytet.Length);
+            Array.Copy(fileNameBytes, 0, sendBytes, 9, fileNameBytes.Length);
 
 
 
@@ -2410,10 +2409,10 @@ namespace CALVATO.lib.worker
                     int tempLength = length - 8 - fileNameLength;
 
 
-                    SaveSyncVideo svideo = new SaveSyncVideo(fileName);
-                    svideo.download_Progress += downloadProgress;
+                    SaveSyncVideo saveSyncVideo = new SaveSyncVideo(fileName);
+                    saveSyncVideo.download_Progress += downloadProgress;
 
-                    int result = svideo.write(socketManage.getSocket(), tempLength);
+                    int result = saveSyncVideo.write(socketManage.getSocket(), tempLength);
 
 
 

@@ -1,6 +1,6 @@
 namespace CALVATO.mode
 {
-    public static class CommondsJson
+    public static class CommandsJson
     {
         /// <summary>
         /// Held as an int; 1000 does not fit in a byte, so it lies outside the Commands codes.
