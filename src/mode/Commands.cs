@@ -82,7 +82,7 @@ namespace CALVATO.mode
         public static byte dIndexList = 0x34;
         public static byte setUsingList = 0x35;
         public static byte setPlayGap = 0x36;
-        public static byte setRoteSpeed = 0x37;
+        public static byte setRotateSpeed = 0x37;
         public static byte setRemote = 0x38;
         public static byte setSafe = 0x39;
 

@@ -55,7 +55,7 @@ namespace CALVATO.mode
         /// </summary>
         public int playGap = -1;
         public int currListIndex = -1;
-        public int roteSpeed = -1;
+        public int rotateSpeed = -1;
         public int remote = -1;
         public int safe = -1;
         public int pause = -1;

@@ -16,7 +16,7 @@ namespace CALVATO.module
         private Page_Union_Edit page_unionEdit= null;
         private Page_Union_Look page_unionLook = null;
         private Page_Config page_config = null;
-        private Page_Play page_paly = null;
+        private Page_Play page_Play = null;
         private Page_Play_Lists page_Play_Lists = null;
         private Page_Union_Play_List page_Union_Play_List = null;
         private Page_Play_Lists_Info page_Play_Lists_Info = null;
@@ -72,19 +72,19 @@ namespace CALVATO.module
         { 
             // Always a fresh page, discarding any earlier play state; getPage_Play returns this
             // same instance afterwards.
-            page_paly = new Page_Play();
-            page_paly.fromMainWindow = fromMain;
+            page_Play = new Page_Play();
+            page_Play.fromMainWindow = fromMain;
 
-            MainWindow.mainWindow.win_Frame.Content = page_paly;
-            return page_paly;
+            MainWindow.mainWindow.win_Frame.Content = page_Play;
+            return page_Play;
         }
         public Page_Play getPage_Play()
         {
-            if (page_paly == null)
+            if (page_Play == null)
             {
-                page_paly = new Page_Play();
+                page_Play = new Page_Play();
             }
-            return page_paly;
+            return page_Play;
         }
         /// <summary>
         /// Does nothing if no play page exists yet, so it cannot be used as the first navigation to
@@ -92,9 +92,9 @@ namespace CALVATO.module
         /// </summary>
         public void toPlay()
         {
-            if (page_paly != null)
+            if (page_Play != null)
             {
-                MainWindow.mainWindow.win_Frame.Content = page_paly;
+                MainWindow.mainWindow.win_Frame.Content = page_Play;
             }
         }
 

@@ -97,7 +97,7 @@ namespace CALVATO.module
                 if (backObj.command.Equals(Commands.rConfig))
                 {
                     //阅读配置完成
-                    readConfigComplate((Configs)backObj.others);
+                    readConfigComplete((Configs)backObj.others);
                     //读取遮罩参数
                     readMaskConfig();
                     //读取蓝牙列表
@@ -115,7 +115,7 @@ namespace CALVATO.module
                 else if (backObj.command.Equals(Commands.rMask))
                 {
                     //读取遮罩完成
-                    readMaskConfigComplate((Configs)backObj.others);
+                    readMaskConfigComplete((Configs)backObj.others);
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         btn_ListRefresh.IsEnabled = true;
@@ -145,8 +145,8 @@ namespace CALVATO.module
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        blueToochSwitch.Tag = (Convert.ToInt16(blueToochSwitch.Tag) == 1) ? 0 : 1;
-                        setSwitchBtnUI(blueToochSwitch, Convert.ToInt16(blueToochSwitch.Tag));
+                        blueToothSwitch.Tag = (Convert.ToInt16(blueToothSwitch.Tag) == 1) ? 0 : 1;
+                        setSwitchBtnUI(blueToothSwitch, Convert.ToInt16(blueToothSwitch.Tag));
                     }));
                 }
                 else if (backObj.command.Equals(Commands.autoStart))
@@ -162,7 +162,7 @@ namespace CALVATO.module
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         // For breath and remote, the displayed image is the inverse of Tag, the
-                        // same way readConfigComplate draws them.
+                        // same way readConfigComplete draws them.
                         breathSwitch.Tag = (Convert.ToInt16(breathSwitch.Tag) == 1) ? 0 : 1;
                         setSwitchBtnUI(breathSwitch, (Convert.ToInt16(breathSwitch.Tag) == 1) ? 0 : 1);
                     }));
@@ -221,7 +221,7 @@ namespace CALVATO.module
                     backObj.command.Equals(Commands.connBluetooth) ||
                     backObj.command.Equals(Commands.mask) ||
                     backObj.command.Equals(Commands.setPlayGap) ||
-                    backObj.command.Equals(Commands.setRoteSpeed) ||
+                    backObj.command.Equals(Commands.setRotateSpeed) ||
                     backObj.command.Equals(Commands.modifyConnectPwd) ||
                     backObj.command.Equals(Commands.resetConnectPwd))
                 {
@@ -255,7 +255,7 @@ namespace CALVATO.module
             }
         }
 
-        private void readConfigComplate(Configs result)
+        private void readConfigComplete(Configs result)
         {
             // A null config leaves the page as it is and keeps the previous result.
             if (result == null)
@@ -305,8 +305,8 @@ namespace CALVATO.module
                 }
                 btn_SaveTimer.Visibility = Visibility.Collapsed;
                 //蓝牙开关
-                blueToochSwitch.Tag = result.blueTooth;
-                setSwitchBtnUI(blueToochSwitch, result.blueTooth);
+                blueToothSwitch.Tag = result.blueTooth;
+                setSwitchBtnUI(blueToothSwitch, result.blueTooth);
                 breathSwitch.Tag = result.breath;
                 // Breath is drawn inverted: a device value of 0 shows the "open" image.
                 setSwitchBtnUI(breathSwitch, (result.breath == 0) ? 1 : 0);
@@ -355,7 +355,7 @@ namespace CALVATO.module
                 }
 
                 // A value of -1 from the device means the feature is absent, so its panel is
-                // hidden. The same rule applies to mqttType, roteSpeed, remote and master below.
+                // hidden. The same rule applies to mqttType, rotateSpeed, remote and master below.
                 if (result.playGap > -1)
                 {
                     restartPanel.Visibility = Visibility.Visible;
@@ -399,9 +399,9 @@ namespace CALVATO.module
                     mqService.Visibility = Visibility.Collapsed;
                 }
 
-                if (result.roteSpeed > -1)
+                if (result.rotateSpeed > -1)
                 {
-                    speedSel.SelectedIndex = result.roteSpeed;
+                    speedSel.SelectedIndex = result.rotateSpeed;
                     speedPanel.Visibility = Visibility.Visible;
                 }
                 else
@@ -463,7 +463,7 @@ namespace CALVATO.module
             }));
         }
 
-        private void readMaskConfigComplate(Configs result)
+        private void readMaskConfigComplete(Configs result)
         {
             if (result == null)
             {
@@ -483,18 +483,18 @@ namespace CALVATO.module
                 maskLong.Value = result.radius;
                 maskShort.Value = result.coverLong;
                 // Angles above 1536 are shown as negatives so the slider (-512..512) can hold
-                // them: a device value of 2000 appears as -48. andel1_PreviewMouseUp reverses this
+                // them: a device value of 2000 appears as -48. angle1_PreviewMouseUp reverses this
                 // by adding 2048 back.
-                andel1.Value = result.angle1 > 1536 ? result.angle1 - 2048 : result.angle1;
+                angle1.Value = result.angle1 > 1536 ? result.angle1 - 2048 : result.angle1;
                 distance1.Value = result.distance1;
                 // The top, left and bottom angles are stored on the device with fixed offsets of
                 // 512, 1024 and 1536. The matching PreviewMouseUp handlers add the same offset
                 // back, so a slider value of 0 for top sends 512.
-                andel2.Value = result.angle2 - 512;
+                angle2.Value = result.angle2 - 512;
                 distance2.Value = result.distance2;
-                andel3.Value = result.angle3 - 1024;
+                angle3.Value = result.angle3 - 1024;
                 distance3.Value = result.distance3;
-                andel4.Value = result.angle4 - 1536;
+                angle4.Value = result.angle4 - 1536;
                 distance4.Value = result.distance4;
             }));
         }
@@ -640,16 +640,16 @@ namespace CALVATO.module
             // Util.Angle gives the angle between the top direction and the click, measured from
             // the centre. Clicks on the left half are mirrored so the full circle maps to 0..359.
             // Example: an angle of 90 on the left becomes 270.
-            double onTime = Math.Floor(Util.Angle(centerPoint, topPoint, clickPoint));
+            double angle = Math.Floor(Util.Angle(centerPoint, topPoint, clickPoint));
             if (clickPoint.X < X)
             {
-                onTime = 360 - onTime;
+                angle = 360 - angle;
             }
             // An angle of exactly 360 is folded to 0 so that values stay in 0..359.
-            onTime = (onTime >= 360) ? 0 : onTime;
-            myGauge.CurrentValue = onTime;
-            angleNum.Content = onTime.ToString();
-            selectedDevice.positionX = Convert.ToUInt16(onTime);
+            angle = (angle >= 360) ? 0 : angle;
+            myGauge.CurrentValue = angle;
+            angleNum.Content = angle.ToString();
+            selectedDevice.positionX = Convert.ToUInt16(angle);
             getSocketWorker().setAngle(selectedDevice);
         }
 
@@ -690,12 +690,12 @@ namespace CALVATO.module
         {
             // Each time box holds one character, so after any change the focus moves to the next
             // box, giving digit-by-digit entry.
-            UIElement uie = Keyboard.FocusedElement as UIElement;
-            if (uie != null)
+            UIElement element = Keyboard.FocusedElement as UIElement;
+            if (element != null)
             {
-                uie.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                 // Save is offered only while the timer is on.
-                if (this.btn_TimerOpen != null && Convert.ToInt16(this.btn_TimerOpen.Tag) == (int)1)
+                if (this.btn_TimerOpen != null && Convert.ToInt16(this.btn_TimerOpen.Tag) == 1)
                 {
                     btn_SaveTimer.Visibility = Visibility.Visible;
                 }
@@ -736,9 +736,9 @@ namespace CALVATO.module
             getSocketWorker().openTime(selectedDevice);
         }
 
-        private void blueToochSwitch_Click(object sender, RoutedEventArgs e)
+        private void blueToothSwitch_Click(object sender, RoutedEventArgs e)
         {
-            int setTag = (Convert.ToInt16(blueToochSwitch.Tag) == 1) ? 0 : 1;
+            int setTag = (Convert.ToInt16(blueToothSwitch.Tag) == 1) ? 0 : 1;
             selectedDevice.positionX = Convert.ToUInt16(setTag);
             getSocketWorker().setBluetooth(selectedDevice);
         }
@@ -831,9 +831,9 @@ namespace CALVATO.module
         private void wifis_DropDownOpened(object sender, EventArgs e)
         {
             wifiNameSel.Items.Clear();
-            Wifi wifi_conn = new Wifi();
-            List<string> WifiItems = wifi_conn.EnumerateAvailableNetwork();
-            foreach (String item in WifiItems)
+            Wifi wifi = new Wifi();
+            List<string> wifiItems = wifi.EnumerateAvailableNetwork();
+            foreach (String item in wifiItems)
             {
                 ComboBoxItem comboBoxItem = new ComboBoxItem();
                 comboBoxItem.Content = item;
@@ -847,9 +847,9 @@ namespace CALVATO.module
 
         private void wifi_changed(object sender, SelectionChangedEventArgs e)
         {
-            ComboBoxItem temp_SelectedItem = (ComboBoxItem)(wifiNameSel.SelectedItem);
+            ComboBoxItem selectedItem = (ComboBoxItem)(wifiNameSel.SelectedItem);
             // With no selection, ssid is empty and Connect stays disabled.
-            String ssid = temp_SelectedItem == null ? "" : temp_SelectedItem.Content.ToString();
+            String ssid = selectedItem == null ? "" : selectedItem.Content.ToString();
             String password = this.wifiPassword.Text;
             if (!"".Equals(ssid) && !"".Equals(password))
             {
@@ -970,12 +970,12 @@ namespace CALVATO.module
             getSocketWorker().normalSet(selectedDevice, Commands.maskShort, Convert.ToUInt16(this.maskShort.Value));
         }
 
-        private void andel1_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void angle1_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            double value = this.andel1.Value;
-            if (this.andel1.Value < 0)
+            double value = this.angle1.Value;
+            if (this.angle1.Value < 0)
             {
-                // Reverses the wrap done in readMaskConfigComplate: -48 becomes 2000. Non-negative
+                // Reverses the wrap done in readMaskConfigComplete: -48 becomes 2000. Non-negative
                 // values are sent as they are.
                 value = 2048 + value;
             }
@@ -987,9 +987,9 @@ namespace CALVATO.module
             getSocketWorker().normalSet(selectedDevice, Commands.maskRightDistance, Convert.ToUInt16(this.distance1.Value));
         }
 
-        private void andel2_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void angle2_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            getSocketWorker().normalSet(selectedDevice, Commands.maskTopAngle, Convert.ToUInt16(this.andel2.Value + 512));
+            getSocketWorker().normalSet(selectedDevice, Commands.maskTopAngle, Convert.ToUInt16(this.angle2.Value + 512));
         }
 
         private void distance2_PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -997,9 +997,9 @@ namespace CALVATO.module
             getSocketWorker().normalSet(selectedDevice, Commands.maskTopDistance, Convert.ToUInt16(this.distance2.Value));
         }
 
-        private void andel3_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void angle3_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            getSocketWorker().normalSet(selectedDevice, Commands.maskLeftAngle, Convert.ToUInt16(this.andel3.Value + 1024));
+            getSocketWorker().normalSet(selectedDevice, Commands.maskLeftAngle, Convert.ToUInt16(this.angle3.Value + 1024));
         }
 
         private void distance3_PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -1007,9 +1007,9 @@ namespace CALVATO.module
             getSocketWorker().normalSet(selectedDevice, Commands.maskLeftDistance, Convert.ToUInt16(this.distance3.Value));
         }
 
-        private void andel4_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void angle4_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            getSocketWorker().normalSet(selectedDevice, Commands.maskBottomAngle, Convert.ToUInt16(this.andel4.Value + 1536));
+            getSocketWorker().normalSet(selectedDevice, Commands.maskBottomAngle, Convert.ToUInt16(this.angle4.Value + 1536));
         }
 
         private void distance4_PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -1082,7 +1082,7 @@ namespace CALVATO.module
             }
         }
 
-        private void showLigthPanel(object sender, MouseButtonEventArgs e)
+        private void showLightPanel(object sender, MouseButtonEventArgs e)
         {
             if (flagShowLightCount == 0)
             {
@@ -1121,7 +1121,7 @@ namespace CALVATO.module
             }
         }
 
-        private void setTapTime_Click(object sender, RoutedEventArgs e)
+        private void setGapTime_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBoxX.Confirm((String)FindResource("dl_confirm_gap")))
             {
@@ -1131,12 +1131,12 @@ namespace CALVATO.module
             }
         }
 
-        private void setRoteSpeed_Click(object sender, RoutedEventArgs e)
+        private void setRotateSpeed_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBoxX.Confirm((String)FindResource("dl_confirm_set_speed")))
             {
                 selectedDevice.positionX = speedSel.SelectedIndex;
-                getSocketWorker().switchRoteSpeed(selectedDevice);
+                getSocketWorker().switchRotateSpeed(selectedDevice);
             }
         }
     }

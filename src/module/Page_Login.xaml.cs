@@ -218,12 +218,12 @@ namespace CALVATO.module
             }
             else
             {
-                FileStream fsw = File.Open(stFilePath, FileMode.OpenOrCreate, FileAccess.Write);
-                fsw.Seek(0, SeekOrigin.Begin);
+                FileStream fileStream = File.Open(stFilePath, FileMode.OpenOrCreate, FileAccess.Write);
+                fileStream.Seek(0, SeekOrigin.Begin);
                 // Truncates to zero so the append-mode writer below starts on an empty file and no
                 // longer stale content is left behind.
-                fsw.SetLength(0);
-                fsw.Close();
+                fileStream.SetLength(0);
+                fileStream.Close();
             }
             // Append mode with UTF-8 and no BOM, so the first line read back as the username
             // carries no BOM bytes.

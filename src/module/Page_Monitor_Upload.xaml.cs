@@ -24,9 +24,9 @@ namespace CALVATO.module
             // time.
             SsdpDevice device = new SsdpDevice(Page_ConnectDevice.deviceInfo.wifi, Page_ConnectDevice.deviceInfo.ip);
 
-            UploadManage uploadManages = new UploadManage();
+            UploadManage uploadManage = new UploadManage();
             // Null means the picker was cancelled.
-            string[] tempFiles = uploadManages.chooseManyFile();
+            string[] tempFiles = uploadManage.chooseManyFile();
 
             if (tempFiles == null)
             {

@@ -22,7 +22,7 @@ namespace CALVATO.module
         public event PlayListChanged playListChangedCallback;
         public SsdpDevice selectedDevice;
         public bool fromMainWindow = true;
-        public bool isRuning;
+        public bool isRunning;
         
         private int currentPlaying = -1;
         public ObservableCollection<PlayListItem> videoList = new ObservableCollection<PlayListItem>();
@@ -112,14 +112,14 @@ namespace CALVATO.module
                     // The config is read only after the list has been filled. This lets the
                     // playing index from the config mark an item that already exists.
                     readConfig();
-                }), new object[0]);
+                }));
             }
             else
             {
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     this.uploadProgress.Value = 0.0;
                     this.progressLabel.Content = FindResource("dl_not_connected") + "";
-                }), new object[0]);
+                }));
             }
         }
     
@@ -153,13 +153,13 @@ namespace CALVATO.module
                     // Upload progress fills the bar from 20 to 100, after the transcode share of 0
                     // to 20. For example, an upload report of 50 gives 50 * 80 / 100 + 20 = 60.
                     this.uploadProgress.Value = (backObj.progress * 80 / 100) + 20;
-                }), new object[0]);
+                }));
             }
             else if(backObj.command == Commands.sendPlayList || backObj.command == Commands.sendSoftware)
             {
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     this.uploadProgress.Value = backObj.progress;
-                }), new object[0]);
+                }));
             }
             
         }
@@ -173,16 +173,16 @@ namespace CALVATO.module
                     // Start and stop are both counted as a toggle of the local flag. If a reply is
                     // missed or repeated, the flag will differ from the device until the config is
                     // read again.
-                    this.isRuning = !this.isRuning;
+                    this.isRunning = !this.isRunning;
                     this.Dispatcher.BeginInvoke(new Action(() => {
-                        this.btn_StartStop.changed(true, this.isRuning);
-                    }), new object[0]);
+                        this.btn_StartStop.changed(true, this.isRunning);
+                    }));
                 }
                 else if (backObj.command == Commands.pause || backObj.command == Commands.unPause)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() => {
                         this.btn_PlaySwitch.changed(false, false);
-                    }), new object[0]);
+                    }));
                 }
                 else if (backObj.command == Commands.playIndex)
                 {
@@ -197,14 +197,14 @@ namespace CALVATO.module
                         // This removes the row confirmed for deletion when the reply arrives, even
                         // if another command has changed positionX meanwhile.
                         this.videoList.RemoveAt(this.deletingRow);
-                    }), new object[0]);
+                    }));
                 }
                 else if (backObj.command == Commands.clear)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() => {
                         this.currentPlaying = -1;
                         this.videoList.Clear();
-                    }), new object[0]);
+                    }));
                     enableOther();
                 }
                 else if (backObj.command == Commands.sendPlayList)
@@ -219,11 +219,11 @@ namespace CALVATO.module
                             this.videoList[i].index = i;
                         }
                         this.FilelistBox.Items.Refresh();
-                    }), new object[0]);
+                    }));
                     enableOther();
                     this.Dispatcher.BeginInvoke(new Action(() => {
                         MessageBoxX.Message(this.FindResource("dl_save_success").ToString(),null);
-                    }), new object[0]);
+                    }));
                 }
                 else if (backObj.command == Commands.sendSoftware)
                 {
@@ -231,14 +231,14 @@ namespace CALVATO.module
                         this.uploadProgress.Value = 0.0;
                         this.progressLabel.Content = FindResource("dl_update_success") + "";
                         MessageBoxX.Message(FindResource("dl_update_success") + "", null);
-                    }), new object[0]);
+                    }));
                     enableOther();
                 }
                 else if (backObj.command == Commands.sendVideo)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() => {
                         this.uploadProgress.Value = 0.0;
-                    }), new object[0]);
+                    }));
                     // The next queued file is only started after the device reports this upload as
                     // done. This keeps transfers from overlapping.
                     this.checkLessFile();
@@ -275,7 +275,7 @@ namespace CALVATO.module
                 enableOther();
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     App.ShowError(FindResource("dl_conn_fail_tip")+"");
-                }), new object[0]);
+                }));
             }
         }
 
@@ -286,9 +286,9 @@ namespace CALVATO.module
                 Configs configs = (Configs)data;
                 this.currentPlaying = configs.playIndex;
                 setPlayingVideoUi();
-                isRuning = configs.status == 1;
+                isRunning = configs.status == 1;
                 this.Dispatcher.BeginInvoke(new Action(() => {
-                    this.btn_StartStop.IsRunning = this.isRuning;
+                    this.btn_StartStop.IsRunning = this.isRunning;
                     // A list index from 0 to 99 shows that the device uses multiple lists. Only in
                     // that case are the Lists button and the named-list save path offered.
                     if (configs.currListIndex > -1 && configs.currListIndex < 100)
@@ -305,7 +305,7 @@ namespace CALVATO.module
                         // negative value leaves the switch unchanged.
                         this.btn_PlaySwitch.changed(true, configs.pause == 4);
                     }
-                }), new object[0]);
+                }));
             }
             catch (Exception)
             {
@@ -400,7 +400,7 @@ namespace CALVATO.module
                     this.Dispatcher.BeginInvoke(new Action(()=>
                     {
                         this.progressLabel.Content = filePath;
-                    }),new object[0]);
+                    }));
                     SocketWorker worker = newProgressSocketWorker();
                     UploadObject uploadObject = new UploadObject(new string[] { filePath }, Commands.sendSoftware);
                     worker.sendFile(uploadObject, this.selectedDevice);
@@ -451,7 +451,7 @@ namespace CALVATO.module
                 string filePathTemp = this.needSendFiles[this.needSendFiles.Count - 1];
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     this.progressLabel.Content = filePathTemp;
-                }), new object[0]);
+                }));
                 // The path is removed before the transcode starts, so a file that fails to
                 // transcode is skipped on the next pass and not tried again.
                 this.needSendFiles.RemoveAt(this.needSendFiles.Count - 1);
@@ -466,7 +466,7 @@ namespace CALVATO.module
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     this.progressLabel.Content = this.FindResource("dl_add_file_success")+"";
                     this.btn_ListRefresh_Click(null, null);
-                }), new object[0]);
+                }));
             }
         }
 
@@ -479,7 +479,7 @@ namespace CALVATO.module
                     // upload can continue from 20. For example, a transcode report of 50 gives 50
                     // * 20 / 100 = 10.
                     this.uploadProgress.Value = progress * 20 / 100;
-                }), new object[0]);
+                }));
                 
             }
         }
@@ -653,15 +653,15 @@ namespace CALVATO.module
                 {
                     this.videoList[this.currentPlaying].isShowing = true;
                 }
-            }), new object[0]);
+            }));
         }
 
-        private void s_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void listBoxItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (sender is ListBoxItem && !(e.Source is Button))
             {
                 ListBoxItem listBoxItem = sender as ListBoxItem;
-                System.Windows.DragDrop.DoDragDrop(listBoxItem, listBoxItem.DataContext, DragDropEffects.Move);
+                DragDrop.DoDragDrop(listBoxItem, listBoxItem.DataContext, DragDropEffects.Move);
                 listBoxItem.IsSelected = true;
             }
             // A zero TimeSpan means no first click is pending. A second click within 300 ms plays
@@ -669,8 +669,8 @@ namespace CALVATO.module
             // first and blocks, the time spent in a drag counts toward the gap.
             if (this.firstClickTime != new TimeSpan(0L))
             {
-                TimeSpan dateTime = DateTime.Now.TimeOfDay;
-                if (dateTime != this.firstClickTime && dateTime - this.firstClickTime < TimeSpan.FromMilliseconds(300.0))
+                TimeSpan now = DateTime.Now.TimeOfDay;
+                if (now != this.firstClickTime && now - this.firstClickTime < TimeSpan.FromMilliseconds(300.0))
                 {
                     PlayListItem playListItem = (PlayListItem)(sender as ListBoxItem).DataContext;
                     if (playListItem == null)
@@ -697,7 +697,7 @@ namespace CALVATO.module
             e.Handled = false;
         }
 
-        private void listbox1_Drop(object sender, DragEventArgs e)
+        private void listBoxItem_Drop(object sender, DragEventArgs e)
         {
             PlayListItem other = e.Data.GetData(typeof(PlayListItem)) as PlayListItem;
             PlayListItem target = ((ListBoxItem)(sender)).DataContext as PlayListItem;
@@ -719,11 +719,11 @@ namespace CALVATO.module
             {
                 // When moving up, the insert at index2 shifts the original item down by one, so it
                 // is removed at index1 + 1.
-                int gap = index1 + 1;
-                if (this.videoList.Count + 1 > gap)
+                int shiftedIndex = index1 + 1;
+                if (this.videoList.Count + 1 > shiftedIndex)
                 {
                     this.videoList.Insert(index2, other);
-                    this.videoList.RemoveAt(gap);
+                    this.videoList.RemoveAt(shiftedIndex);
                 }
             }
             this.FilelistBox.Items.Refresh();
@@ -736,7 +736,7 @@ namespace CALVATO.module
                 this.btn_ListRefresh.IsEnabled = true;
                 this.btn_ListAdd.IsEnabled = true;
                 this.btn_ListClear.IsEnabled = true;
-            }), new object[0]);
+            }));
         }
 
         private void disableOther()
@@ -745,7 +745,7 @@ namespace CALVATO.module
                 this.btn_ListRefresh.IsEnabled = false;
                 this.btn_ListAdd.IsEnabled = false;
                 this.btn_ListClear.IsEnabled = false;
-            }), new object[0]);
+            }));
         }
 
         private void btn_multi_list_Click(object sender, RoutedEventArgs e)

@@ -75,14 +75,14 @@ namespace CALVATO.module
         /// </summary>
         public void btn_ListRefresh_Click(object sender, RoutedEventArgs e)
         {
-            this.Dispatcher.BeginInvoke(new System.Action(delegate
+            this.Dispatcher.BeginInvoke(new Action(delegate
             {
                 this.btn_ListRefresh.IsEnabled = false;
             }));
 
-            SocketWorker sworker = new SocketWorker();
-            sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
-            sworker.readListList(selectedDevice);
+            SocketWorker worker = new SocketWorker();
+            worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+            worker.readListList(selectedDevice);
         }
 
 
@@ -92,11 +92,11 @@ namespace CALVATO.module
         /// </summary>
         private void socketWorkerCallBack(BackObj backObj)
         {
-            if (backObj.result == true)
+            if (backObj.result)
             {
                 if (backObj.command == Commands.rList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         if (backObj.others != null)
                         {
@@ -117,7 +117,7 @@ namespace CALVATO.module
                 }
                 else if (backObj.command == Commands.setUsingList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         foreach (PlayListItem obj in this.dataList)
                         {
@@ -133,7 +133,7 @@ namespace CALVATO.module
                 }
                 else if (backObj.command == Commands.dIndexList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         try
                         {
@@ -163,7 +163,7 @@ namespace CALVATO.module
                 }
                 else if (backObj.command == Commands.rIndex)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         // A value outside the loaded range, for example 5 with three lists, marks
                         // no row.
@@ -181,7 +181,7 @@ namespace CALVATO.module
                 // Read failures only re-enable Refresh and show no message.
                 if (backObj.command == Commands.rIndex || backObj.command == Commands.rList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         this.btn_ListRefresh.IsEnabled = true;
                     }));
@@ -195,9 +195,9 @@ namespace CALVATO.module
 
         private void readUsingListIndex()
         {
-            SocketWorker sworker = new SocketWorker();
-            sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
-            sworker.readUsingListIndex(selectedDevice);
+            SocketWorker worker = new SocketWorker();
+            worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+            worker.readUsingListIndex(selectedDevice);
         }
 
         private void btn_use_Click(object sender, RoutedEventArgs e)
@@ -208,11 +208,11 @@ namespace CALVATO.module
             if (index < 0) 
                 return;
 
-            SocketWorker sworker = new SocketWorker();
-            sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+            SocketWorker worker = new SocketWorker();
+            worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
             // The worker takes the target list from positionX, so it is set before the request.
             selectedDevice.positionX = index;
-            sworker.setListUse(selectedDevice);
+            worker.setListUse(selectedDevice);
         }
 
         /// <summary>
@@ -232,11 +232,11 @@ namespace CALVATO.module
             if (MessageBoxX.Confirm((string)this.FindResource("dl_confirm_delete") + " " + dataList[index].name + "?", null))
             {
                 // 删除播放列表
-                SocketWorker sworker = new SocketWorker();
-                sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+                SocketWorker worker = new SocketWorker();
+                worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
                 selectedDevice.positionX = index;
                 deletingRow = index;
-                sworker.deleteIndexList(selectedDevice);
+                worker.deleteIndexList(selectedDevice);
             }
 
         }

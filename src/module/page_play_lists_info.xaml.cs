@@ -61,17 +61,17 @@ namespace CALVATO.module
         // 从文件选择页面回来，继续添加文件
         private void addItemFromVideoPage()
         {
-            Page_Video video_page = PageFactory.getInstance().getVideoPage();
-            if (video_page != null)
+            Page_Video videoPage = PageFactory.getInstance().getVideoPage();
+            if (videoPage != null)
             {
-                List<PlayListItem> checkedlist = video_page.getCheckedItems();
-                foreach (PlayListItem item in checkedlist)
+                List<PlayListItem> checkedList = videoPage.getCheckedItems();
+                foreach (PlayListItem item in checkedList)
                 {
                     this.dataList.Add(item.clone());
                 }
                 // Clearing the file page's checks keeps the same files from being added again on
                 // the next load.
-                video_page.checkAll_UnChecked(null, null);
+                videoPage.checkAll_UnChecked(null, null);
 
                 // Indexes are renumbered so cloned items get unique Tag values that follow the
                 // list order.
@@ -84,11 +84,11 @@ namespace CALVATO.module
 
         private void socketWorkerCallBack(BackObj backObj)
         {
-            if (backObj.result == true)
+            if (backObj.result)
             {
                 if (backObj.command == Commands.rList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         if (backObj.others != null)
                         {
@@ -104,7 +104,7 @@ namespace CALVATO.module
                 }
                 else if (backObj.command == Commands.sendPlayList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         // The wait runs on the UI thread and freezes the page for 1.5 s before the
                         // lists refresh.
@@ -123,12 +123,12 @@ namespace CALVATO.module
                 // also shows a message.
                 if (backObj.command == Commands.sendPlayList)
                 {
-                    this.Dispatcher.BeginInvoke(new System.Action(delegate
+                    this.Dispatcher.BeginInvoke(new Action(delegate
                     {
                         enableOther();
                     }));
                 }
-                this.Dispatcher.BeginInvoke(new System.Action(delegate
+                this.Dispatcher.BeginInvoke(new Action(delegate
                 {
                     MessageBoxX.Message(this.FindResource("dl_operation_failed").ToString(), null);
                 }));
@@ -137,12 +137,12 @@ namespace CALVATO.module
 
         private void getListInfo()
         {
-            SocketWorker sworker = new SocketWorker();
-            sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+            SocketWorker worker = new SocketWorker();
+            worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
             // The worker takes the list from positionX, so it is set to the list picked on the
             // list page.
             selectedDevice.positionX = PageFactory.getInstance().getPlayLists().getSelectedListIndex();
-            sworker.readIndexList(selectedDevice);
+            worker.readIndexList(selectedDevice);
         }
 
         private void btn_list_save_Click(object sender, RoutedEventArgs e)
@@ -187,12 +187,12 @@ namespace CALVATO.module
             // Buttons stay off until the send callback runs enableOther.
             disableOther();
 
-            SocketWorker sworker = new SocketWorker();
-            sworker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
+            SocketWorker worker = new SocketWorker();
+            worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(socketWorkerCallBack);
             // The list is written to a local file first; that file is then uploaded to the device.
-            string genfile = new UploadManage().writeToListFile(this.dataList, listName, "");
-            UploadObject uploadobj = new UploadObject(new string[] { genfile }, Commands.sendPlayList);
-            sworker.sendFile(uploadobj, selectedDevice);
+            string listFile = new UploadManage().writeToListFile(this.dataList, listName, "");
+            UploadObject uploadObject = new UploadObject(new string[] { listFile }, Commands.sendPlayList);
+            worker.sendFile(uploadObject, selectedDevice);
         }
 
         private void btn_ListClear_Click(object sender, RoutedEventArgs e)
@@ -304,7 +304,7 @@ namespace CALVATO.module
         {
             // Posted to the dispatcher, so it can be called from either the UI thread or a worker
             // thread.
-            this.Dispatcher.BeginInvoke(new System.Action(delegate
+            this.Dispatcher.BeginInvoke(new Action(delegate
             {
                 this.btn_ListAdd.IsEnabled = true;
                 this.btn_ListClear.IsEnabled = true;
@@ -318,7 +318,7 @@ namespace CALVATO.module
         /// </summary>        
         private void disableOther()
         {
-            this.Dispatcher.BeginInvoke(new System.Action(delegate
+            this.Dispatcher.BeginInvoke(new Action(delegate
             {
                 this.btn_ListAdd.IsEnabled = false;
                 this.btn_ListClear.IsEnabled = false;

@@ -53,7 +53,7 @@ namespace CALVATO.module
             }
             // Keeps the start/stop button in step with the run state already held by the play
             // page.
-            btn_StartStop.IsRunning = PageFactory.getInstance().getPage_Play().isRuning;
+            btn_StartStop.IsRunning = PageFactory.getInstance().getPage_Play().isRunning;
 
             selectedDevice = new SsdpDevice(Page_ConnectDevice.deviceInfo.wifi, Page_ConnectDevice.deviceInfo.ip);
 
@@ -129,7 +129,7 @@ namespace CALVATO.module
                          {
                                 currentPlaying = 0;
 
-                                setMusic();
+                                setVideo();
                                 SocketWorker socketWorker = newSocketWorker();
                             selectedDevice.positionX = 0;
                             socketWorker.playIndex(selectedDevice);
@@ -200,9 +200,9 @@ namespace CALVATO.module
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                foreach (PlayListItem play in videoList)
+                foreach (PlayListItem item in videoList)
                 {
-                    play.isShowing = false;
+                    item.isShowing = false;
                 }
                 // Only one item is marked as showing, and none when the index is outside the list.
                 if (currentPlaying >= 0 && currentPlaying < videoList.Count)
@@ -331,11 +331,11 @@ namespace CALVATO.module
                 currentPlaying++;
                 // Wraps around. With 3 videos, index 2 goes to (2+1) % 3 = 0.
                 currentPlaying = currentPlaying % videoList.Count;
-                setMusic();
+                setVideo();
             }
         }
 
-        private void setMusic()
+        private void setVideo()
         {
             try
             {
@@ -345,10 +345,10 @@ namespace CALVATO.module
                 {
                     currentPlaying = 0;
                 }
-                String name = SaveSyncVideo.getPath(videoList[currentPlaying].name);
+                String path = SaveSyncVideo.getPath(videoList[currentPlaying].name);
                 // Loading a video resets the repeat counter to that item's times.
                 currentTimes = videoList[currentPlaying].times;
-                mediaPlayer.Source = new Uri(name);
+                mediaPlayer.Source = new Uri(path);
             }
             catch { }
         }
@@ -381,7 +381,7 @@ namespace CALVATO.module
                             index = videoList.Count - 1;
                         }
                         currentPlaying = index;
-                        setMusic();
+                        setVideo();
                         SocketWorker socketWorker = newSocketWorker();
                         selectedDevice.positionX = index;
                         socketWorker.playIndex(selectedDevice);
@@ -424,7 +424,7 @@ namespace CALVATO.module
                 return;
             }
             currentPlaying = index;
-            setMusic();
+            setVideo();
 
             SocketWorker socketWorker = newSocketWorker();
             selectedDevice.positionX = index;
@@ -457,13 +457,13 @@ namespace CALVATO.module
             if (isOpenTime)
             {
                 isOpenTime = false;
-                timePanel.Visibility = System.Windows.Visibility.Hidden;
+                timePanel.Visibility = Visibility.Hidden;
                 dispatcherTimer.Stop();
             }
             else
             {
                 isOpenTime = true;
-                timePanel.Visibility = System.Windows.Visibility.Visible;
+                timePanel.Visibility = Visibility.Visible;
                 // Removing the handler before adding it keeps repeated enabling from attaching it
                 // twice.
                 dispatcherTimer.Tick -= dispatcherTimer_Tick;

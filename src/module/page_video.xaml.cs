@@ -159,8 +159,8 @@ namespace CALVATO.module
 
         private void btn_ListClear_Click(object sender, RoutedEventArgs e)
         {
-            string result = (string)this.FindResource("dl_confirm_clear");
-            if (MessageBoxX.Confirm(result, null))
+            string message = (string)this.FindResource("dl_confirm_clear");
+            if (MessageBoxX.Confirm(message, null))
             {
                 disableOther();
                 SocketWorker worker = new SocketWorker();
@@ -219,8 +219,8 @@ namespace CALVATO.module
                 if (FileCheckUtil.isUpdateFile(fileName))
                 {
                     SocketWorker worker = newProgressSocketWorker();
-                    UploadObject up = new UploadObject(new string[] { path }, Commands.sendSoftware);
-                    worker.sendFile(up, selectedDevice);
+                    UploadObject uploadObject = new UploadObject(new string[] { path }, Commands.sendSoftware);
+                    worker.sendFile(uploadObject, selectedDevice);
                     return;
                 }
                 else if (FileCheckUtil.isSupportFile(fileName))
@@ -233,20 +233,20 @@ namespace CALVATO.module
                     }
                     else
                     {
-                        bool isHas = false;
-                        foreach (PlayListItem pItem in this.videoList)
+                        bool isDuplicate = false;
+                        foreach (PlayListItem item in this.videoList)
                         {
                             // Compares against the base name plus ".mp4", so "a.avi" clashes with
                             // "a.mp4" already on the display. Equals is case-sensitive. Files in
                             // the same batch are not checked against each other.
-                            if (pItem.name.Equals(System.IO.Path.GetFileNameWithoutExtension(path) + ".mp4"))
+                            if (item.name.Equals(System.IO.Path.GetFileNameWithoutExtension(path) + ".mp4"))
                             {
                                 MessageBoxX.Message((string)this.FindResource("dl_file_name_duplicate") + fileName, null);
-                                isHas = true;
+                                isDuplicate = true;
                                 break;
                             }
                         }
-                        if (!isHas)
+                        if (!isDuplicate)
                         {
                             needSendFiles.Add(path);
                         }
@@ -268,13 +268,13 @@ namespace CALVATO.module
                     this.progressLabel.Content = filePathTemp;
                 }));
                 needSendFiles.RemoveAt(needSendFiles.Count - 1);
-                // Transcoding uses the bit rate and resolution saved for this device, looked up by
+                // Transcoding uses the bit rate and resolution saved for this device, looked uploadObject by
                 // its name.
-                DeviceInfo saveDev = DeviceInfo.getDeviceInfo(selectedDevice.name);
+                DeviceInfo deviceInfo = DeviceInfo.getDeviceInfo(selectedDevice.name);
                 TranscodeManage transcode = new TranscodeManage();
                 transcode.complete_Transcode += transCodeCallBack;
                 transcode.progress_Transcode += transCodeProgress;
-                transcode.transCode(new TransObj(filePathTemp, saveDev.bitRate, saveDev.resolution));
+                transcode.transCode(new TransObj(filePathTemp, deviceInfo.bitRate, deviceInfo.resolution));
             }
             else
             {
@@ -308,8 +308,8 @@ namespace CALVATO.module
             if (result)
             {
                 SocketWorker worker = newProgressSocketWorker();
-                UploadObject up = new UploadObject(new string[] { filePath }, Commands.sendVideo);
-                worker.sendFile(up, selectedDevice);
+                UploadObject uploadObject = new UploadObject(new string[] { filePath }, Commands.sendVideo);
+                worker.sendFile(uploadObject, selectedDevice);
             }
             else
             {
@@ -330,8 +330,8 @@ namespace CALVATO.module
             {
                 return;
             }
-            string result = (string)this.FindResource("dl_confirm_delete") + " " + this.videoList[index].name + "?";
-            if (MessageBoxX.Confirm(result, null))
+            string message = (string)this.FindResource("dl_confirm_delete") + " " + this.videoList[index].name + "?";
+            if (MessageBoxX.Confirm(message, null))
             {
                 disableOther();
                 SocketWorker worker = new SocketWorker();

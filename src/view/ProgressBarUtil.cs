@@ -126,10 +126,10 @@ namespace CALVATO.view
                 ProgressBar pb;
                 for(int i = 0; i < grid.Children.Count; i++)
                 {
-                    UIElement uIElement = grid.Children[i];
-                    if (uIElement is Image)
+                    UIElement element = grid.Children[i];
+                    if (element is Image)
                     {   //设置重试按钮绑定点击事件
-                        Image image = (Image)uIElement;
+                        Image image = (Image)element;
                         if(image.Tag != null)
                         {
                             image.Visibility = Visibility.Visible;

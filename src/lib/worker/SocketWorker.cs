@@ -314,10 +314,10 @@ namespace CALVATO.lib.worker
         }
         
         /// 调整方向
-        public void switchRoteSpeed(SsdpDevice device)
+        public void switchRotateSpeed(SsdpDevice device)
         {
             this.device = device;
-            ThreadPool.QueueUserWorkItem(singleNormalThreadHandler, new Command(Commands.setRoteSpeed, Convert.ToUInt16(device.positionX)));
+            ThreadPool.QueueUserWorkItem(singleNormalThreadHandler, new Command(Commands.setRotateSpeed, Convert.ToUInt16(device.positionX)));
         }
 
         /// 删除指定的播放列表
@@ -1032,7 +1032,7 @@ namespace CALVATO.lib.worker
 
                     if (coreBytes.Length >= 11)
                     {
-                        config.roteSpeed = coreBytes[9];
+                        config.rotateSpeed = coreBytes[9];
                         config.remote = coreBytes[10];
                     }
 
