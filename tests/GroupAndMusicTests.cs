@@ -44,7 +44,7 @@ namespace Client.Tests
             Assert.Equal(2, group.row);
             Assert.Equal(3, group.column);
             Assert.Equal(1, group.isTop);
-            Assert.Equal("D1", group.mastDevice.name);
+            Assert.Equal("D1", group.masterDevice.name);
             Assert.Equal(6, group.devices.Count);
             Assert.Equal("D6", group.devices[5].name);
             Assert.Equal("127.0.0.7", group.devices[5].ip);

@@ -49,9 +49,9 @@ namespace CALVATO.lib
                     // every later field on read. isTop must print as an integer for
                     // Convert.ToInt32.
                     writer.Write(item.name + "," + item.row.ToString() + "," + item.column.ToString()+","+item.isTop.ToString());
-                    if (item.mastDevice != null && !string.IsNullOrEmpty(item.mastDevice.name))
+                    if (item.masterDevice != null && !string.IsNullOrEmpty(item.masterDevice.name))
                     {
-                        writer.Write("," + item.mastDevice.name);
+                        writer.Write("," + item.masterDevice.name);
                     }
                     writer.WriteLine();
                     List<string> devices = item.getDeviceStr();
@@ -99,7 +99,7 @@ namespace CALVATO.lib
                     if (strs.Length >= 5)
                     {
                         // The master is rebuilt from its name only.
-                        unionData.mastDevice = new SsdpDevice(strs[4],"");
+                        unionData.masterDevice = new SsdpDevice(strs[4],"");
                     }
                     lineNum++;
                     deviceNum = 0;

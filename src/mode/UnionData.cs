@@ -7,7 +7,7 @@ using System.Text;
 namespace CALVATO.mode
 {
     /// <summary>
-    /// A named row-by-column grid of devices with one device marked as mastDevice.
+    /// A named row-by-column grid of devices with one device marked as masterDevice.
     /// </summary>
     public class UnionData : INotifyPropertyChanged
     {
@@ -15,21 +15,21 @@ namespace CALVATO.mode
         private int _row;
         private int _column;
         private int _isTop;
-        private SsdpDevice _mastDevice;
+        private SsdpDevice _masterDevice;
         private List<SsdpDevice> _devices;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public UnionData() { }
 
-        public UnionData(string name, int row, int column, int isTop, List<SsdpDevice> devices, SsdpDevice mastDevice)
+        public UnionData(string name, int row, int column, int isTop, List<SsdpDevice> devices, SsdpDevice masterDevice)
         {
             this.name = name;
             this.row = row;
             this.column = column;
             this.isTop = isTop;
             this.devices = devices;
-            this.mastDevice = mastDevice;
+            this.masterDevice = masterDevice;
         }
 
         public void NotifyPropertyChanged(string propertyName)
@@ -94,10 +94,10 @@ namespace CALVATO.mode
         /// <summary>
         /// Unlike the other properties, this raises no PropertyChanged.
         /// </summary>
-        public SsdpDevice mastDevice
+        public SsdpDevice masterDevice
         {
-            get { return _mastDevice; }
-            set { _mastDevice = value; }
+            get { return _masterDevice; }
+            set { _masterDevice = value; }
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static CALVATO.mode.PlayListItem;
 
 namespace CALVATO.module
 {
@@ -64,7 +63,7 @@ namespace CALVATO.module
                 isNew = false;
                 unionData = Page_Union.page_union.getCurrentUnionData();
                 unionNameTextBox.Text = unionData.name;
-                this.masterDevice = unionData.mastDevice;
+                this.masterDevice = unionData.masterDevice;
                 btn_openWifiSync.IsEnabled = false;
                 btn_closeWifiSync.IsEnabled = false;
                 btn_deleteCorrectPic.IsEnabled = false;
@@ -80,7 +79,7 @@ namespace CALVATO.module
         /// </summary>
         private void ReadDeviceConfig()
         {
-            if (unionData.mastDevice != null)
+            if (unionData.masterDevice != null)
             {
                 SocketWorker socketWorker = new SocketWorker();
 
@@ -106,7 +105,7 @@ namespace CALVATO.module
                         });
                     }
                 };
-                socketWorker.readConfig(unionData.mastDevice);
+                socketWorker.readConfig(unionData.masterDevice);
             }
         }
 
@@ -130,10 +129,10 @@ namespace CALVATO.module
         }
 
         /// <summary>
-        /// Draws the grid of units in row order; with dftBlue false each name is colored by its
+        /// Draws the grid of units in row order; with defaultColor false each name is colored by its
         /// Wi-Fi sync status from slaves.
         /// </summary>
-        private void drawUnion(List<Slave> slaves = null, bool dftBlue = true)
+        private void drawUnion(List<Slave> slaves = null, bool defaultColor = true)
         {
             if (unionWrap == null)
             {
@@ -182,7 +181,7 @@ namespace CALVATO.module
                     // Devices are kept in row order; row 2, column 3 of a 4 column grid is index 1
                     // * 4 + 2 = 6.
                     int index = (i - 1) * unionData.column + (j - 1);
-                    if (dftBlue)
+                    if (defaultColor)
                     {
                         deviceName.Foreground = new SolidColorBrush(Color.FromRgb(116, 167, 129));
                     }
@@ -205,9 +204,9 @@ namespace CALVATO.module
                     Label masterLabel = null;
                     // The master is matched by name and its address is updated from the grid
                     // entry, so a changed address is followed on each redraw.
-                    if (unionData.mastDevice != null && unionData.mastDevice.name.Equals(unionData.devices[index].name))
+                    if (unionData.masterDevice != null && unionData.masterDevice.name.Equals(unionData.devices[index].name))
                     {
-                        unionData.mastDevice.ip = unionData.devices[index].ip;
+                        unionData.masterDevice.ip = unionData.devices[index].ip;
                         masterLabel = new Label();
                         masterLabel.Foreground = new SolidColorBrush(Color.FromRgb(0, 129, 253));
                         masterLabel.Content = this.FindResource("dl_master").ToString();
@@ -522,19 +521,19 @@ namespace CALVATO.module
             disableOther();
             // 720 is kept when no device has a name; otherwise the first named device sets the
             // diameter for all cuts.
-            int minDia = 720;
+            int diameter = 720;
             for (int i = 0; i < unionData.devices.Count; i++)
             {
                 if (!String.IsNullOrEmpty(unionData.devices[i].name))
                 {
-                    minDia = DeviceInfo.getDeviceInfo(unionData.devices[i].name).diameter;
+                    diameter = DeviceInfo.getDeviceInfo(unionData.devices[i].name).diameter;
                     break;
                 }
             }
-            TranscodeManage tManage = new TranscodeManage();
-            tManage.complete_Transcode += transCodeCallBack;
-            tManage.progress_Transcode += transCodeProgress;
-            tManage.startUnionCut(new CutObj(unionData.row, unionData.column, minDia, path, "1M"));
+            TranscodeManage transcodeManage = new TranscodeManage();
+            transcodeManage.complete_Transcode += transCodeCallBack;
+            transcodeManage.progress_Transcode += transCodeProgress;
+            transcodeManage.startUnionCut(new CutObj(unionData.row, unionData.column, diameter, path, "1M"));
 
             ProgressBarUtil.DrawProgressBar(progressPanel, transCodeBarName, this.FindResource("dl_cut_transcode").ToString());
         }
@@ -602,9 +601,9 @@ namespace CALVATO.module
                     disableOther();
                     DeviceInfo deviceConfig = DeviceInfo.getDeviceInfo(unionData.devices[i].name);
 
-                    TranscodeManage tManage = new TranscodeManage();
-                    tManage.complete_Transcode += transCodeCallBack2;
-                    tManage.transCode(new TransObj(path, deviceConfig.bitRate, deviceConfig.resolution));
+                    TranscodeManage transcodeManage = new TranscodeManage();
+                    transcodeManage.complete_Transcode += transCodeCallBack2;
+                    transcodeManage.transCode(new TransObj(path, deviceConfig.bitRate, deviceConfig.resolution));
 
                     ProgressBarUtil.DrawProgressBar(progressPanel, transCodeBarName, this.FindResource("dl_transcode").ToString() + " " + Path.GetFileName(path));
                     ProgressBarUtil.SetProgressBar(progressPanel, transCodeBarName, 5);
@@ -726,7 +725,7 @@ namespace CALVATO.module
                 if (isOneKeyReset)
                 {
                     String progressbarKey = backObj.deviceName + normalBarName;
-                    if (unionData.mastDevice.name.Equals(backObj.deviceName))
+                    if (unionData.masterDevice.name.Equals(backObj.deviceName))
                     {
                         //停止主播放设备成功
                         if (backObj.result)
@@ -772,7 +771,7 @@ namespace CALVATO.module
                 {
                     String progressbarKey = backObj.deviceName + normalBarName;
                     //开始
-                    if (unionData.mastDevice.name.Equals(backObj.deviceName))
+                    if (unionData.masterDevice.name.Equals(backObj.deviceName))
                     {
                         //成功
                         if (backObj.result)
@@ -805,7 +804,7 @@ namespace CALVATO.module
 
                         // The master bar is left unfinished here because the start reply sets it
                         // to 100.
-                        if (!unionData.mastDevice.name.Equals(backObj.deviceName))
+                        if (!unionData.masterDevice.name.Equals(backObj.deviceName))
                         {
                             ProgressBarUtil.SetProgressBar(progressPanel, progressbarKey, 100);
                         }
@@ -850,12 +849,12 @@ namespace CALVATO.module
                                     device.videoList, (String)backObj.others,
                                     AppDomain.CurrentDomain.BaseDirectory + "/DevicePlayList/" + device.name + "/");
 
-                                SocketWorker socket_Worker = new SocketWorker();
-                                socket_Worker.socket_Complete += socketWorkerCallBack;
+                                SocketWorker listWorker = new SocketWorker();
+                                listWorker.socket_Complete += socketWorkerCallBack;
 
                                 UploadObject uploadListObj = new UploadObject(new String[] { fileName }, Commands.sendPlayList);
 
-                                socket_Worker.sendFile(uploadListObj, device);
+                                listWorker.sendFile(uploadListObj, device);
                                 break;
                             }
                         }
@@ -891,11 +890,7 @@ namespace CALVATO.module
                 {
                     // While the correction picture is being deleted, a sent list does not start
                     // playing it.
-                    if (isDelCorrectPic)
-                    {
-                        Console.WriteLine();
-                    }
-                    else
+                    if (!isDelCorrectPic)
                     {
                         sendPlayListComplete(backObj.deviceName);
                     }
@@ -1131,14 +1126,7 @@ namespace CALVATO.module
         {
             if (masterDevice != null)
             {
-                if (MessageBoxX.Confirm(this.FindResource("dl_confirm_operate").ToString()))
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
+                return MessageBoxX.Confirm(this.FindResource("dl_confirm_operate").ToString());
             }
             SsdpDevice device = ChooseDeviceBox.Prompt(unionData.devices, null);
             if (device == null)
@@ -1398,18 +1386,18 @@ namespace CALVATO.module
 
         private void btn_ChangeRun(object sender, RoutedEventArgs e)
         {
-            if (unionData.mastDevice != null)
+            if (unionData.masterDevice != null)
             {
                 btn_StartStop.changed(false, false);
                 bool start = btn_StartStop.IsRunning;
                 SocketWorker socketWorker = new SocketWorker();
                 if (start)
                 {
-                    socketWorker.start(unionData.mastDevice);
+                    socketWorker.start(unionData.masterDevice);
                 }
                 else
                 {
-                    socketWorker.stop(unionData.mastDevice);
+                    socketWorker.stop(unionData.masterDevice);
                 }
             }
         }
@@ -1432,13 +1420,13 @@ namespace CALVATO.module
                         SocketWorker socketWorker = new SocketWorker();
                         socketWorker.socket_Complete += socketWorkerCallBack;
                         btn_StartStop.changed(false, false);
-                        socketWorker.stop(unionData.mastDevice);
+                        socketWorker.stop(unionData.masterDevice);
                     }
                     else
                     {
                         SocketWorker socketWorker = new SocketWorker();
                         socketWorker.socket_Complete += socketWorkerCallBack;
-                        socketWorker.start(unionData.mastDevice);
+                        socketWorker.start(unionData.masterDevice);
                     }
                 }
                 else
@@ -1448,14 +1436,14 @@ namespace CALVATO.module
                     {
                         SocketWorker socketWorker = new SocketWorker();
                         socketWorker.socket_Complete += socketWorkerCallBack;
-                        socketWorker.stop(unionData.mastDevice);
+                        socketWorker.stop(unionData.masterDevice);
                     }
                     else
                     {
                         SocketWorker socketWorker = new SocketWorker();
                         socketWorker.socket_Complete += socketWorkerCallBack;
                         btn_StartStop.changed(false, false);
-                        socketWorker.start(unionData.mastDevice);
+                        socketWorker.start(unionData.masterDevice);
                     }
                 }
             }));
@@ -1484,7 +1472,7 @@ namespace CALVATO.module
         private void one_key_reset_Click(object sender, RoutedEventArgs e)
         {
             // A group without a master has no unit to stop, so nothing is reset.
-            if (unionData.mastDevice == null)
+            if (unionData.masterDevice == null)
             {
                 return;
             }
@@ -1498,7 +1486,7 @@ namespace CALVATO.module
             screenCorrectPop.IsOpen = false;
             ProgressBarUtil.ClearAllProgress(progressPanel);
 
-            SsdpDevice device = unionData.mastDevice;
+            SsdpDevice device = unionData.masterDevice;
             String progressbarKey = device.name + normalBarName;
             String operateName = this.FindResource("onekey_reset").ToString() + "_" + device.name;
             // Retry only sends stop again; the steps after stop follow from its reply.
@@ -1543,11 +1531,11 @@ namespace CALVATO.module
                     SsdpDevice device = unionData.devices[(i - 1) * unionData.column + (j - 1)];
                     if (device.name.Equals(deviceName))
                     {
-                        SocketWorker moveXSocketWorker = new SocketWorker();
-                        moveXSocketWorker.socket_Complete += socketWorkerCallBack;
+                        SocketWorker moveYSocketWorker = new SocketWorker();
+                        moveYSocketWorker.socket_Complete += socketWorkerCallBack;
                         // Second reset step: after moveX is set, moveY is set to 128 and its reply
                         // leads on to resetYComplete.
-                        moveXSocketWorker.normalSet(device, Commands.moveY, Convert.ToUInt16(128));
+                        moveYSocketWorker.normalSet(device, Commands.moveY, Convert.ToUInt16(128));
                     }
                 }
             }
@@ -1650,16 +1638,16 @@ namespace CALVATO.module
                         disableOther();
                         DeviceInfo deviceConfig = DeviceInfo.getDeviceInfo(unionData.devices[i].name);
 
-                        TranscodeManage tManage = new TranscodeManage();
-                        tManage.complete_Transcode += uploadCorrectPicTransCodeCallBack;
-                        tManage.transCode(new TransObj(filePath, deviceConfig.bitRate, deviceConfig.resolution));
+                        TranscodeManage transcodeManage = new TranscodeManage();
+                        transcodeManage.complete_Transcode += uploadCorrectPicTransCodeCallBack;
+                        transcodeManage.transCode(new TransObj(filePath, deviceConfig.bitRate, deviceConfig.resolution));
                         String progressbarKey = transCodeBarName;
                         String operateName = this.FindResource("dl_transcode").ToString() + " " + Path.GetFileName(filePath);
                         ProgressBarUtil.RetryCallback retryOperate = new ProgressBarUtil.RetryCallback(() =>
                         {
-                            TranscodeManage tmanage = new TranscodeManage();
-                            tmanage.complete_Transcode += uploadCorrectPicTransCodeCallBack;
-                            tmanage.transCode(new TransObj(filePath, deviceConfig.bitRate, deviceConfig.resolution));
+                            TranscodeManage retryManage = new TranscodeManage();
+                            retryManage.complete_Transcode += uploadCorrectPicTransCodeCallBack;
+                            retryManage.transCode(new TransObj(filePath, deviceConfig.bitRate, deviceConfig.resolution));
                             ProgressBarUtil.SetProgressBar(progressPanel, progressbarKey, 5);
                         });
                         ProgressBarUtil.DrawProgressBar(progressPanel, progressbarKey, operateName, retryOperate);
@@ -1696,9 +1684,9 @@ namespace CALVATO.module
                             String operateName = Path.GetFileName(filePath) + " " + device.name;
                             ProgressBarUtil.RetryCallback retryOperate = new ProgressBarUtil.RetryCallback(() =>
                             {
-                                SocketWorker socket = uploadCorrectPicSocketWorker();
+                                SocketWorker retryWorker = uploadCorrectPicSocketWorker();
                                 UploadObject uploadObj = new UploadObject(new String[] { filePath }, Commands.sendVideo);
-                                socket.sendFile(uploadObj, device);
+                                retryWorker.sendFile(uploadObj, device);
                                 ProgressBarUtil.SetProgressBar(progressPanel, progressbarKey, 10);
                             });
                             ProgressBarUtil.DrawProgressBar(progressPanel, progressbarKey, operateName, retryOperate);
@@ -1807,14 +1795,14 @@ namespace CALVATO.module
                     {
                         videoList.Clear();
                         // data is taken to be a List of PlayListItem; any other type makes
-                        // listItem null and the loop throws.
-                        List<PlayListItem> listItem = data as List<PlayListItem>;
-                        for (int i = 0; i < listItem.Count; i++)
+                        // list null and the loop throws.
+                        List<PlayListItem> list = data as List<PlayListItem>;
+                        for (int i = 0; i < list.Count; i++)
                         {
                             // Each item gets its position as index so later index based commands
                             // match the order the device returned.
-                            listItem[i].index = i;
-                            videoList.Add(listItem[i]);
+                            list[i].index = i;
+                            videoList.Add(list[i]);
                         }
                         playListDic[deviceName] = videoList;
                         if (uploadCorrectPicPlayListChanged)

@@ -36,7 +36,7 @@ namespace CALVATO.module {
             listsListBox.ItemsSource = unionDataList;
             unionData = Page_Union.page_union.getCurrentUnionData();
             //默认为首台设备
-            selectedDevice = unionData.mastDevice;
+            selectedDevice = unionData.masterDevice;
             //刷新列表
             btn_ListRefresh_Click(null, null);
         }
@@ -88,9 +88,9 @@ namespace CALVATO.module {
                         if(backObj.others != null) {
                             dataList.Clear();
                             this.unionDataList.Clear();
-                            var indexList = backObj.others as List<PlayListItem>;
-                            for(int i = 0; i < indexList.Count; i++) {
-                                PlayListItem item = indexList[i];
+                            var lists = backObj.others as List<PlayListItem>;
+                            for(int i = 0; i < lists.Count; i++) {
+                                PlayListItem item = lists[i];
                                 // index is the position in the full list, not in the union subset,
                                 // because device commands address lists by that position.
                                 item.index = i;
@@ -151,9 +151,9 @@ namespace CALVATO.module {
                             this.dataList[index].isShowing = true;
                             //遍历下发列表，将列表展示状态与拼接列表中相同的设为展示状态
                             foreach(var item in this.dataList) {
-                                foreach(var play in this.unionDataList) {
-                                    if(item.name.Equals(play.name))
-                                        play.isShowing = item.isShowing;
+                                foreach(var unionItem in this.unionDataList) {
+                                    if(item.name.Equals(unionItem.name))
+                                        unionItem.isShowing = item.isShowing;
                                 }
                             }
                         }

@@ -37,7 +37,7 @@ namespace CALVATO.module {
             FilelistBox.ItemsSource = deviceDataList;
             unionData = Page_Union.page_union.getCurrentUnionData();
             //首台设备操作
-            selectedDevice = unionData.mastDevice;
+            selectedDevice = unionData.masterDevice;
             //读取本地列表
             ReadLocalUnionPlayList();
             if(isEdit) {
@@ -59,13 +59,12 @@ namespace CALVATO.module {
                 var filePaths = System.IO.Directory.EnumerateFiles(unionPlayListBasePath);
                 foreach(var item in filePaths) {
                     var fileName = item.Substring(unionPlayListBasePath.Length);
-                    var di = new PlayListItem() { name = fileName };
-                    localUnionDataList.Add(di);
+                    var listItem = new PlayListItem() { name = fileName };
+                    localUnionDataList.Add(listItem);
                 }
             } else {
                 System.IO.Directory.CreateDirectory(unionPlayListBasePath);
             }
-            Console.WriteLine("");
         }
 
         /// <summary>
@@ -135,9 +134,9 @@ namespace CALVATO.module {
                     Dispatcher.BeginInvoke(new Action(delegate () {
                         if(backObj.others != null) {
                             deviceDataList.Clear();
-                            var indexList = backObj.others as List<PlayListItem>;
-                            for(int i = 0; i < indexList.Count; i++) {
-                                PlayListItem item = indexList[i];
+                            var list = backObj.others as List<PlayListItem>;
+                            for(int i = 0; i < list.Count; i++) {
+                                PlayListItem item = list[i];
                                 item.index = i;
                                 deviceDataList.Add(item);
                             }
@@ -206,7 +205,7 @@ namespace CALVATO.module {
                 }
             }
             //写入本地文件
-            string pathInServer = new UploadManage().writeToListFile(deviceDataList, serverFileName, unionPlayListBasePath);
+            string listFile = new UploadManage().writeToListFile(deviceDataList, serverFileName, unionPlayListBasePath);
             //上传列表文件
             ProgressBarUtil.ClearAllProgress(progressPanel);
             ProgressBarUtil.DrawClearBtn(progressPanel);
@@ -215,23 +214,23 @@ namespace CALVATO.module {
                 for(int column = 1; column <= unionData.column; column++) {
                     // Devices are stored row by row. With 3 columns, row 2 column 3 gives
                     // (2-1)*3+3-1 = 5. devices must hold at least row*column entries.
-                    int p = (row - 1) * unionData.column + column - 1;
-                    SsdpDevice ssdp_model = unionData.devices[p];
-                    string key = ssdp_model.name;
-                    UploadObject sendData = new UploadObject(new string[] { pathInServer }, Commands.sendPlayList);
+                    int index = (row - 1) * unionData.column + column - 1;
+                    SsdpDevice device = unionData.devices[index];
+                    string key = device.name;
+                    UploadObject sendData = new UploadObject(new string[] { listFile }, Commands.sendPlayList);
                     // The callback resends the same file to the same device. It resets the bar to
                     // 50 first, so a retry looks like a fresh send.
-                    ProgressBarUtil.DrawProgressBar(progressPanel, key, ssdp_model.name + "_上传播放列表", () => {
+                    ProgressBarUtil.DrawProgressBar(progressPanel, key, device.name + "_上传播放列表", () => {
                         ProgressBarUtil.SetProgressBar(progressPanel, key, 50);
                         var retryWorker = new SocketWorker();
                         retryWorker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(this.socketWorkerCallBack);
-                        retryWorker.sendFile(sendData, ssdp_model);
+                        retryWorker.sendFile(sendData, device);
                     });
                     // 50 marks the send as started. The callback moves it to 100 or red.
                     ProgressBarUtil.SetProgressBar(progressPanel, key, 50);
                     var worker = new SocketWorker();
                     worker.socket_Complete += new SocketWorker.Delegate_Socket_Complete(this.socketWorkerCallBack);
-                    worker.sendFile(sendData, ssdp_model);
+                    worker.sendFile(sendData, device);
                 }
             }
         }

@@ -63,8 +63,8 @@ namespace CALVATO.module
             if (!fromMainWindow)
             {
                 // On a device that is not opened from the main window, start and stop are hidden
-                // when that device is the union's mastDevice.
-                if(Page_Union.page_union.getCurrentUnionData().mastDevice!=null && selectedDevice.name.Equals(Page_Union.page_union.getCurrentUnionData().mastDevice.name))
+                // when that device is the union's masterDevice.
+                if(Page_Union.page_union.getCurrentUnionData().masterDevice!=null && selectedDevice.name.Equals(Page_Union.page_union.getCurrentUnionData().masterDevice.name))
                 this.btn_StartStop.Visibility = Visibility.Hidden;
             }
             this.btn_ListRefresh_Click(null, null);

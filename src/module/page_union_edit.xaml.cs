@@ -72,15 +72,15 @@ namespace CALVATO.module
                 {
                     row = unionData.row;
                     column = unionData.column;
-                    firstIsTop = unionData.isTop == 1 ? true : false;
+                    firstIsTop = unionData.isTop == 1;
                     // In edit mode the stored device list is used as it is, so its order must
                     // match the row-major cell order.
                     unionDevice = unionData.devices;
-                    unionName.Text = (unionData.name);
-                    rowTextBox.Text = (row.ToString());
-                    columnTextBox.Text = (column.ToString());
+                    unionName.Text = unionData.name;
+                    rowTextBox.Text = row.ToString();
+                    columnTextBox.Text = column.ToString();
                     isTopCheckBox.IsChecked = firstIsTop;
-                    masterDevice = unionData.mastDevice;
+                    masterDevice = unionData.masterDevice;
                 }
             }
             else
@@ -91,9 +91,9 @@ namespace CALVATO.module
                 // A new group starts with no devices; drawUnion then fills every cell with a blank
                 // placeholder.
                 unionDevice = new List<SsdpDevice>();
-                unionName.Text = ("demo");
-                rowTextBox.Text = (row.ToString());
-                columnTextBox.Text = (column.ToString());
+                unionName.Text = "demo";
+                rowTextBox.Text = row.ToString();
+                columnTextBox.Text = column.ToString();
                 isTopCheckBox.IsChecked = firstIsTop;
             }
             canDrawUnion = true;
@@ -110,7 +110,7 @@ namespace CALVATO.module
             // are marshalled through the Dispatcher.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                searchProgress.Content = (progress).ToString() + "%";
+                searchProgress.Content = progress.ToString() + "%";
             }));
         }
 
@@ -150,7 +150,7 @@ namespace CALVATO.module
             waitCircle.Visibility = Visibility.Visible;
             searchProgress.Visibility = Visibility.Visible;
             ssdpDiscover.startDeviceSearch();
-            searchProgress.Content = ("0%");
+            searchProgress.Content = "0%";
             
         }
 
@@ -171,7 +171,7 @@ namespace CALVATO.module
         {
             // Commas are replaced in the name before saving.
             String name = unionName.Text.Replace(',', '_').Trim();
-            int isTop = firstIsTop == true ? 1 : 0;
+            int isTop = firstIsTop ? 1 : 0;
             collectUnion();
             // collectUnion stores one entry per cell, empty cells as placeholders with no name, so
             // only the named entries count as placed devices; a group needs at least two.
@@ -181,14 +181,14 @@ namespace CALVATO.module
                 return;
             }
             btn_unionAdd.IsEnabled = false;
-            SsdpDevice dn = ChooseDeviceBox.Prompt(unionDevice, masterDevice, null);
+            SsdpDevice master = ChooseDeviceBox.Prompt(unionDevice, masterDevice, null);
             if (isEdit)
             {
-                Page_Union.page_union.updateData(new UnionData(name, row, column, isTop, unionDevice, dn));
+                Page_Union.page_union.updateData(new UnionData(name, row, column, isTop, unionDevice, master));
             }
             else
             {
-                Page_Union.page_union.addData(new UnionData(name, row, column, isTop, unionDevice, dn));
+                Page_Union.page_union.addData(new UnionData(name, row, column, isTop, unionDevice, master));
             }
             btn_unionAdd.IsEnabled = true;
             // Returns to the union view, or to the union list when not editing.
@@ -244,22 +244,22 @@ namespace CALVATO.module
                     text.IsReadOnly = true;
                     text.Cursor = Cursors.Pen;
                     text.PreviewMouseRightButtonDown += OnMouseRightClick;
-                    text.PreviewMouseLeftButtonDown += OnMouseLiftClick;
+                    text.PreviewMouseLeftButtonDown += OnMouseLeftClick;
 
                     // Row-major cell index with 1-based m and n, e.g. in a 2x3 grid cell 2-1 gives
                     // (2-1)*3+1-1 = 3.
                     int index = (m - 1) * column + n - 1;
                     if (index < unionDevice.Count)
                     {
-                        text.Text = (unionDevice[index].name);
-                        text.Tag = (unionDevice[index]);
-                        text.ToolTip = (m + "-" + n + " " + unionDevice[index].ip);
+                        text.Text = unionDevice[index].name;
+                        text.Tag = unionDevice[index];
+                        text.ToolTip = m + "-" + n + " " + unionDevice[index].ip;
                     }
                     else
                     {
-                        text.Text = ("");
-                        text.Tag = (new SsdpDevice("", ""));
-                        text.ToolTip = (m + "-" + n);
+                        text.Text = "";
+                        text.Tag = new SsdpDevice("", "");
+                        text.ToolTip = m + "-" + n;
                     }
                     
                     //1.依次将小的内圈添加到大的外圈去
@@ -298,8 +298,8 @@ namespace CALVATO.module
             // moves it there; the list selection is cleared so the left click uses this device
             // rather than the list item.
             selectedDevice = device.clone();
-            textBox.Text = ("");
-            textBox.Tag = (new SsdpDevice("", ""));
+            textBox.Text = "";
+            textBox.Tag = new SsdpDevice("", "");
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace CALVATO.module
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnMouseLiftClick(object sender, RoutedEventArgs e)
+        private void OnMouseLeftClick(object sender, RoutedEventArgs e)
         {
             if (devicelistBox.SelectedIndex < 0 && selectedDevice == null)
             {
@@ -319,8 +319,8 @@ namespace CALVATO.module
                 // separate from the list's items.
                 selectedDevice = ((SsdpDevice)devicelistBox.SelectedItem).clone();
             }
-            ((TextBox)e.Source).Text = (selectedDevice.name);
-            ((TextBox)e.Source).Tag = (selectedDevice);
+            ((TextBox)e.Source).Text = selectedDevice.name;
+            ((TextBox)e.Source).Tag = selectedDevice;
             string index = "";
             // The tooltip starts with "m-n"; only that cell label is kept and the newly placed
             // device's ip is appended after it.
@@ -329,7 +329,7 @@ namespace CALVATO.module
             {
                 index = split[0];
             }
-            ((TextBox)e.Source).ToolTip = (index + " " + selectedDevice.ip);
+            ((TextBox)e.Source).ToolTip = index + " " + selectedDevice.ip;
             // Clearing both makes each selection place at most one cell.
             selectedDevice = null;
             devicelistBox.SelectedIndex = -1;

@@ -46,7 +46,7 @@ namespace CALVATO.module
             this.fromUnion = fromUnion;
             // The group pages work on the group's master unit; otherwise Page_Play.instance must
             // exist before this page is built. The refresh starts right away.
-            selectedDevice = fromUnion ? Page_Union.page_union.getCurrentUnionData().mastDevice : Page_Play.instance.selectedDevice;
+            selectedDevice = fromUnion ? Page_Union.page_union.getCurrentUnionData().masterDevice : Page_Play.instance.selectedDevice;
             btn_ListRefresh_Click(null, null);
         }
 
