@@ -932,7 +932,7 @@ namespace CALVATO.module
             }
         }
 
-        private void movePicture_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void movePictureX_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Shifts the slider range -128..127 to 0..255, as Y is sent. Example: 0 sends 128.
             getSocketWorker().normalSet(selectedDevice, Commands.moveX, Convert.ToUInt16(this.movePictureX.Value + 128));
