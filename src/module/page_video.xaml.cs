@@ -268,7 +268,7 @@ namespace CALVATO.module
                     this.progressLabel.Content = filePathTemp;
                 }));
                 needSendFiles.RemoveAt(needSendFiles.Count - 1);
-                // Transcoding uses the bit rate and resolution saved for this device, looked uploadObject by
+                // Transcoding uses the bit rate and resolution saved for this device, looked up by
                 // its name.
                 DeviceInfo deviceInfo = DeviceInfo.getDeviceInfo(selectedDevice.name);
                 TranscodeManage transcode = new TranscodeManage();
